@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Web.Security;
+using System.Data;
+using QuavoTra.Helper.Interface;
+using QuavoTra.Engine.Common;
+using QuavoTra.Helper.Entity;
+using QuavoTra.Engine.Business.Entity;
+using System.Collections;
+
+namespace QuavoTra.Helper.Product
+{
+    public class CisUserHelper : IUser
+    {
+
+        /// <summary>
+        /// 获得当前登录用户信息
+        /// </summary>
+        public Performer GetCurrentLoginUser()
+        {
+            string[] strData = ((FormsIdentity)System.Web.HttpContext.Current.User.Identity).Ticket.UserData.Split(new char[] { '|' });
+            string UserID = ((FormsIdentity)System.Web.HttpContext.Current.User.Identity).Ticket.UserData.Split(new char[] { '|' })[1];
+            string UserName = ((FormsIdentity)System.Web.HttpContext.Current.User.Identity).Ticket.UserData.Split(new char[] { '|' })[3];
+
+
+            Performer CurrentLoginUser = null;
+            CurrentLoginUser = new Performer();
+
+            CurrentLoginUser.UserID = Convert.ToInt32(UserID);
+            CurrentLoginUser.UserName = UserName;
+
+            PerformerList AllUsers = GetAllUsers();
+            Performer TempPerformer = AllUsers.Where(x => x.UserID == CurrentLoginUser.UserID).FirstOrDefault();
+            if (TempPerformer != null)
+            {
+                CurrentLoginUser.RoleID = TempPerformer.RoleID;
+                CurrentLoginUser.RoleName = TempPerformer.RoleName;
+                CurrentLoginUser.Other = "";
+            }
+
+            return CurrentLoginUser;
+
+        }
+
+        /// <summary>
+        /// 获得所有角色
+        /// </summary>
+        public List<RoleModel> GetAllRoles()
+        {
+            string sqlString = "select t.p_id,t.position_name from EIP_POSITION t order by t.seq_no";
+            DataTable roleTable = DBFactory.CreateDBHelperInstance().ExecuteDataSet(sqlString).Tables[0];
+            List<RoleModel> roleList = new List<RoleModel>();
+            RoleModel role = null;
+            foreach (DataRow dRow in roleTable.Rows)
+            {
+                role = new RoleModel();
+                role.RoleID = dRow["p_id"].ToString();
+                role.RoleName = dRow["position_name"].ToString();
+                roleList.Add(role);
+            }
+            return roleList;
+        }
+
+
+        public PerformerList GetAllUsers()
+        {
+            string str = @"select R.USER_ID,S.USER_NAME,S.USER_TAG,R.POSITION_ID,T.P_ID,T.POSITION_NAME from EIP_USER_POSITION R,EIP_USERINFO S,EIP_POSITION T  
+                              WHERE R.USER_ID=S.USER_ID AND R.POSITION_ID=T.P_ID";
+            DataTable dt = DBFactory.CreateDBHelperInstance().ExecuteDataSet(str).Tables[0];
+            PerformerList PL1 = new PerformerList();
+            foreach (DataRow dr in dt.Rows)
+            {
+                if (dr["P_ID"] == null || dr["POSITION_NAME"] == null)
+                    PL1.Add(new Performer(Convert.ToInt32(dr["USER_TAG"]), dr["USER_NAME"].ToString(), "", ""));
+                else
+                    PL1.Add(new Performer(Convert.ToInt32(dr["USER_TAG"]), dr["USER_NAME"].ToString(), dr["P_ID"].ToString(), dr["POSITION_NAME"].ToString()));
+            }
+            PerformerList PL2 = new PerformerList();
+            PL2.AddRange(PL1);
+
+            List<Performer> DistinctPerformer = PL2.Distinct(new PerformerComparer()).ToList();
+
+            foreach (var item in PL1)
+            {
+                List<Performer> Temp = PL1.Where(y => y.UserID == item.UserID).ToList();
+                StringBuilder TempRoleID = new StringBuilder();
+                StringBuilder TempRoleName = new StringBuilder();
+                for (int i = 0; i < Temp.Count; i++)
+                {
+                    if (i == Temp.Count - 1)
+                    {
+                        TempRoleID.Append(Temp[i].RoleID);
+                        TempRoleName.Append(Temp[i].RoleName);
+                    }
+                    else
+                    {
+                        TempRoleID.Append(Temp[i].RoleID + ",");
+                        TempRoleName.Append(Temp[i].RoleName + ",");
+                    }
+                }
+
+                Performer PP = DistinctPerformer.Where(z => z.UserID == item.UserID).FirstOrDefault();
+                if (PP != null)
+                {
+                    PP.RoleID = TempRoleID.ToString();
+                    PP.RoleName = TempRoleName.ToString();
+                }
+            }
+
+            PL1.Clear();
+            foreach (Performer P in DistinctPerformer)
+                PL1.Add(P);
+            return PL1;
+        }
+        /// <summary>
+        /// 根据角色ID列表，获得用户人员
+        /// </summary>
+        public PerformerList GetUserListByRoleIDList(IList<string> roleList)
+        {
+            PerformerList resultList = new PerformerList();
+            if (roleList.Count > 0)//说明：查询条件
+            {
+                PerformerList all = GetAllUsers();
+                foreach (string s in roleList)
+                {
+                    List<Performer> per = all.Where(x => x.RoleID.IndexOf(s) != -1).ToList();
+                    if (per.Count > 0)
+                    {
+                        resultList.AddRange(per);
+                    }
+                }
+            }
+            return resultList;
+        }
+    }
+}

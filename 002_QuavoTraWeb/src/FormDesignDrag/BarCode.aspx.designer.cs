@@ -1,0 +1,7 @@
+namespace QuavoTra.Web.FormDesignDrag
+{
+    public partial class BarCode
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
