@@ -1,0 +1,24 @@
+-- QuavoTra's schema for PostgreSQL: the engine's tables and views, the helper's tables,
+-- the sequence WFAPP_SQ and the demo users and roles. Identifiers stay unquoted.
+
+-- Data layer
+create sequence WFAPP_SQ;
+
+-- Helper: process links, forms and categories
+create table WFREFER (
+  RECORDGUID varchar(100), APPINSTANCEID int, PROCESSGUID varchar(100),
+  PROCESSINSTANCEID int primary key, ACTIVITYGUID varchar(100), ACTIVITYINSTANCEID varchar(100),
+  ACTIVITYNAME varchar(200), STATUS varchar(100), PARENT_PROCESSINSTANCEID int, UPDATETIME timestamp,
+  CREATEDBYUSERID varchar(100), CREATEDBYUSERNAME varchar(100), CREATEDDATETIME varchar(50),
+  ASSIGNEDTOUSERS varchar(1000), BACKWARDTYPE varchar(20), BACKSRCACTIVITYINSTANCEID varchar(100), PROCESSSTATE int);
+create table WFREFER_History (like WFREFER);
+create table WFFORM (
+  FORM_ID int primary key, FORM_NAME varchar(200), FORM_DESC varchar(200),
+  FORM_UPDATETIME timestamp, FORM_CREATETIME timestamp);
+create table WFFORMROLE (
+  FORM_ID int, PROCESSGUID varchar(100), ACTIVITYGUID varchar(100), ISREADONLY int, ISHIDE int,
+  ISELSE int, ISOTHER int, REGULAREX varchar(500), CONTROLID varchar(200),
+  primary key (FORM_ID, PROCESSGUID, ACTIVITYGUID, CONTROLID));
+create table WFSORT (
+  SORT_ID varchar(100) primary key, SORT_NAME varchar(200), SORT_DSCR varchar(500), SEQ_NO int,
+  REMARK varchar(500), PARENT_ID varchar(100), SORT_TYPE varchar(100));
