@@ -22,3 +22,50 @@ create table WFFORMROLE (
 create table WFSORT (
   SORT_ID varchar(100) primary key, SORT_NAME varchar(200), SORT_DSCR varchar(500), SEQ_NO int,
   REMARK varchar(500), PARENT_ID varchar(100), SORT_TYPE varchar(100));
+
+-- Engine: running processes
+create table WfProcessInstance (
+  ProcessInstanceID int primary key, ProcessGUID uuid, ProcessName varchar(200), AppName varchar(200),
+  AppInstanceID int, ProcessState smallint,
+  CreatedByUserID int, CreatedByUserName varchar(100), CreatedDateTime timestamp,
+  LastUpdatedByUserID int, LastUpdatedByUserName varchar(100), LastUpdatedDateTime timestamp,
+  EndedByUserID int, EndedByUserName varchar(100), EndedDateTime timestamp);
+create table WfActivityInstance (
+  ActivityInstanceID int primary key, ProcessInstanceID int, AppInstanceID int, ProcessGUID uuid,
+  ActivityGUID uuid, ActivityName varchar(200), ActivityType smallint, ActivityState smallint,
+  IsActivityCompleted smallint, AssignedToUserIDs varchar(1000), AssignedToUsers varchar(1000),
+  BackwardType smallint, BackSrcActivityInstanceID int,
+  CreatedByUserID int, CreatedByUserName varchar(100), CreatedDateTime timestamp,
+  LastUpdatedByUserID int, LastUpdatedByUserName varchar(100), LastUpdatedDateTime timestamp,
+  EndedByUserID int, EndedByUserName varchar(100), EndedDateTime timestamp);
+create table WfTasks (
+  TaskID int primary key, ActivityInstanceID int, ProcessInstanceID int, TaskType smallint, TaskState smallint,
+  AssignedToUserID int, AssignedToUserName varchar(100), RecordStatusInvalid smallint, WebURL varchar(500),
+  CreatedByUserID int, CreatedByUserName varchar(100), CreatedDateTime timestamp,
+  LastUpdatedByUserID int, LastUpdatedByUserName varchar(100), LastUpdatedDateTime timestamp,
+  EndedByUserID int, EndedByUserName varchar(100), EndedDateTime timestamp);
+create table WfTasks_History (like WfTasks);
+create table WfTransitionInstance (
+  TransitionInstanceID int primary key, TransitionGUID uuid, ProcessInstanceID int,
+  FromActivityInstanceID int, FromActivityGUID uuid, ToActivityInstanceID int, ToActivityGUID uuid,
+  TransitionType smallint, FlyingType smallint,
+  CreatedByUserID int, CreatedByUserName varchar(100), CreatedDateTime timestamp);
+create view vwWfActivityInstanceTasks as
+select T.TaskID, T.TaskType, T.TaskState, T.AssignedToUserID, T.AssignedToUserName, T.RecordStatusInvalid, T.WebURL,
+  T.CreatedByUserID as TACreatedByUserID, T.CreatedByUserName as TACreatedByUserName, T.CreatedDateTime as TACreatedDateTime,
+  T.LastUpdatedByUserID as TALastUpdatedByUserID, T.LastUpdatedByUserName as TALastUpdatedByUserName,
+  T.LastUpdatedDateTime as TALastUpdatedDateTime,
+  T.EndedByUserID as TAEndedByUserID, T.EndedByUserName as TAEndedByUserName, T.EndedDateTime as TAEndedDateTime,
+  A.ActivityGUID, A.ActivityInstanceID, A.ActivityName, A.ActivityType, A.ActivityState, A.IsActivityCompleted,
+  A.CreatedByUserID as AICreatedByUserID, A.CreatedByUserName as AICreatedByUserName, A.CreatedDateTime as AICreatedDateTime,
+  A.LastUpdatedByUserID as AILastUpdatedByUserID, A.LastUpdatedByUserName as AILastUpdatedByUserName,
+  A.LastUpdatedDateTime as AILastUpdatedDateTime,
+  A.EndedByUserID as AIEndedByUserID, A.EndedByUserName as AIEndedByUserName, A.EndedDateTime as AIEndedDateTime,
+  A.BackwardType, A.BackSrcActivityInstanceID,
+  P.AppName, P.AppInstanceID, P.ProcessInstanceID, P.ProcessState, P.CreatedByUserID, P.CreatedByUserName,
+  P.CreatedDateTime, P.LastUpdatedByUserID, P.LastUpdatedByUserName, P.LastUpdatedDateTime,
+  P.EndedByUserID, P.EndedByUserName, P.EndedDateTime, P.ProcessGUID, P.ProcessName, D.PageUrl
+from WfTasks T
+  inner join WfActivityInstance A on A.ActivityInstanceID = T.ActivityInstanceID
+  inner join WfProcessInstance P on P.ProcessInstanceID = A.ProcessInstanceID
+  left join WfProcess D on D.ProcessGUID = P.ProcessGUID;
