@@ -22,3 +22,11 @@ create table WFFORMROLE (
 create table WFSORT (
   SORT_ID varchar(100) primary key, SORT_NAME varchar(200), SORT_DSCR varchar(500), SEQ_NO int,
   REMARK varchar(500), PARENT_ID varchar(100), SORT_TYPE varchar(100));
+create table WFFORMINSTANCE (
+  ProcessInstanceID int, FORM_ID int, activityGUID varchar(100), AppInstanceID int, ProcessGUID varchar(100),
+  FORM_VALUE text, UPDATETIME timestamp, CREATETIME timestamp, primary key (ProcessInstanceID, FORM_ID));
+
+-- Helper: the teaching pages' demo data
+create table WF_DEMO_TEST (
+  ID serial primary key, ProcessGUID varchar(100), Title varchar(200), InstrumentName varchar(200),
+  Price numeric(18,2), Detail varchar(2000));
