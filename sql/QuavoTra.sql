@@ -22,3 +22,9 @@ create table WFFORMROLE (
 create table WFSORT (
   SORT_ID varchar(100) primary key, SORT_NAME varchar(200), SORT_DSCR varchar(500), SEQ_NO int,
   REMARK varchar(500), PARENT_ID varchar(100), SORT_TYPE varchar(100));
+
+-- Engine: process definitions
+create table WfProcess (
+  ProcessGUID uuid primary key, ProcessName varchar(100), PageUrl varchar(200),
+  XmlFileName varchar(200), XmlFilePath varchar(200), Description varchar(1000),
+  CreatedDateTime timestamp, LastUpdatedDateTime timestamp);
