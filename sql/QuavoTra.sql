@@ -31,6 +31,12 @@ create table WF_DEMO_TEST (
   ID serial primary key, ProcessGUID varchar(100), Title varchar(200), InstrumentName varchar(200),
   Price numeric(18,2), Detail varchar(2000));
 
+-- Engine: process definitions
+create table WfProcess (
+  ProcessGUID uuid primary key, ProcessName varchar(100), PageUrl varchar(200),
+  XmlFileName varchar(200), XmlFilePath varchar(200), Description varchar(1000),
+  CreatedDateTime timestamp, LastUpdatedDateTime timestamp);
+
 -- Engine: running processes
 create table WfProcessInstance (
   ProcessInstanceID int primary key, ProcessGUID uuid, ProcessName varchar(200), AppName varchar(200),
