@@ -185,7 +185,7 @@ namespace QuavoTra.Helper
             IDictionary<Guid, PerformerList> PerformersDictionary = new Dictionary<Guid, PerformerList>();
 
             //线条直转则直接获取节点经办人id并附值
-            if (list.Count == 1 && list[0].ActivityType == ActivityTypeEnum.AutoRoute1)
+            if (list.Count == 1 && list[0].ActivityType == ActivityTypeEnum.EndNode)
             {
                 PerformerList performers = new PerformerList();
                 performers.Add(new Performer(runner.UserID, runner.UserName));

@@ -11,7 +11,7 @@ using System.Security.Principal;
 using QuavoTra.Engine.Core.Result;
 using QuavoTra.Helper.DBHelper;
 using System.Data.Common;
-using QuavoTra.Helper.GetUserAndTaskMethod;
+using static QuavoTra.Helper.GetUserAndTaskMethod;
 
 namespace QuavoTra.Helper
 {
@@ -89,7 +89,7 @@ namespace QuavoTra.Helper
             }
             InsertSql += ";select @@IDENTITY;";
 
-            DatabaseHelper helper = DBFactory.CreateDBHelperInstance();
+            DbUtility helper = DBFactory.CreateDBHelperInstance();
             int AppInstanceID = Convert.ToInt32(helper.ExecuteScalar(InsertSql, null));
             return StartProcess(TB_ProcessGUID, AppName, AppInstanceID, WebURL, TransCondition);
         }

@@ -192,9 +192,9 @@ namespace QuavoTra.Helper
                 //如果流程走自定义的路由那么就执行方法中指定的转移条件
                 PluginNode _PluginNode = new PluginNode(new ActivityEntity());
                 TaskImplementDetail _ExecuteMethod = new TaskImplementDetail();
-                _ExecuteMethod.Assembly = "QuavoTra.Reflect";
-                _ExecuteMethod.Interface = "QuavoTra.Reflect.IFunctionCondition";
-                _ExecuteMethod.ModelClass = "QuavoTra.Reflect.FunctionCondition";
+                _ExecuteMethod.Assembly = "QuavoTra.Helper";
+                _ExecuteMethod.Interface = "QuavoTra.Helper.Service.IFunctionCondition";
+                _ExecuteMethod.ModelClass = "QuavoTra.Helper.FunctionCondition";
                 _ExecuteMethod.Method = MethodName;
                 //这里扩展了执行方法路由的传递参数，现只支持一个参数
                 object obj = _PluginNode.InvokeMethod(_ExecuteMethod, new object[] { taskviewentity });
@@ -221,7 +221,7 @@ namespace QuavoTra.Helper
             foreach (NodeView activity in ListNew)
             {
                 // An end step offers only the current user, placed under the end node.
-                if (activity.ActivityType == ActivityTypeEnum.End)
+                if (activity.ActivityType == ActivityTypeEnum.EndNode)
                 {
                     _reval = new ZtreeModel(activity.ID.ToString(), "0", activity.Text);                   
                     _lmd.Add(_reval); 
@@ -274,7 +274,7 @@ namespace QuavoTra.Helper
             ZtreeModel _reval = null;
             foreach (NodeView activity in ListNew)
             {
-                if (activity.ActivityType == ActivityTypeEnum.End)
+                if (activity.ActivityType == ActivityTypeEnum.EndNode)
                 {
                     _reval = new ZtreeModel(activity.ID.ToString(), "0", activity.Text);
                     _lmd.Add(_reval);
@@ -346,7 +346,7 @@ namespace QuavoTra.Helper
             foreach (NodeView activity in ListNew)
             {
                 tStr += "{text:'" + activity.Text + "',ID:'" + activity.ID.ToString() + "',leaf: false, expanded: true,checked:false,children: [";
-                if (activity.ActivityType == ActivityTypeEnum.End)
+                if (activity.ActivityType == ActivityTypeEnum.EndNode)
                 {
                     tStr += "{text:'" + _CurrentSystemUser.UserName + "',ID:'" + _CurrentSystemUser.UserID.ToString() + "',leaf: true,checked:false},";
                     tStr += "]},";
@@ -381,7 +381,7 @@ namespace QuavoTra.Helper
             IList<NodeView> ListNew = _workflowservice.GetNextActivityTreeByTask(_taskview, TransCondition);
             // Only the first next step is tested, so ListNew must not be empty; when it is an end
             // step, only the current user and role are shown.
-            if (ListNew[0].ActivityType == ActivityTypeEnum.End)//如果当前步骤为结束节点
+            if (ListNew[0].ActivityType == ActivityTypeEnum.EndNode)//如果当前步骤为结束节点
             {
                 List<TreeActivityRoleModel> _CurrentActivityRoles = new List<TreeActivityRoleModel>();
                 _CurrentActivityRoles.Add(new TreeActivityRoleModel(ListNew[0].ID, _CurrentSystemUser.RoleID));

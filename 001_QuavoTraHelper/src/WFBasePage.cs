@@ -9,7 +9,7 @@ using QuavoTra.Engine.Core.Result;
 using QuavoTra.Helper;
 using QuavoTra.Helper.Interface;
 using QuavoTra.Helper.Product;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 using QuavoTra.Engine.Business.BLL;
 using System.Data.Common;
 using QuavoTra.Engine.Data.Configs;

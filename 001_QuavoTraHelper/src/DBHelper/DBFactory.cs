@@ -6,13 +6,14 @@ namespace QuavoTra.Helper.DBHelper
     public class DBFactory
     {
         /// <summary>
-        /// Each call builds a new DbUtility from the SqlServerODPConnectionString entry, and the
-        /// provider is always SqlServer.
+        /// Each call builds a new DbUtility from the SqlServerODPConnectionString entry, with the
+        /// provider that the DBType setting names (SqlServer where it is absent).
         /// </summary>
         public static DbUtility CreateDBHelperInstance()
         {
             DbProviderType dbProviderType = DbProviderType.SqlServer;
             string DBProviderType = AppSettingsConfig.GetAppSettingString("DBType");
+            if (!string.IsNullOrEmpty(DBProviderType)) dbProviderType = (DbProviderType)System.Enum.Parse(typeof(DbProviderType), DBProviderType);
             string connstr = AppSettingsConfig.GetConnectionString("SqlServerODPConnectionString");
             DbUtility conn = new DbUtility(connstr, dbProviderType);
             return conn;

@@ -107,7 +107,8 @@ namespace QuavoTra.Helper.Interface
         /// </summary>
         public virtual List<TaskViewEntity> GetvwWfActivityInstanceTasksByPage(TasksType TT, int start, int limit, ref int Count, string TableName = null)
         {
-            // Only Tables[0], the page, is mapped. The count table stays in the DataSet.
+            // Tables[0], the page, is mapped; Count is taken from the count table where the SQL
+            // returns one, else it is the number of tasks returned.
             System.Data.DataSet ds = JudgeTasksType(TT, start, limit, ref Count, TableName);
             List<TaskViewEntity> _vwWfActivityInstanceTasksList = new List<TaskViewEntity>();
             TaskViewEntity _vwWfActivityInstanceTasksModel = null;
@@ -191,7 +192,9 @@ namespace QuavoTra.Helper.Interface
 
             // The rows mapped here are passed to DisplayHelper along with TT and the login user's
             // ID, and its result is what the caller receives.
-            return new DisplayHelper().GetTasksByTasksType(_vwWfActivityInstanceTasksList,TT, LoginUser.UserID);
+            List<TaskViewEntity> tasks = new DisplayHelper().GetTasksByTasksType(_vwWfActivityInstanceTasksList,TT, LoginUser.UserID);
+            Count = ds.Tables.Count > 1 ? CommonHelper.ConvertToI(ds.Tables[1].Rows[0][0]) : tasks.Count;
+            return tasks;
         }
     }
 }

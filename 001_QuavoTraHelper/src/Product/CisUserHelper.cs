@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Web.Security;
 using System.Data;
+using QuavoTra.Helper.DBHelper;
 using QuavoTra.Helper.Interface;
 using QuavoTra.Engine.Common;
 using QuavoTra.Helper.Entity;
