@@ -30,3 +30,9 @@ create table WFFORMINSTANCE (
 create table WF_DEMO_TEST (
   ID serial primary key, ProcessGUID varchar(100), Title varchar(200), InstrumentName varchar(200),
   Price numeric(18,2), Detail varchar(2000));
+
+-- Helper: the demo user directory (ProductUser = UserHelper)
+create table Wf_Demo_Role (rId varchar(50) primary key, rName varchar(100));
+create table Wf_Demo_User (uBID int primary key, uName varchar(100), uRoleId varchar(50));
+insert into Wf_Demo_Role values ('1', '管理员'), ('2', '部门经理'), ('3', '员工');
+insert into Wf_Demo_User values (1, '管理员', '1'), (2, '张三', '2'), (3, '李四', '3'), (4, '王五', '3');
