@@ -53,10 +53,9 @@ namespace QuavoTra.Engine.Service
                 var start = s.Model.GetStartActivity();
                 var first = Next(s.Model, start, runner.Conditions).FirstOrDefault();
                 if (first == null) return "流程定义中开始节点之后没有活动！";
-                var process = new ProcessManager().GetById(runner.ProcessGUID);
                 s.Process = new ProcessInstanceEntity
                 {
-                    ProcessGUID = runner.ProcessGUID, ProcessName = process == null ? null : process.ProcessName, AppName = runner.AppName,
+                    ProcessGUID = runner.ProcessGUID, ProcessName = new ProcessManager().GetById(runner.ProcessGUID).ProcessName, AppName = runner.AppName,
                     AppInstanceID = runner.AppInstanceID, ProcessState = (short)ProcessStateEnum.Running,
                     CreatedByUserID = runner.UserID, CreatedByUserName = runner.UserName, CreatedDateTime = s.Now
                 };
