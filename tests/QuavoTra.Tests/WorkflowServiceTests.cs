@@ -209,15 +209,18 @@ namespace QuavoTra.Tests
         {
             int app = Start(Flow, Ann);
             Run(Flow, app, Ann, 3, Bob);
-            var result = Service.SendBackProcess(Runner(Flow, app, Bob, Task(Flow, app, Bob).TaskID));
+            Run(Flow, app, Bob, 5, Cid);
+            var result = Service.SendBackProcess(Runner(Flow, app, Cid, Task(Flow, app, Cid).TaskID));
             Assert.Null(result.Message);
-            Assert.Equal(Ann.UserID, result.NextActivityPerformers[A(Flow, 2)].Single().UserID);
-            var bob = Tasks(Flow, app).Single(t => t.AssignedToUserID == Bob.UserID);
-            Assert.Equal(new[] { 16, 7 }, new[] { (int)bob.TaskState, (int)bob.ActivityState });
-            var ann = Task(Flow, app, Ann);
-            Assert.Equal(new object[] { A(Flow, 2), 2 }, new object[] { ann.ActivityGUID, ann.BackwardType });
-            // Before the first activity there is only the start node.
-            Assert.NotNull(Service.SendBackProcess(Runner(Flow, app, Ann, ann.TaskID)).Message);
+            Assert.Equal(Bob.UserID, result.NextActivityPerformers[A(Flow, 3)].Single().UserID);
+            var cid = Tasks(Flow, app).Single(t => t.AssignedToUserID == Cid.UserID);
+            Assert.Equal(new[] { 16, 7 }, new[] { (int)cid.TaskState, (int)cid.ActivityState });
+            var bob = Task(Flow, app, Bob);
+            Assert.Equal(new object[] { A(Flow, 3), 2 }, new object[] { bob.ActivityGUID, bob.BackwardType });
+            // The reopened activity goes back along its first visit; before the first activity is only the start node.
+            Assert.Null(Service.SendBackProcess(Runner(Flow, app, Bob, bob.TaskID)).Message);
+            Assert.Equal(A(Flow, 2), Task(Flow, app, Ann).ActivityGUID);
+            Assert.NotNull(Service.SendBackProcess(Runner(Flow, app, Ann, Task(Flow, app, Ann).TaskID)).Message);
         }
 
         [Fact]

@@ -101,7 +101,7 @@ namespace QuavoTra.Engine.Service
                 var task = Get<TaskEntity>(s, runner.TaskID);
                 if (task == null || task.TaskState != 4 || (!isDeveloper && task.AssignedToUserID != runner.UserID)) return "只能撤回本人已办的任务！";
                 var instance = Load(s, task);
-                var next = Linked(s, instance.ActivityInstanceID, false);
+                var next = Linked(s, instance, false);
                 var moves = related.GetTransitionInstanceList(s.Process.ProcessInstanceID, s.Session);
                 // Untouched: open, no task done, and (a waiting join) reached by this step alone.
                 if (s.Process.ProcessState != (short)ProcessStateEnum.Running || next.Count == 0 || next.Any(x => x.IsActivityCompleted == 1
@@ -128,7 +128,7 @@ namespace QuavoTra.Engine.Service
             {
                 var instance = Own(s, Get<TaskEntity>(s, runner.TaskID));
                 if (instance == null) return "只能退回本人待办的任务！";
-                var previous = Linked(s, instance.ActivityInstanceID, true);
+                var previous = Linked(s, instance, true);
                 if (previous.Count == 0 || previous.Any(x => x.ActivityType != (short)ActivityTypeEnum.TaskNode && x.ActivityType != (short)ActivityTypeEnum.SubProcessNode))
                     return "没有可退回的上一步活动！";
                 Close(s, instance, ActivityStateEnum.SentBack, 16);
@@ -412,8 +412,9 @@ namespace QuavoTra.Engine.Service
         }
 
         // The activity instances an instance led to (back: came from) along forward moves, passing
-        // through gateway and plug-in instances that are complete and were reached once.
-        private List<ActivityInstanceEntity> Linked(Step s, int activityInstanceID, bool back)
+        // through gateway and plug-in instances that are complete and were reached once. An
+        // instance opened again by a backward move goes back from its activity's latest forward visit.
+        private List<ActivityInstanceEntity> Linked(Step s, ActivityInstanceEntity instance, bool back)
         {
             var all = related.GetActivityInstances(s.Process.ProcessInstanceID, s.Session);
             var moves = related.GetTransitionInstanceList(s.Process.ProcessInstanceID, s.Session).Where(m => m.TransitionType == (byte)TransitionTypeEnum.Forward).ToList();
@@ -422,7 +423,7 @@ namespace QuavoTra.Engine.Service
                 .Select(m => all.First(x => x.ActivityInstanceID == (back ? m.FromActivityInstanceID : m.ToActivityInstanceID)))
                 .SelectMany(x => (x.ActivityType == (short)ActivityTypeEnum.GatewayNode || x.ActivityType == (short)ActivityTypeEnum.PluginNode)
                     && x.IsActivityCompleted == 1 && moves.Count(m => m.ToActivityInstanceID == x.ActivityInstanceID) == 1 ? linked(x.ActivityInstanceID) : new[] { x });
-            return linked(activityInstanceID).ToList();
+            return linked(back ? moves.Where(m => m.ToActivityGUID == instance.ActivityGUID).Select(m => m.ToActivityInstanceID).DefaultIfEmpty(0).Max() : instance.ActivityInstanceID).ToList();
         }
 
         #endregion
