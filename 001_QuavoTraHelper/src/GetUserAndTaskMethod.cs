@@ -6,7 +6,6 @@ using QuavoTra.Engine.Common;
 using QuavoTra.Engine.Service;
 using QuavoTra.Engine.Utility;
 using QuavoTra.Engine.Xpdl;
-using QuavoTra.Engine.Core.Enum;
 using QuavoTra.Engine.Data;
 using QuavoTra.Engine.Business.Entity;
 using DapperExtensions;

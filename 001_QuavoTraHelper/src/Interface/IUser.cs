@@ -1,5 +1,4 @@
 using QuavoTra.Engine.Common;
-using QuavoTra.Engine.WfServices.Models;
 using QuavoTra.Helper.Entity;
 using System.Collections.Generic;
 

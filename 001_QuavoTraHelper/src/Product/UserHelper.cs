@@ -1,5 +1,4 @@
 using QuavoTra.Engine.Common;
-using QuavoTra.Engine.WfServices.Models;
 using QuavoTra.Helper.DBHelper;
 using QuavoTra.Helper.Entity;
 using QuavoTra.Helper.Interface;
