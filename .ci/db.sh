@@ -13,6 +13,6 @@ db_start() {
 }
 db_load() {
   PGOPTIONS=--client-min-messages=warning psql -q -h 127.0.0.1 -p "$PGPORT" -U postgres -d postgres -c "drop database if exists $1" -c "create database $1" >/dev/null
-  for f in sql/*.sql; do PGOPTIONS=--client-min-messages=warning psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "$PGPORT" -U postgres -d "$1" -f "$f" >/dev/null; done
+  for f in sql/*.sql stubs/CIS.MES.Core/MES.sql; do PGOPTIONS=--client-min-messages=warning psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "$PGPORT" -U postgres -d "$1" -f "$f" >/dev/null; done
 }
 db_stop() { db_run "$PGBIN/pg_ctl" -D "$PGDATA" -m fast stop >/dev/null 2>&1 || true; }
