@@ -19,6 +19,8 @@ create table WFFORMROLE (
   FORM_ID int, PROCESSGUID varchar(100), ACTIVITYGUID varchar(100), ISREADONLY int, ISHIDE int,
   ISELSE int, ISOTHER int, REGULAREX varchar(500), CONTROLID varchar(200),
   primary key (FORM_ID, PROCESSGUID, ACTIVITYGUID, CONTROLID));
+create table WFFORMDS (FORM_ID int, DS_NAME varchar(100), DS_SQL varchar(4000), DS_OTHER varchar(1000), primary key (FORM_ID, DS_NAME));
+create table WFACTIVITYSTATUS (ACTIVITYGUID varchar(100) primary key, STATUS varchar(100), PROCESSGUID varchar(100), CONDITIONS varchar(2000));
 create table WFSORT (
   SORT_ID varchar(100) primary key, SORT_NAME varchar(200), SORT_DSCR varchar(500), SEQ_NO int,
   REMARK varchar(500), PARENT_ID varchar(100), SORT_TYPE varchar(100));
