@@ -22,3 +22,8 @@ create table MKM_DELIVERY_LIST (
 create table EIP_USERINFO (USER_ID varchar(50) primary key, USER_NAME varchar(100), USER_TAG int);
 create table EIP_POSITION (P_ID varchar(50) primary key, POSITION_NAME varchar(100), SEQ_NO int);
 create table EIP_USER_POSITION (USER_ID varchar(50), POSITION_ID varchar(50), primary key (USER_ID, POSITION_ID));
+-- A few people of the host's directory: USER_TAG is their user id in QuavoTra (the demo users'),
+-- and a person may hold several positions.
+insert into EIP_USERINFO values ('U01', '管理员', 1), ('U02', '张三', 2), ('U03', '李四', 3), ('U04', '王五', 4);
+insert into EIP_POSITION values ('P01', '总经理', 1), ('P02', '部门经理', 2), ('P03', '员工', 3);
+insert into EIP_USER_POSITION values ('U01', 'P01'), ('U02', 'P02'), ('U02', 'P03'), ('U03', 'P03'), ('U04', 'P03');

@@ -1,5 +1,8 @@
 using System;
+using System.Configuration;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Principal;
 using System.Web;
 using System.Web.Security;
@@ -20,6 +23,16 @@ namespace QuavoTra.Tests
             new[] { "3", "3", "员工", "李四" },
             new[] { "3", "4", "员工", "王五" }
         };
+
+        // Mono's System.Web, once started, puts its web configuration system in place of the
+        // application's, and outside a web host that one reads nothing of App.config: a fresh
+        // application configuration system goes back in its place.
+        static Login()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
+            var client = Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true);
+            typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new[] { client });
+        }
 
         public static void As(int userID)
         {

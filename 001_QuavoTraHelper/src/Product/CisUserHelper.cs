@@ -83,7 +83,7 @@ namespace QuavoTra.Helper.Product
 
             List<Performer> DistinctPerformer = PL2.Distinct(new PerformerComparer()).ToList();
 
-            foreach (var item in PL1)
+            foreach (var item in DistinctPerformer)
             {
                 List<Performer> Temp = PL1.Where(y => y.UserID == item.UserID).ToList();
                 StringBuilder TempRoleID = new StringBuilder();
@@ -129,7 +129,7 @@ namespace QuavoTra.Helper.Product
                     List<Performer> per = all.Where(x => x.RoleID.IndexOf(s) != -1).ToList();
                     if (per.Count > 0)
                     {
-                        resultList.AddRange(per);
+                        resultList.AddRange(per.Except(resultList));
                     }
                 }
             }
