@@ -16,7 +16,8 @@ namespace QuavoTra.Tests
     /// <summary>
     /// The process Data/Helper2/Tree.xml: Start, Ask (the activity of FunctionCondition's routine:
     /// Price above 10000 goes to Big, else to Small), Big (role 2 and user 2; Kind e goes to End, a to
-    /// Small, by the condition stored for it), Small (role 3), End. Its form is number 7.
+    /// Small and Check, by the condition stored for it), Small (role 3, form 9 of its own), Check
+    /// (role 3 and user 1), End. Its form is number 7.
     /// </summary>
     public static class TreeProcess
     {
@@ -33,6 +34,7 @@ namespace QuavoTra.Tests
             {
                 status.InsertStatus(new WFACTIVITYSTATUS { PROCESSGUID = Process.ToString(), ACTIVITYGUID = Ask.ToString(), CONDITIONS = "Price=1" });
                 status.InsertStatus(new WFACTIVITYSTATUS { PROCESSGUID = Process.ToString(), ACTIVITYGUID = A(3).ToString(), CONDITIONS = "Kind=:FORM.kind&&App=:FLOW.APPINSTANCEID" });
+                status.InsertStatus(new WFACTIVITYSTATUS { PROCESSGUID = Process.ToString(), ACTIVITYGUID = A(4).ToString(), CONDITIONS = "Level=3" });
             }
         }
 
@@ -93,7 +95,7 @@ namespace QuavoTra.Tests
 
         static string Nodes(TreeNodeCollection nodes)
         {
-            return string.Join(",", nodes.Cast<TreeNode>().Select(n => n.Text + (n.ChildNodes.Count > 0 ? "(" + Nodes(n.ChildNodes) + ")" : "")));
+            return string.Join(",", nodes.Cast<TreeNode>().Select(n => n.Text + (n.ChildNodes.Count > 0 ? "(" + Nodes(n.ChildNodes) + ")" : "")).OrderBy(n => n));
         }
 
         [Fact]
@@ -111,8 +113,9 @@ namespace QuavoTra.Tests
             Assert.Equal("10001", TreeHelper.GetConditionByTask(ask)["Price"]);
             // Role 2's user and the step's own user 2 are one node.
             Assert.Equal("A3:0:Big,2:A3:张三", Nodes(TreeHelper.GetNextActivityTreeByTaskByZTree(ask.TaskID)));
-            // Another activity without routine or stored condition: none, so the first way out.
-            Assert.Null(TreeHelper.GetConditionByTask(new TaskViewEntity { ProcessGUID = TreeProcess.Process, ActivityGUID = TreeProcess.A(4) }));
+            // A stored condition of plain values; without routine or stored condition none, so the first way out.
+            Assert.Equal("3", TreeHelper.GetConditionByTask(new TaskViewEntity { ProcessGUID = TreeProcess.Process, ActivityGUID = TreeProcess.A(4) })["Level"]);
+            Assert.Null(TreeHelper.GetConditionByTask(new TaskViewEntity { ProcessGUID = TreeProcess.Process, ActivityGUID = TreeProcess.A(6) }));
         }
 
         [Fact]
@@ -134,6 +137,13 @@ namespace QuavoTra.Tests
             Assert.Equal("A5:0:End,2:A5:张三", Nodes(TreeHelper.GetNextActivityTreeByTaskByZTree(big.TaskID)));
         }
 
+        // A step of the JSON tree with its users (id:name).
+        static string Step(string text, int n, params string[] users)
+        {
+            return "{text:'" + text + "',ID:'" + TreeProcess.A(n) + "',leaf: false, expanded: true,checked:false,children: ["
+                + string.Concat(users.Select(u => "{text:'" + u.Split(':')[1] + "',ID:'" + u.Split(':')[0] + "',leaf: true,checked:false},")) + "]},";
+        }
+
         [Fact]
         public void JsonTreeTreeViewAndActivityTreeListTheNextStepsPerformers()
         {
@@ -141,13 +151,12 @@ namespace QuavoTra.Tests
             var big = TreeProcess.Run(TreeProcess.Start(1), 3, 2, "Price", "20000");
             var a = new Dictionary<string, string> { { "Kind", "a" } };
             var e = new Dictionary<string, string> { { "Kind", "e" } };
-            Assert.Equal("[{text:'Small',ID:'" + TreeProcess.A(4) + "',leaf: false, expanded: true,checked:false,children: [{text:'李四',ID:'3',leaf: true,checked:false},{text:'王五',ID:'4',leaf: true,checked:false},]},]",
-                TreeHelper.GetNextActivityTreeByTaskTOJsonTree(big.TaskID, a));
-            Assert.Equal("[{text:'End',ID:'" + TreeProcess.A(5) + "',leaf: false, expanded: true,checked:false,children: [{text:'张三',ID:'2',leaf: true,checked:false},]},]",
-                TreeHelper.GetNextActivityTreeByTaskTOJsonTree(big.TaskID, e));
+            Assert.Equal("[" + Step("Small", 4, "3:李四", "4:王五") + Step("Check", 6, "3:李四", "4:王五", "1:管理员") + "]", TreeHelper.GetNextActivityTreeByTaskTOJsonTree(big.TaskID, a));
+            Assert.Equal("[" + Step("End", 5, "2:张三") + "]", TreeHelper.GetNextActivityTreeByTaskTOJsonTree(big.TaskID, e));
+            // Under each step its roles with their users, and the step's own users under no role.
             var view = new TreeView();
             TreeHelper.GetNextActivityTreeByTaskToNetTreeView(view, big.TaskID, a);
-            Assert.Equal("选择下步处理人(Small(员工(李四,王五)))", Nodes(view.Nodes));
+            Assert.Equal("选择下步处理人(Check((管理员),员工(李四,王五)),Small(员工(李四,王五)))", Nodes(view.Nodes));
             view = new TreeView();
             TreeHelper.GetNextActivityTreeByTaskToNetTreeView(view, big.TaskID, e);
             Assert.Equal("选择下步处理人(End(部门经理(张三)))", Nodes(view.Nodes));

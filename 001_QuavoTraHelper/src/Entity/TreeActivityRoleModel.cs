@@ -14,14 +14,14 @@ namespace QuavoTra.Helper.Entity
             this.RoleID = roleid;
         }
         /// <summary>
-        /// Equality uses RoleID only, so entries with different ProcessGUIDs but the same role
-        /// count as duplicates. A null RoleID throws in GetHashCode.
+        /// Equality uses ProcessGUID (the step's ID) and RoleID, so each role counts once per step.
+        /// A null RoleID throws in GetHashCode.
         /// </summary>
         public class TreeActivityRoleModelComparer : EqualityComparer<TreeActivityRoleModel>
         {
             public override bool Equals(TreeActivityRoleModel x, TreeActivityRoleModel y)
             {
-                return x.RoleID == y.RoleID;
+                return x.ProcessGUID == y.ProcessGUID && x.RoleID == y.RoleID;
             }
 
             public override int GetHashCode(TreeActivityRoleModel obj)

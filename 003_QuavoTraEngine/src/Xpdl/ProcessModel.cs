@@ -185,7 +185,8 @@ namespace QuavoTra.Engine.Xpdl
             };
             activity.Roles = node.SelectNodes("Performers/Performer").Cast<XmlNode>().Select(n => XMLHelper.GetXmlAttribute(n, "roleid")).ToList();
             activity.Users = new PerformerList();
-            activity.Users.AddRange(node.SelectNodes("Users/User").Cast<XmlNode>().Select(n => new Performer(int.Parse(XMLHelper.GetXmlAttribute(n, "userid")), XMLHelper.GetXmlAttribute(n, "username"))));
+            // A step's own users hold no role: "", as the user directories give a person without one.
+            activity.Users.AddRange(node.SelectNodes("Users/User").Cast<XmlNode>().Select(n => new Performer(int.Parse(XMLHelper.GetXmlAttribute(n, "userid")), XMLHelper.GetXmlAttribute(n, "username"), "", "")));
             activity.LocationNode = node.SelectSingleNode("Location");
             return activity;
         }
