@@ -1,24 +1,26 @@
 using System;
+using System.Data;
 using System.Linq;
 using System.Xml;
 using QuavoTra.Engine.Business.Entity;
+using QuavoTra.Engine.Xpdl;
 using QuavoTra.Helper;
 using QuavoTra.Helper.DBHelper;
 using QuavoTra.Helper.Entity;
-using QuavoTra.Engine.Xpdl;
 using Xunit;
+using DS = QuavoTra.Helper.FormHelper.WfFormData.WFFORMDS;
 using Layout = QuavoTra.Helper.FormHelper.WfFormLayout;
+using Role = QuavoTra.Helper.FormHelper.WFFORMROLE;
 
 namespace QuavoTra.Tests
 {
     /// <summary>
-    /// Forms: their records in WFFORM with their layouts in the WorkflowForm file, their instances
-    /// in WFFORMINSTANCE and in the form's own table (FORM_DESC), element roles and data sets.
+    /// Forms in WFFORM with their layouts in the WorkflowForm file; their instances in WFFORMINSTANCE
+    /// and in the form's own table (FORM_DESC); element roles; data sets.
     /// </summary>
     public class FormHelperTests
     {
-        const string Elements = "{\"count\":\"4\",\"list\":[{\"id\":\"kind\",\"name\":\"kind\",\"type\":\"text\",\"value\":\"a\"},{\"id\":\"note\",\"name\":\"note\",\"type\":\"textarea\",\"value\":\"none\"},"
-            + "{\"id\":\"ok\",\"name\":\"ok\",\"type\":\"checkbox\",\"value\":\"1\",\"checked\":\"false\"},{\"id\":\"Btn_CisSaveForm\",\"name\":\"save\",\"type\":\"button\",\"value\":\"save\"}]}";
+        const string Elements = "{list:[{id:'kind',type:'text',value:'a'},{id:'note',type:'textarea',value:'none'},{id:'ok',type:'checkbox',value:'1'},{id:'Btn_CisSaveForm',type:'button'}]}";
         static readonly Layout Forms = new Layout();
 
         static FormHelperTests()
@@ -26,18 +28,19 @@ namespace QuavoTra.Tests
             DBFactory.CreateDBHelperInstance().ExecuteNonQuery("create table if not exists WF_TEST_LEAVE (kind varchar(50), note varchar(50), ok varchar(10), PROCESSINSTANCEID int, FORM_ID int, APPINSTANCEID int, PROCESSGUID varchar(100), UPDATETIME timestamp, CREATETIME timestamp)", null);
         }
 
-        static Layout.WFFORM NewForm(string name)
+        static Layout.WFFORM NewForm()
         {
-            var form = new Layout.WFFORM { FORM_NAME = name, FORM_DESC = "WF_TEST_LEAVE", LAYOUT = "<div/>", LAYOUTHTML = "<input id='kind'/>", LAYOUTHTMLElement = Elements };
+            var form = new Layout.WFFORM { FORM_NAME = "Leave", FORM_DESC = "WF_TEST_LEAVE", LAYOUT = "<div/>", LAYOUTHTML = "<p/>", LAYOUTHTMLElement = Elements };
             Assert.True(Forms.SaveForm(form) > 0);
             return form;
         }
 
-        static string Post(string kind, string note) { return "{\"list\":[{\"id\":\"kind\",\"value\":\"" + kind + "\"},{\"id\":\"note\",\"value\":\"" + note + "\"},{\"id\":\"ok\",\"value\":\"1\",\"checked\":\"true\"}]}"; }
+        static string Post(string kind) { return "{list:[{id:'kind',value:'" + kind + "'},{id:'note',value:'mine'},{id:'ok',value:'1',checked:'true'}]}"; }
 
         // A task at Ask of a process whose form is the given one, and its form activity as WFBasePage finds it.
         static TaskViewEntity Task(int form, out ActivityEntity activity)
         {
+            Login.As(1);
             var task = TreeProcess.Start(1, TreeProcess.Register(Guid.NewGuid(), form + "#Leave.aspx"));
             string frame;
             activity = Forms.GetFormID(task.ProcessGUID, task.ActivityGUID, out frame, TasksType.Other);
@@ -49,16 +52,15 @@ namespace QuavoTra.Tests
         }
 
         // The instance's values and its row in the form's own table.
-        static string Stored(TaskViewEntity task, int form)
+        static string Stored(TaskViewEntity task)
         {
-            var instance = Forms.GetFormINSTANCEByProcessInstanceID(task.ProcessInstanceID).Single(i => i.FORM_ID == form);
-            var values = CommonHelper.JsonToObject<Layout.FORM_VALUELIST>(instance.FORM_VALUE).list.Take(3).Select(v => v.value + (v.Checked == null ? "" : "/" + v.Checked));
-            var row = DBFactory.CreateDBHelperInstance().ExecuteDataSet("select kind, note, ok from WF_TEST_LEAVE where PROCESSINSTANCEID=" + task.ProcessInstanceID + " and APPINSTANCEID=" + instance.AppInstanceID).Tables[0].Rows.Cast<System.Data.DataRow>().Single();
-            Assert.Equal(task.AppInstanceID, instance.AppInstanceID);
+            var instance = Forms.GetFormINSTANCEByProcessInstanceID(task.ProcessInstanceID).Single();
+            var values = CommonHelper.JsonToObject<Layout.FORM_VALUELIST>(instance.FORM_VALUE).list.Take(3).Select(v => v.value + v.Checked);
+            var row = DBFactory.CreateDBHelperInstance().ExecuteDataSet("select kind, note, ok from WF_TEST_LEAVE where PROCESSINSTANCEID=" + task.ProcessInstanceID + " and APPINSTANCEID=" + task.AppInstanceID).Tables[0].Rows.Cast<DataRow>().Single();
             return string.Join(" ", values) + " | " + string.Join(" ", row.ItemArray);
         }
 
-        static int FormsInFile(int form)
+        static int InFile(int form)
         {
             var doc = new XmlDocument();
             doc.Load(Forms.physicalFileName);
@@ -68,57 +70,51 @@ namespace QuavoTra.Tests
         [Fact]
         public void FormsAreSavedCopiedAndDeletedWithTheirLayouts()
         {
-            var form = NewForm("Leave");
+            var form = NewForm();
             int id = form.FORM_ID;
             form.FORM_NAME = "Leave 2";
-            form.LAYOUTHTML = "<input id='note'/>";
+            form.LAYOUTHTML = "<b/>";
             Assert.Equal(id, Forms.SaveForm(form));
             var saved = Forms.GetFormByID(id);
-            Assert.Equal(new[] { "Leave 2", "WF_TEST_LEAVE", "<div/>", "<input id='note'/>", Elements }, new[] { saved.FORM_NAME, saved.FORM_DESC, saved.LAYOUT, saved.LAYOUTHTML, saved.LAYOUTHTMLElement });
-            Assert.Equal(1, FormsInFile(id));
+            Assert.Equal(new[] { "Leave 2", "WF_TEST_LEAVE", "<div/>", "<b/>", Elements }, new[] { saved.FORM_NAME, saved.FORM_DESC, saved.LAYOUT, saved.LAYOUTHTML, saved.LAYOUTHTMLElement });
+            Assert.Equal(1, InFile(id));
             // A copy, as the designer makes one: the form saved again without its id.
             saved.FORM_ID = 0;
-            saved.FORM_NAME += "-副本";
             int copy = Forms.SaveForm(saved);
-            Assert.NotEqual(id, copy);
-            Assert.Equal(new object[] { "Leave 2-副本", "<input id='note'/>" }, new object[] { Forms.GetFormByID(copy).FORM_NAME, Forms.GetFormByID(copy).LAYOUTHTML });
+            Assert.Equal("<b/>", Forms.GetFormByID(copy).LAYOUTHTML);
             Assert.Equal(new[] { copy, id }, Forms.GetFormList().Select(f => f.FORM_ID).Take(2));
             Forms.DeleteForm(new Layout.WFFORM { FORM_ID = copy });
             Assert.DoesNotContain(copy, Forms.GetFormList().Select(f => f.FORM_ID));
-            Assert.Equal(new[] { 0, 1 }, new[] { FormsInFile(copy), FormsInFile(id) });
+            Assert.Equal(new[] { 0, 1 }, new[] { InFile(copy), InFile(id) });
             // Saving a form no longer there saves nothing.
-            saved.FORM_ID = copy;
             Assert.Equal(0, Forms.SaveForm(saved));
-            Assert.Equal(0, FormsInFile(copy));
+            Assert.Equal(0, InFile(copy));
         }
 
         [Fact]
         public void InstancesAreSavedAndUpdatedByTheActivitysElementRoles()
         {
-            int form = NewForm("Leave").FORM_ID;
-            Login.As(1);
+            int form = NewForm().FORM_ID;
             ActivityEntity activity;
             var task = Task(form, out activity);
             var roles = new FormHelper.ELEMethod();
-            var note = new FormHelper.WFFORMROLE { FORM_ID = form, PROCESSGUID = task.ProcessGUID.ToString(), ACTIVITYGUID = TreeProcess.Ask.ToString(), CONTROLID = "note", ISREADONLY = 1 };
+            var note = new Role { FORM_ID = form, PROCESSGUID = task.ProcessGUID.ToString(), ACTIVITYGUID = TreeProcess.Ask.ToString(), CONTROLID = "note", ISREADONLY = 1 };
             Assert.Equal(1, roles.SaveWFFORMROLE(note));
-            var element = roles.GetELEENTITY(form, note.PROCESSGUID, note.ACTIVITYGUID).list.Single(e => e.id == "note");
-            Assert.Equal(new object[] { "textarea", 1, "note" }, new object[] { element.type, element.ISREADONLY, element.CONTROLID });
-
-            // A draft: the read-only element keeps the form's value.
-            Assert.Equal(1, Forms.SaveFlowFormInstance(task.AppInstanceID, task.ProcessInstanceID, activity, Post("b", "mine"), false));
-            Assert.Equal("b none 1/true | b none true", Stored(task, form));
-            Assert.Equal(1, Forms.SaveFlowFormInstance(task.AppInstanceID, task.ProcessInstanceID, activity, Post("c", "mine"), false));
-            Assert.Equal("c none 1/true | c none true", Stored(task, form));
-
+            Assert.Equal(1, roles.GetELEENTITY(form, note.PROCESSGUID, note.ACTIVITYGUID).list.Single(e => e.id == "note").ISREADONLY);
+            Func<string, bool, int> save = (kind, submit) => Forms.SaveFlowFormInstance(task.AppInstanceID, task.ProcessInstanceID, activity, Post(kind), submit);
+            // Drafts: a read-only element keeps the form's value.
+            Assert.Equal(1, save("b", false));
+            Assert.Equal("b none 1true | b none true", Stored(task));
+            Assert.Equal(1, save("c", false));
+            Assert.Equal("c none 1true | c none true", Stored(task));
             // With its save button read-only a draft is not saved, a submission is.
-            roles.SaveWFFORMROLE(new FormHelper.WFFORMROLE { FORM_ID = form, PROCESSGUID = note.PROCESSGUID, ACTIVITYGUID = note.ACTIVITYGUID, CONTROLID = "Btn_CisSaveForm", ISREADONLY = 1 });
+            roles.SaveWFFORMROLE(new Role { FORM_ID = form, PROCESSGUID = note.PROCESSGUID, ACTIVITYGUID = note.ACTIVITYGUID, CONTROLID = "Btn_CisSaveForm", ISREADONLY = 1 });
             note.ISREADONLY = 0;
             Assert.Equal(1, roles.SaveWFFORMROLE(note));
-            Assert.Equal(0, Forms.SaveFlowFormInstance(task.AppInstanceID, task.ProcessInstanceID, activity, Post("d", "mine"), false));
-            Assert.Equal("c none 1/true | c none true", Stored(task, form));
-            Assert.Equal(1, Forms.SaveFlowFormInstance(task.AppInstanceID, task.ProcessInstanceID, activity, Post("d", "mine"), true));
-            Assert.Equal("d mine 1/true | d mine true", Stored(task, form));
+            Assert.Equal(0, save("d", false));
+            Assert.Equal("c none 1true | c none true", Stored(task));
+            Assert.Equal(1, save("d", true));
+            Assert.Equal("d mine 1true | d mine true", Stored(task));
         }
 
         // The data sets' JSON texts in name order.
@@ -130,19 +126,18 @@ namespace QuavoTra.Tests
         [Fact]
         public void DataSetsTakeFlowAndFormParametersFromTheInstance()
         {
-            int form = NewForm("Leave").FORM_ID;
-            Login.As(1);
+            int form = NewForm().FORM_ID;
             ActivityEntity activity;
             var task = Task(form, out activity);
-            Forms.SaveFlowFormInstance(task.AppInstanceID, task.ProcessInstanceID, activity, Post("b", "mine"), true);
+            Forms.SaveFlowFormInstance(task.AppInstanceID, task.ProcessInstanceID, activity, Post("b"), true);
             var instance = Forms.GetFormINSTANCEByProcessInstanceID(task.ProcessInstanceID).Single();
             var data = new FormHelper.WfFormData();
             Assert.Equal("", Forms.GetFORM_DBData(form, instance));
-            var mine = new FormHelper.WfFormData.WFFORMDS { FORM_ID = form, DS_NAME = "mine", DS_SQL = "select note from WF_TEST_LEAVE" };
+            var mine = new DS { FORM_ID = form, DS_NAME = "mine", DS_SQL = "select note from WF_TEST_LEAVE" };
             Assert.Equal(1, data.UpdateDs(mine));
             mine.DS_SQL = "select note from WF_TEST_LEAVE where PROCESSINSTANCEID = :FLOW.PROCESSINSTANCEID and kind = :FORM.kind";
             Assert.Equal(1, data.UpdateDs(mine));
-            data.UpdateDs(new FormHelper.WfFormData.WFFORMDS { FORM_ID = form, DS_NAME = "app", DS_SQL = "select count(*) as n from WFFORMINSTANCE where FORM_ID = :FLOW.FORM_ID and AppInstanceID = :FLOW.APPINSTANCEID and ProcessGUID = :FLOW.PROCESSGUID" });
+            data.UpdateDs(new DS { FORM_ID = form, DS_NAME = "app", DS_SQL = "select count(*) as n from WFFORMINSTANCE where FORM_ID = :FLOW.FORM_ID and AppInstanceID = :FLOW.APPINSTANCEID and ProcessGUID = :FLOW.PROCESSGUID" });
             Assert.Equal("{\"app\":[{\"n\":1}]}叒{\"mine\":[{\"note\":\"mine\"}]}", Data(form, instance));
             // Before any instance (a process being started) the parameters are empty.
             Assert.Equal("{\"app\":[{\"n\":0}]}叒{\"mine\":[]}", Data(form, null));

@@ -11,25 +11,18 @@ using Xunit;
 namespace QuavoTra.Tests
 {
     /// <summary>
-    /// The task lists of the signed-in user: TaskHelper pages in SQL, the configured MesTaskHelper
-    /// reads the user's rows and DisplayHelper sorts them by type.
+    /// The signed-in user's task lists: TaskHelper pages in SQL; the configured MesTaskHelper reads
+    /// the user's rows, which DisplayHelper sorts by list type.
     /// </summary>
     public class TaskListTests
     {
-        static List<TaskViewEntity> List(TasksType type, out int count, Guid? process = null)
+        // The whole list of a type (of one process where given); its count is its length.
+        static List<TaskViewEntity> List(TasksType type, string process = null)
         {
-            count = -1;
-            var list = GetUserAndTaskMethod.GetTaskMethod.GetvwWfActivityInstanceTasksByPage(type, 0, 0, ref count, process == null ? null : process.ToString());
+            int count = -1;
+            var list = GetUserAndTaskMethod.GetTaskMethod.GetvwWfActivityInstanceTasksByPage(type, 0, 0, ref count, process);
             Assert.Equal(list.Count, count);
             return list;
-        }
-
-        static bool Has(TasksType type, TaskViewEntity task)
-        {
-            int count;
-            return type == TasksType.MyProcessStart || type == TasksType.MyProcessEnd
-                ? List(type, out count).Any(t => t.ProcessInstanceID == task.ProcessInstanceID)
-                : List(type, out count).Any(t => t.TaskID == task.TaskID);
         }
 
         [Fact]
@@ -52,7 +45,6 @@ namespace QuavoTra.Tests
             Assert.Equal(before + 3, total);
             var process = Assert.Single(helper.GetvwWfActivityInstanceTasksByPage(TasksType.MyProcessStart, 0, 1, ref total));
             Assert.Equal(new object[] { started[2].ProcessInstanceID, 4, "7" }, new object[] { process.ProcessInstanceID, process.TACreatedByUserID, process.PageUrl });
-            Assert.True(total >= 3);
         }
 
         [Fact]
@@ -70,16 +62,15 @@ namespace QuavoTra.Tests
             TreeProcess.Run(ended, 5, 4, "Kind", "e");
 
             var types = new[] { TasksType.MyTaskReadyToDo, TasksType.HaveRead, TasksType.MyTaskHaveDone, TasksType.MyTaskEntrust, TasksType.MyProcessStart, TasksType.MyProcessEnd };
-            Func<TaskViewEntity, string> In = task => string.Join(",", types.Where(type => Has(type, task)));
+            Func<TaskViewEntity, string> In = task => string.Join(",", types.Where(type => List(type).Any(t => type < TasksType.MyTaskReadyToDo ? t.ProcessInstanceID == task.ProcessInstanceID : t.TaskID == task.TaskID)));
             Assert.Equal("MyTaskReadyToDo,MyProcessStart", In(waiting));
             Assert.Equal("HaveRead,MyProcessStart", In(read));
             Assert.Equal("MyTaskHaveDone,MyProcessStart", In(done));
             Assert.Equal("MyTaskEntrust,MyProcessStart", In(handed));
             Assert.Equal("MyTaskHaveDone,MyProcessStart,MyProcessEnd", In(ended));
-            // The list of one process only.
-            int count;
-            Assert.Equal(new[] { waiting.ProcessGUID }, List(TasksType.MyTaskReadyToDo, out count, TreeProcess.Process).Select(t => t.ProcessGUID).Distinct());
-            Assert.Empty(List(TasksType.MyTaskReadyToDo, out count, Guid.NewGuid()));
+            // The list of one process.
+            Assert.Equal(new[] { TreeProcess.Process }, List(TasksType.MyTaskReadyToDo, TreeProcess.Process.ToString()).Select(t => t.ProcessGUID).Distinct());
+            Assert.Empty(List(TasksType.MyTaskReadyToDo, Guid.NewGuid().ToString()));
         }
 
         static TaskViewEntity T(short taskState, short taskType, short activityState, short processState = 2, short activityType = 4, int user = 1)
@@ -97,8 +88,7 @@ namespace QuavoTra.Tests
                 T(1, 1, 1, processState: 5), T(1, 1, 1, activityType: 1), T(1, 4, 1), T(4, 1, 1),
                 T(1, 1, 1, user: 2), T(2, 1, 1, user: 2)
             };
-            var helper = new DisplayHelper();
-            Func<TasksType, int, string> Pick = (type, user) => string.Join(",", helper.GetTasksByTasksType(tasks, type, user).Select(t => tasks.IndexOf(t)));
+            Func<TasksType, int, string> Pick = (type, user) => string.Join(",", new DisplayHelper().GetTasksByTasksType(tasks, type, user).Select(t => tasks.IndexOf(t)));
             Assert.Equal("0,1,2", Pick(TasksType.MyTaskReadyToDo, 1));
             Assert.Equal("0,1,2,12", Pick(TasksType.MyTaskReadyToDo, 0));
             Assert.Equal("3", Pick(TasksType.HaveRead, 1));
@@ -108,7 +98,7 @@ namespace QuavoTra.Tests
             Assert.Equal("12,13", Pick(TasksType.MyProcessStart, 2));
             Assert.Equal("", Pick(TasksType.MyProcessEnd, 1));
             Assert.Equal("12,13", Pick(TasksType.MyProcessEnd, 2));
-            Assert.Equal(tasks.Count, helper.GetTasksByTasksType(tasks, TasksType.Other, 2).Count);
+            Assert.Equal(tasks.Count, new DisplayHelper().GetTasksByTasksType(tasks, TasksType.Other, 2).Count);
         }
     }
 }

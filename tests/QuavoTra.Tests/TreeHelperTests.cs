@@ -31,11 +31,8 @@ namespace QuavoTra.Tests
             Register(Process, "7");
             var status = new WFACTIVITYSTATUSMethod();
             if (!status.GetStatusByProcessGUID(Process.ToString()).Any())
-            {
-                status.InsertStatus(new WFACTIVITYSTATUS { PROCESSGUID = Process.ToString(), ACTIVITYGUID = Ask.ToString(), CONDITIONS = "Price=1" });
-                status.InsertStatus(new WFACTIVITYSTATUS { PROCESSGUID = Process.ToString(), ACTIVITYGUID = A(3).ToString(), CONDITIONS = "Kind=:FORM.kind&&App=:FLOW.APPINSTANCEID" });
-                status.InsertStatus(new WFACTIVITYSTATUS { PROCESSGUID = Process.ToString(), ACTIVITYGUID = A(4).ToString(), CONDITIONS = "Level=3" });
-            }
+                foreach (var c in new[] { Tuple.Create(Ask, "Price=1"), Tuple.Create(A(3), "Kind=:FORM.kind&&App=:FLOW.APPINSTANCEID"), Tuple.Create(A(4), "Level=3") })
+                    status.InsertStatus(new WFACTIVITYSTATUS { PROCESSGUID = Process.ToString(), ACTIVITYGUID = c.Item1.ToString(), CONDITIONS = c.Item2 });
         }
 
         public static Guid A(int n) { return new Guid("5b000000-0000-0000-0000-" + n.ToString("D12")); }
@@ -56,8 +53,7 @@ namespace QuavoTra.Tests
         // The user starts a record and gets the task at Ask.
         public static TaskViewEntity Start(int user, Guid? process = null)
         {
-            int appID = Interlocked.Increment(ref app);
-            var started = Service.StartProcess(Runner(user, appID, process ?? Process));
+            var started = Service.StartProcess(Runner(user, Interlocked.Increment(ref app), process ?? Process));
             Assert.Null(started.Message);
             return TaskOf(user, started.ProcessInstanceID);
         }
