@@ -1,5 +1,7 @@
 using System;
+using System.Configuration;
 using System.IO;
+using System.Reflection;
 using System.Security.Principal;
 using System.Web;
 using System.Web.Security;
@@ -21,12 +23,17 @@ namespace QuavoTra.Tests
             new[] { "3", "4", "员工", "王五" }
         };
 
+        static readonly object ClientConfiguration = Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true);
+
         public static void As(int userID)
         {
             var ticket = new FormsAuthenticationTicket(1, Users[userID][3], DateTime.Now, DateTime.Now.AddHours(1), false, string.Join("|", Users[userID]));
             var context = new HttpContext(new HttpRequest("", "http://127.0.0.1/CIS.MES.Site/", ""), new HttpResponse(new StringWriter()));
             context.User = new GenericPrincipal(new FormsIdentity(ticket), new string[0]);
             HttpContext.Current = context;
+            // Mono's System.Web takes the process's configuration over at the first request, and for
+            // a request outside a hosted site then fails to read any setting: give the test's back.
+            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientConfiguration);
         }
     }
 }
