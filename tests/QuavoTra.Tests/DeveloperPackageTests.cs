@@ -76,6 +76,10 @@ namespace QuavoTra.Tests
             Assert.Null(pkg.DeveloperStartProcess(r, P, null, 1).Message);
             Assert.Equal("3 20 张三 0 2", State(r));
             Assert.Equal(WfExecutedStatus.NotFound, pkg.DeveloperStartProcess(r, P, null, 1).Status);
+            // A start the engine refuses links nothing.
+            string unknown = Guid.NewGuid().ToString();
+            Assert.Equal(WfExecutedStatus.Error, pkg.DeveloperStartProcess(r, unknown, null, 1).Status);
+            Assert.Null(pkg.DeveloperGetProcess(r, unknown, null));
         }
 
         [Fact]
@@ -107,6 +111,20 @@ namespace QuavoTra.Tests
             Assert.Null(pkg.DeveloperRunProcess(r, P, null, 4).Message);
             Assert.Equal("5 -  0 4", State(r));
             Assert.NotNull(pkg.DeveloperRunProcess(null, P, null, 1).Message);
+        }
+
+        [Fact]
+        public void ParallelActivitiesAreListedTogetherInTheLinkRow()
+        {
+            var process = new Guid("f3000000-0000-0000-0000-000000000000");
+            PackageFlow.Register(process, "Run", "Parallel");
+            string p = process.ToString(), left = p.Substring(0, 24) + "000000000004", right = p.Substring(0, 24) + "000000000005";
+            Login.As(1);
+            string r = Guid.NewGuid().ToString();
+            Assert.Null(pkg.DeveloperStartProcessJumpFirstStep(r, p, null, 1, null, left + "*2*张三," + right + "*3*李四").Message);
+            var link = pkg.DeveloperGetProcess(r, p, null);
+            Assert.Equal(new[] { left + "#" + right + "#", "张三#李四#", "0#0#" }, new[] { link.ACTIVITYGUID, link.ASSIGNEDTOUSERS, link.BACKWARDTYPE });
+            Assert.Equal(link.ACTIVITYGUID, link.STATUS);
         }
 
         [Fact]
