@@ -2,7 +2,7 @@ using System;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 
 namespace QuavoTra.Web.FormDesignDrag
 {

@@ -4,7 +4,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using CIS.MES.Core.Model;
 using CIS.MES.Core.Bussiness;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 
 namespace QuavoTra.Web.FormDesignDrag
 {

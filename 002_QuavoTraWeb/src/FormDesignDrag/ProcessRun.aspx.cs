@@ -6,7 +6,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using QuavoTra.Engine.Business.Entity;
 using QuavoTra.Helper;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 using QuavoTra.Helper.Entity;
 using QuavoTra.Engine.Business.Manager;
 using QuavoTra.Engine.Xpdl;
@@ -86,7 +86,7 @@ namespace QuavoTra.Web.FormDesignDrag
             if (TaskID != 0)//如果是任务列表
             {
                 TaskViewEntity tasktask = GetTaskViewEntity();
-                ActivityEntity act = wfform.GetFormID(tasktask.ProcessGUID, tasktask.ActivityGUID, ref OutFrame, (TasksType)TasksType);
+                ActivityEntity act = wfform.GetFormID(tasktask.ProcessGUID, tasktask.ActivityGUID, out OutFrame, (TasksType)TasksType);
                 FORM_ID = int.Parse(act.open);
                 WfFormLayout.WFFORM layouthtml = wfform.GetFormByID(FORM_ID);
                 LAYOUTHTML = layouthtml.LAYOUTHTML;             
@@ -123,7 +123,7 @@ namespace QuavoTra.Web.FormDesignDrag
             else
             {
                 ProcessInstanceEntity app = GetProcessInstance();
-                ActivityEntity act = wfform.GetFormID(app.ProcessGUID, System.Guid.NewGuid(), ref OutFrame, (TasksType)TasksType);
+                ActivityEntity act = wfform.GetFormID(app.ProcessGUID, System.Guid.NewGuid(), out OutFrame, (TasksType)TasksType);
                 FORM_ID = int.Parse(act.open);
                 WfFormLayout.WFFORM layouthtml = wfform.GetFormByID(FORM_ID);
                 LAYOUTHTML = layouthtml.LAYOUTHTML;

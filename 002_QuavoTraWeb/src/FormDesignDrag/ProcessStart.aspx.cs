@@ -5,7 +5,7 @@ using System.Web.UI.WebControls;
 using QuavoTra.Engine.Business.Entity;
 using QuavoTra.Engine.Xpdl;
 using QuavoTra.Helper;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 using QuavoTra.Helper.Entity;
 using QuavoTra.Engine.Business.Manager;
 
@@ -38,7 +38,7 @@ namespace QuavoTra.Web.FormDesignDrag
         public void GetFormLAYOUTHTML()
         {
             WfFormLayout wfform = new WfFormLayout();
-            ActivityEntity act = wfform.GetFormID(GetProcessGuid(), System.Guid.NewGuid(), ref OutFrame, TasksType.StartTask);
+            ActivityEntity act = wfform.GetFormID(GetProcessGuid(), System.Guid.NewGuid(), out OutFrame, TasksType.MyProcessStart);
             int FORM_ID = int.Parse(act.open);
             WfFormLayout.WFFORM layouthtml = wfform.GetFormByID(FORM_ID);
             LAYOUTHTML = layouthtml.LAYOUTHTML;           
@@ -61,7 +61,7 @@ namespace QuavoTra.Web.FormDesignDrag
         public void WFSaveForm(object sender, EventArgs e)
         {
             WfFormLayout wfform = new WfFormLayout();
-            ActivityEntity act = wfform.GetFormID(GetProcessGuid(), System.Guid.NewGuid(), ref OutFrame, TasksType.StartTask);
+            ActivityEntity act = wfform.GetFormID(GetProcessGuid(), System.Guid.NewGuid(), out OutFrame, TasksType.MyProcessStart);
             int FORM_ID = int.Parse(act.open);
             var process = (new ProcessManager()).GetById(act.ProcessGUID);
             string title = "[" + process.ProcessName + "]";
@@ -70,7 +70,7 @@ namespace QuavoTra.Web.FormDesignDrag
             WFBasePage mywfbasepage = new WFBasePage();
             var result = mywfbasepage.Base_OracleStartProcessWithWfStartedResult(process.ProcessGUID.ToString(), title);
                
-            if (string.IsNullOrEmpty(result.Message)) wfform.SaveFlowFormInstance(result.TempAppInstanceID, result.ProcessInstanceID, act, txt_flowhtml.Text);
+            if (string.IsNullOrEmpty(result.Message)) wfform.SaveFlowFormInstance(result.TempAppInstanceID, result.ProcessInstanceID, act, txt_flowhtml.Text, null);
            //只是工作流引擎启动的信息
             Response.Redirect(mywfbasepage.GetSucessURL(result.ProcessInstanceID, result.Message));
         }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using QuavoTra.Helper;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 using System.Text.RegularExpressions;
 
 namespace QuavoTra.Web.FormDesignDrag

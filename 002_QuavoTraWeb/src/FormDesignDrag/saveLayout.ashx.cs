@@ -1,6 +1,6 @@
 using System;
 using System.Web;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 
 namespace QuavoTra.Web.FormDesignDrag
 {

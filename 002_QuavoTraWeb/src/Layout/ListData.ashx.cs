@@ -1,4 +1,4 @@
-using QuavoTra.Helper.GetUserAndTaskMethod;
+using static QuavoTra.Helper.GetUserAndTaskMethod;
 using QuavoTra.Web.Common;
 using System.Collections.Generic;
 using System.Web;

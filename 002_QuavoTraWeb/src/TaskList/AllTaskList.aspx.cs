@@ -21,7 +21,7 @@ namespace QuavoTra.Web.TaskList
             
         public int GetTasksTypesInt()
         {
-            string TasksTypeStr = string.IsNullOrEmpty(Request.QueryString["TasksType"]) ? ((int)TasksType.Pending).ToString() : Request.QueryString["TasksType"];
+            string TasksTypeStr = string.IsNullOrEmpty(Request.QueryString["TasksType"]) ? ((int)TasksType.MyTaskReadyToDo).ToString() : Request.QueryString["TasksType"];
             string TaskType = "";
             if (TasksTypeStr.IndexOf("?") > 0)
                 TaskType = TasksTypeStr.Split('?')[0];
@@ -45,7 +45,7 @@ namespace QuavoTra.Web.TaskList
                 string ProcessGUID = Request.QueryString["PROCESSGUID"];
                 TasksType TasksType = (TasksType)GetTasksTypesInt();
                 
-                if (TasksType == TasksType.Pending)
+                if (TasksType == TasksType.MyTaskReadyToDo)
                 {
                     C6.Hide();
                     C7.Hide();
@@ -62,7 +62,7 @@ namespace QuavoTra.Web.TaskList
         public void InitButtonBatch()
         {
             TasksType TasksType = (TasksType)GetTasksTypesInt();
-            if (TasksType == TasksType.Pending)
+            if (TasksType == TasksType.MyTaskReadyToDo)
             {
                 QueryForm.Hidden = false;
                 SetRead_Batch.Hidden = false;

@@ -1,7 +1,7 @@
 using QuavoTra.Engine.Business.Entity;
 using QuavoTra.Engine.Business.Manager;
 using QuavoTra.Helper;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -131,10 +131,10 @@ namespace QuavoTra.Web.TempFile
             {
                 if (i == 0)
                 {
-                    List<TaskViewEntity> task = displayHelper.GetTasksByTasksType(Tasks, TasksType.PendingTasks, LoginUser.UserID);
+                    List<TaskViewEntity> task = displayHelper.GetTasksByTasksType(Tasks, TasksType.MyTaskReadyToDo, LoginUser.UserID);
                     Value.Add(new DataItemValue
                     {
-                        TasksType = (int)TasksType.PendingTasks,
+                        TasksType = (int)TasksType.MyTaskReadyToDo,
                         value = task.Count,
                         name = Item[i],
                         Message = GetMessage(task)
@@ -142,10 +142,10 @@ namespace QuavoTra.Web.TempFile
                 }
                 if (i == 1)
                 {
-                    List<TaskViewEntity> task = displayHelper.GetTasksByTasksType(Tasks, TasksType.ReadTasks, LoginUser.UserID);
+                    List<TaskViewEntity> task = displayHelper.GetTasksByTasksType(Tasks, TasksType.HaveRead, LoginUser.UserID);
                     Value.Add(new DataItemValue
                     {
-                        TasksType = (int)TasksType.ReadTasks,
+                        TasksType = (int)TasksType.HaveRead,
                         value = task.Count,
                         name = Item[i],
                         Message = GetMessage(task)
@@ -153,30 +153,30 @@ namespace QuavoTra.Web.TempFile
                 }
                 if (i == 2)
                 {
-                    List<TaskViewEntity> task = displayHelper.GetTasksByTasksType(Tasks, TasksType.DoneTasks, LoginUser.UserID);
+                    List<TaskViewEntity> task = displayHelper.GetTasksByTasksType(Tasks, TasksType.MyTaskHaveDone, LoginUser.UserID);
                     Value.Add(new DataItemValue
                     {
-                        TasksType = (int)TasksType.DoneTasks,
+                        TasksType = (int)TasksType.MyTaskHaveDone,
                         value = task.Count,
                         name = Item[i]
                     });
                 }
                 if (i == 3)
                 {
-                    List<TaskViewEntity> task = displayHelper.GetTasksByTasksType(Tasks, TasksType.TransferTasks, LoginUser.UserID);
+                    List<TaskViewEntity> task = displayHelper.GetTasksByTasksType(Tasks, TasksType.MyTaskEntrust, LoginUser.UserID);
                     Value.Add(new DataItemValue
                     {
-                        TasksType = (int)TasksType.TransferTasks,
+                        TasksType = (int)TasksType.MyTaskEntrust,
                         value = task.Count,
                         name = Item[i]
                     });
                 }
                 if (i == 4)
                 {
-                    List<TaskViewEntity> task = displayHelper.GetTasksByTasksType(Tasks, TasksType.OtherTasks, LoginUser.UserID);
+                    List<TaskViewEntity> task = displayHelper.GetTasksByTasksType(Tasks, TasksType.MyTaskOther, LoginUser.UserID);
                     Value.Add(new DataItemValue
                     {
-                        TasksType = (int)TasksType.OtherTasks,
+                        TasksType = (int)TasksType.MyTaskOther,
                         value = task.Count,
                         name = Item[i]
                     });
@@ -252,8 +252,8 @@ namespace QuavoTra.Web.TempFile
                         name = Item[i - 1]
                     });
 
-                    List<TaskViewEntity> taska = displayHelper.GetTasksByTasksType(task, TasksType.PendingTasks, LoginUser.UserID);
-                    List<TaskViewEntity> taskb = displayHelper.GetTasksByTasksType(task, TasksType.ReadTasks, LoginUser.UserID);
+                    List<TaskViewEntity> taska = displayHelper.GetTasksByTasksType(task, TasksType.MyTaskReadyToDo, LoginUser.UserID);
+                    List<TaskViewEntity> taskb = displayHelper.GetTasksByTasksType(task, TasksType.HaveRead, LoginUser.UserID);
                     taska.AddRange(taskb);
                     Value.Add(new DataItemValue
                     {
@@ -288,8 +288,8 @@ namespace QuavoTra.Web.TempFile
                         name = Item[i - 1]
                     });
 
-                    List<TaskViewEntity> taska = displayHelper.GetTasksByTasksType(task, TasksType.PendingTasks, LoginUser.UserID);
-                    List<TaskViewEntity> taskb = displayHelper.GetTasksByTasksType(task, TasksType.ReadTasks, LoginUser.UserID);
+                    List<TaskViewEntity> taska = displayHelper.GetTasksByTasksType(task, TasksType.MyTaskReadyToDo, LoginUser.UserID);
+                    List<TaskViewEntity> taskb = displayHelper.GetTasksByTasksType(task, TasksType.HaveRead, LoginUser.UserID);
                     taska.AddRange(taskb);
                     Value.Add(new DataItemValue
                     {
@@ -319,8 +319,8 @@ namespace QuavoTra.Web.TempFile
                     name = Item[0]
                 });
 
-                List<TaskViewEntity> taska0 = displayHelper.GetTasksByTasksType(task0, TasksType.PendingTasks, LoginUser.UserID);
-                List<TaskViewEntity> taskb0 = displayHelper.GetTasksByTasksType(task0, TasksType.ReadTasks, LoginUser.UserID);
+                List<TaskViewEntity> taska0 = displayHelper.GetTasksByTasksType(task0, TasksType.MyTaskReadyToDo, LoginUser.UserID);
+                List<TaskViewEntity> taskb0 = displayHelper.GetTasksByTasksType(task0, TasksType.HaveRead, LoginUser.UserID);
                 taska0.AddRange(taskb0);
 
                 Value.Add(new DataItemValue
@@ -348,8 +348,8 @@ namespace QuavoTra.Web.TempFile
                         name = Item[i]
                     });
 
-                    List<TaskViewEntity> taska = displayHelper.GetTasksByTasksType(task, TasksType.PendingTasks, LoginUser.UserID);
-                    List<TaskViewEntity> taskb = displayHelper.GetTasksByTasksType(task, TasksType.ReadTasks, LoginUser.UserID);
+                    List<TaskViewEntity> taska = displayHelper.GetTasksByTasksType(task, TasksType.MyTaskReadyToDo, LoginUser.UserID);
+                    List<TaskViewEntity> taskb = displayHelper.GetTasksByTasksType(task, TasksType.HaveRead, LoginUser.UserID);
                     taska.AddRange(taskb);
                     Value.Add(new DataItemValue
                     {
@@ -368,8 +368,8 @@ namespace QuavoTra.Web.TempFile
                     name = Item[10]
                 });
 
-                List<TaskViewEntity> taska1 = displayHelper.GetTasksByTasksType(task1, TasksType.PendingTasks, LoginUser.UserID);
-                List<TaskViewEntity> taskb1 = displayHelper.GetTasksByTasksType(task1, TasksType.ReadTasks, LoginUser.UserID);
+                List<TaskViewEntity> taska1 = displayHelper.GetTasksByTasksType(task1, TasksType.MyTaskReadyToDo, LoginUser.UserID);
+                List<TaskViewEntity> taskb1 = displayHelper.GetTasksByTasksType(task1, TasksType.HaveRead, LoginUser.UserID);
                 taska1.AddRange(taskb1);
 
                 Value.Add(new DataItemValue
@@ -403,8 +403,8 @@ namespace QuavoTra.Web.TempFile
                         name = Item[i]
                     });
 
-                    List<TaskViewEntity> taska = displayHelper.GetTasksByTasksType(task, TasksType.PendingTasks, LoginUser.UserID);
-                    List<TaskViewEntity> taskb = displayHelper.GetTasksByTasksType(task, TasksType.ReadTasks, LoginUser.UserID);
+                    List<TaskViewEntity> taska = displayHelper.GetTasksByTasksType(task, TasksType.MyTaskReadyToDo, LoginUser.UserID);
+                    List<TaskViewEntity> taskb = displayHelper.GetTasksByTasksType(task, TasksType.HaveRead, LoginUser.UserID);
                     taska.AddRange(taskb);
                     Value.Add(new DataItemValue
                     {
@@ -438,8 +438,8 @@ namespace QuavoTra.Web.TempFile
                         name = Item[i]
                     });
 
-                    List<TaskViewEntity> taska = displayHelper.GetTasksByTasksType(task, TasksType.PendingTasks, LoginUser.UserID);
-                    List<TaskViewEntity> taskb = displayHelper.GetTasksByTasksType(task, TasksType.ReadTasks, LoginUser.UserID);
+                    List<TaskViewEntity> taska = displayHelper.GetTasksByTasksType(task, TasksType.MyTaskReadyToDo, LoginUser.UserID);
+                    List<TaskViewEntity> taskb = displayHelper.GetTasksByTasksType(task, TasksType.HaveRead, LoginUser.UserID);
                     taska.AddRange(taskb);
                     Value.Add(new DataItemValue
                     {

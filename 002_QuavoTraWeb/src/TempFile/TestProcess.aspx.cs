@@ -74,7 +74,7 @@ namespace QuavoTra.Web.TempFile
         {
             if (IDType.Value.ToString() == "1")
             {
-                flow.DeveloperSaveProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text);
+                flow.DeveloperSaveProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text, null);
             }
             else
             {
@@ -120,11 +120,11 @@ namespace QuavoTra.Web.TempFile
         {
             if (IDType.Value.ToString() == "1")
             {
-                flow.DeveloperWithdrawProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text);
+                flow.DeveloperWithdrawProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text, null, null);
             }
             else
             {
-                flow.DeveloperWithdrawProcess("", "", int.Parse(Text_RECORDGUID.Text));
+                flow.DeveloperWithdrawProcess("", "", int.Parse(Text_RECORDGUID.Text), null);
             }
         }
 
@@ -132,11 +132,11 @@ namespace QuavoTra.Web.TempFile
         {
             if (IDType.Value.ToString() == "1")
             {
-                flow.DeveloperSendBackProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text);
+                flow.DeveloperSendBackProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text, null, null);
             }
             else
             {
-                flow.DeveloperSendBackProcess("", "", int.Parse(Text_RECORDGUID.Text));
+                flow.DeveloperSendBackProcess("", "", int.Parse(Text_RECORDGUID.Text), null);
             }
         }
 
@@ -145,7 +145,7 @@ namespace QuavoTra.Web.TempFile
 
             if (IDType.Value.ToString() == "1")
             {
-                flow.DeveloperReverseProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text);
+                flow.DeveloperReverseProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text, null);
             }
             else
             {
@@ -177,7 +177,7 @@ namespace QuavoTra.Web.TempFile
         {
             if (IDType.Value.ToString() == "1")
             {
-                WFREFER rf = flow.DeveloperGetProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text);
+                WFREFER rf = flow.DeveloperGetProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text, null);
                 Ext.Net.X.AddScript("View(" + rf.PROCESSINSTANCEID.ToString() + ")");
             }
             else

@@ -1,9 +1,8 @@
 using QuavoTra.Engine.Business.Entity;
-using QuavoTra.Engine.Business.Groups;
 using QuavoTra.Engine.Business.Manager;
 using QuavoTra.Engine.Common;
 using QuavoTra.Engine.Xpdl;
-using QuavoTra.Helper.FormHelper;
+using QuavoTra.Helper;
 using Ext.Net;
 using System;
 using System.Collections;

@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using QuavoTra.Engine.Common;
 using System.Linq;
 using System.Text;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 using QuavoTra.Web.WFDesign.Entity;
 
 namespace QuavoTra.Web.WFDesign.Design
@@ -199,7 +199,7 @@ namespace QuavoTra.Web.WFDesign.Design
                         json.Append("type:'end'");
                         break;
                     case ActivityTypeEnum.TaskNode:
-                        if (activity.ActivityTypeDetail.ComplexType != TaskComplexTypeEnum.None)
+                        if (activity.ActivityTypeDetail.ComplexType != ComplexTypeEnum.None)
                         {
                             json.Append("type:'chat',ComplexTypeEnum:'" + activity.ActivityTypeDetail.ComplexType.ToString() + "'");
                             json.Append(",MergeTypeEnum:'" + activity.ActivityTypeDetail.MergeType.ToString() + "'");

@@ -1,13 +1,11 @@
 using QuavoTra.Engine.Business.Entity;
-using QuavoTra.Engine.Business.Groups;
 using QuavoTra.Engine.Business.Manager;
 using QuavoTra.Engine.Common;
 using QuavoTra.Engine.Utility;
 using QuavoTra.Engine.Xpdl;
 using QuavoTra.Helper;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 using QuavoTra.Message;
-using QuavoTra.Web.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -68,9 +66,9 @@ namespace QuavoTra.Web.WFDesign.Design
                 //写入活动的类型
                 switch (ae.ActivityType)
                 {
-                    case ActivityTypeEnum.StartEvent: sb.Append("type:'start round'"); break;
-                    case ActivityTypeEnum.EndEvent: sb.Append("type:'end'"); break;
-                    case ActivityTypeEnum.Task:
+                    case ActivityTypeEnum.StartNode: sb.Append("type:'start round'"); break;
+                    case ActivityTypeEnum.EndNode: sb.Append("type:'end'"); break;
+                    case ActivityTypeEnum.TaskNode:
                         {
                             if (ae.ActivityTypeDetail.ComplexType != ComplexTypeEnum.None)
                             {
@@ -127,14 +125,14 @@ namespace QuavoTra.Web.WFDesign.Design
                             sb.Append("]");
                         }
                         break;
-                    case ActivityTypeEnum.SubProcess:
+                    case ActivityTypeEnum.SubProcessNode:
                         XmlNode XX = pmodel.GetXmlActivityNodeFromXmlFile(ae.ActivityGUID);
                         string activitysubids = XMLHelper.GetXmlAttribute(XX.SelectSingleNode("ActivityType"), "subid");
                         sb.Append("type:'complex mix',subid:'" + Js(activitysubids) + "'");
                         break;
 
-                    case ActivityTypeEnum.Gateway: sb.Append("type:'" + (ae.GatewaySplitJoinType == GatewaySplitJoinTypeEnum.Split ? "fork" : "join") + "'"); sb.Append(",GatewayDirectionEnum:'" + ae.GatewayDirectionType.ToString() + "'"); break;
-                    case ActivityTypeEnum.Node: 
+                    case ActivityTypeEnum.GatewayNode: sb.Append("type:'" + (ae.GatewaySplitJoinType == GatewaySplitJoinTypeEnum.Split ? "fork" : "join") + "'"); sb.Append(",GatewayDirectionEnum:'" + ae.GatewayDirectionType.ToString() + "'"); break;
+                    case ActivityTypeEnum.PluginNode: 
                         {
                             sb.Append("type:'node'");
                             if (ae.TaskImplementDetail != null)
@@ -150,9 +148,6 @@ namespace QuavoTra.Web.WFDesign.Design
                             }
                         }
                         break;
-                    case ActivityTypeEnum.Interaction: break;
-                    case ActivityTypeEnum.SubFlow: break;
-                    case ActivityTypeEnum.Route: break;
                 }
                 if (AcNum < AcList.Count) sb.Append("},"); else sb.Append("}");
             }
@@ -227,7 +222,7 @@ namespace QuavoTra.Web.WFDesign.Design
                     if (int.Parse(Request.QueryString["TaskID"]) == 0)
                     {
                         IList<ActivityInstanceEntity> AAAAA = mesflow.GetActivityInstances(int.Parse(Request.QueryString["ProcessInstanceID"]));
-                        var v1 = AAAAA.Where(x => (x.ActivityState == (int)ActivityStateEnum.Completed && (x.ActivityType == (int)ActivityTypeEnum.Task || x.ActivityType == (int)ActivityTypeEnum.SubProcess)) || (x.ActivityState == (int)ActivityStateEnum.Open || x.ActivityState == (int)ActivityStateEnum.Running) && (x.ActivityType == (int)ActivityTypeEnum.Task || x.ActivityType == (int)ActivityTypeEnum.SubProcess)).FirstOrDefault();
+                        var v1 = AAAAA.Where(x => (x.ActivityState == (int)ActivityStateEnum.Completed && (x.ActivityType == (int)ActivityTypeEnum.TaskNode || x.ActivityType == (int)ActivityTypeEnum.SubProcessNode)) || (x.ActivityState == (int)ActivityStateEnum.Open || x.ActivityState == (int)ActivityStateEnum.Running) && (x.ActivityType == (int)ActivityTypeEnum.TaskNode || x.ActivityType == (int)ActivityTypeEnum.SubProcessNode)).FirstOrDefault();
                         int taskid = mesflow.GetTasksByActivityInstanceID(v1.ActivityInstanceID).FirstOrDefault().TaskID;
                         AA = mesflow.GetTaskViewEntity(taskid);
                     }

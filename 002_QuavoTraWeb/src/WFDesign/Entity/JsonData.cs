@@ -7,7 +7,6 @@ using QuavoTra.Engine.Xpdl;
 using System.Web;
 using System.Xml.Serialization;
 using QuavoTra.Engine.Business.Entity;
-using QuavoTra.Engine.Xpdl.Entity;
 namespace QuavoTra.Web.WFDesign.Entity
 {
   /// <summary>

@@ -1,6 +1,5 @@
 using QuavoTra.Engine.Xpdl;
 using QuavoTra.Helper;
-using QuavoTra.Web.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

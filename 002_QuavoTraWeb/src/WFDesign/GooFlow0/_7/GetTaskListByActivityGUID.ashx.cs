@@ -30,10 +30,10 @@ namespace QuavoTra.Web.WFDesign.GooFlow0._7
                 else
                 {
                     StringBuilder str = new StringBuilder();
-                    if (activity.ActivityType == (int)ActivityType.StartNode || activity.ActivityType == (int)ActivityType.EndNode)
+                    if (activity.ActivityType == (int)ActivityTypeEnum.StartNode || activity.ActivityType == (int)ActivityTypeEnum.EndNode)
                     {
                         ProcessInstanceEntity model = flow.GetProcessInstance(int.Parse(context.Request.Form["ProcessInstanceID"]));
-                        if (activity.ActivityType == (int)ActivityType.StartNode)
+                        if (activity.ActivityType == (int)ActivityTypeEnum.StartNode)
                         {
 
 
