@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="QuavoTra.Web.WFDesign.GooFlow0._7.GetTaskListByActivityGUID" %>
