@@ -20,8 +20,8 @@ namespace QuavoTra.Web.FormDesignDrag
             if (!string.IsNullOrEmpty(context.Request.Form["INI_FORM_ID"]))
             {
                 wfmodel = wfform.GetFormByID(int.Parse(context.Request.Form["INI_FORM_ID"]));
-                wfmodel.LAYOUT = wfmodel.LAYOUT.Replace("/CIS.MES.Site/", context.Request.ApplicationPath);
-                wfmodel.LAYOUTHTML = wfmodel.LAYOUTHTML.Replace("/CIS.MES.Site/", context.Request.ApplicationPath);
+                wfmodel.LAYOUT = wfmodel.LAYOUT.Replace("/CIS.MES.Site", context.Request.ApplicationPath);
+                wfmodel.LAYOUTHTML = wfmodel.LAYOUTHTML.Replace("/CIS.MES.Site", context.Request.ApplicationPath);
                 string str = QuavoTra.Helper.CommonHelper.ObjectToJson(wfmodel);
                 context.Response.Write(str);
             }

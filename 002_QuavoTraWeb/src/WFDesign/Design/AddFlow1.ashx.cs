@@ -84,8 +84,8 @@ namespace QuavoTra.Web.WFDesign.Design
                 ProcessEntity model = _pm.GetById(Guid.Parse(ProcessGUID));
                 WfFormLayout.WFFORM DD = wl.GetFormByID(int.Parse(model.PageUrl));
                 string suburl = context.Request.ApplicationPath;
-                DD.LAYOUT = DD.LAYOUT.Replace("/CIS.MES.Site/", suburl);
-                DD.LAYOUTHTML = DD.LAYOUTHTML.Replace("/CIS.MES.Site/", suburl);
+                DD.LAYOUT = DD.LAYOUT.Replace("/CIS.MES.Site", suburl);
+                DD.LAYOUTHTML = DD.LAYOUTHTML.Replace("/CIS.MES.Site", suburl);
                 string jsonForm = CommonHelper.ObjectToJson(DD);
                 context.Response.Write(jsonForm);
             }

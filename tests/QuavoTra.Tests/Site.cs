@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Xunit;
+
+namespace QuavoTra.Tests
+{
+    /// <summary>
+    /// The site that .ci/run starts (at QT_SITEURL), signed in as demo user 2 (张三) through the
+    /// sign-in stand-in.
+    /// </summary>
+    public static class Site
+    {
+        static readonly string Url = Environment.GetEnvironmentVariable("QT_SITEURL");
+        static readonly HttpClient Client = SignIn();
+
+        static HttpClient SignIn()
+        {
+            var client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false });
+            client.GetAsync(Url + "/Frame/Login.aspx?UserID=2&ReturnUrl=%2F").Result.Dispose();
+            return client;
+        }
+
+        /// <summary>
+        /// Posts the fields (name, value, name, value, …) to a path under QuavoTra.Web and returns
+        /// the body of its answer, which must be a 200.
+        /// </summary>
+        public static string Post(string path, params object[] fields)
+        {
+            var form = new FormUrlEncodedContent(Enumerable.Range(0, fields.Length / 2).Select(i => new KeyValuePair<string, string>(fields[2 * i].ToString(), fields[2 * i + 1].ToString())));
+            using (var response = Client.PostAsync(Url + "/QuavoTra.Web/" + path, form).Result)
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                return response.Content.ReadAsStringAsync().Result;
+            }
+        }
+    }
+}
