@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using QuavoTra.Engine.Common;
 using System.Linq;
 using System.Text;
-using QuavoTra.Helper.FormHelper;
+using static QuavoTra.Helper.FormHelper;
 using QuavoTra.Web.WFDesign.Entity;
 
 namespace QuavoTra.Web.WFDesign.Design
@@ -84,8 +84,8 @@ namespace QuavoTra.Web.WFDesign.Design
                 ProcessEntity model = _pm.GetById(Guid.Parse(ProcessGUID));
                 WfFormLayout.WFFORM DD = wl.GetFormByID(int.Parse(model.PageUrl));
                 string suburl = context.Request.ApplicationPath;
-                DD.LAYOUT = DD.LAYOUT.Replace("/CIS.MES.Site/", suburl);
-                DD.LAYOUTHTML = DD.LAYOUTHTML.Replace("/CIS.MES.Site/", suburl);
+                DD.LAYOUT = DD.LAYOUT.Replace("/CIS.MES.Site", suburl);
+                DD.LAYOUTHTML = DD.LAYOUTHTML.Replace("/CIS.MES.Site", suburl);
                 string jsonForm = CommonHelper.ObjectToJson(DD);
                 context.Response.Write(jsonForm);
             }
@@ -199,7 +199,7 @@ namespace QuavoTra.Web.WFDesign.Design
                         json.Append("type:'end'");
                         break;
                     case ActivityTypeEnum.TaskNode:
-                        if (activity.ActivityTypeDetail.ComplexType != TaskComplexTypeEnum.None)
+                        if (activity.ActivityTypeDetail.ComplexType != ComplexTypeEnum.None)
                         {
                             json.Append("type:'chat',ComplexTypeEnum:'" + activity.ActivityTypeDetail.ComplexType.ToString() + "'");
                             json.Append(",MergeTypeEnum:'" + activity.ActivityTypeDetail.MergeType.ToString() + "'");
