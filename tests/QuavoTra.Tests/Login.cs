@@ -28,12 +28,7 @@ namespace QuavoTra.Tests
         public static void As(int userID)
         {
             var ticket = new FormsAuthenticationTicket(1, Users[userID][3], DateTime.Now, DateTime.Now.AddHours(1), false, string.Join("|", Users[userID]));
-            // Mono's System.Web puts in place, with its first request, a configuration system that reads
-            // nothing outside a hosted site while a context is current: the tests' own is put back.
-            var system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-            object own = system.GetValue(null);
             var context = new HttpContext(new HttpRequest("", "http://127.0.0.1/CIS.MES.Site/", ""), new HttpResponse(new StringWriter()));
-            system.SetValue(null, own);
             context.User = new GenericPrincipal(new FormsIdentity(ticket), new string[0]);
             HttpContext.Current = context;
             // Mono's System.Web takes the process's configuration over at the first request, and for
