@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Security.Principal;
 using System.Web;
 using System.Web.Security;
@@ -24,15 +23,7 @@ namespace QuavoTra.Tests
             new[] { "3", "4", "员工", "王五" }
         };
 
-        // Mono's System.Web, once started, puts its web configuration system in place of the
-        // application's, and outside a web host that one reads nothing of App.config: a fresh
-        // application configuration system goes back in its place.
-        static Login()
-        {
-            RuntimeHelpers.RunClassConstructor(typeof(HttpRuntime).TypeHandle);
-            var client = Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true);
-            typeof(ConfigurationManager).GetMethod("ChangeConfigurationSystem", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new[] { client });
-        }
+        static readonly object ClientConfiguration = Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true);
 
         public static void As(int userID)
         {
@@ -40,6 +31,9 @@ namespace QuavoTra.Tests
             var context = new HttpContext(new HttpRequest("", "http://127.0.0.1/CIS.MES.Site/", ""), new HttpResponse(new StringWriter()));
             context.User = new GenericPrincipal(new FormsIdentity(ticket), new string[0]);
             HttpContext.Current = context;
+            // Mono's System.Web takes the process's configuration over at the first request, and for
+            // a request outside a hosted site then fails to read any setting: give the test's back.
+            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, ClientConfiguration);
         }
     }
 }
