@@ -25,7 +25,7 @@ namespace QuavoTra.Tests
             + "{id:'#2',name:'Check',type:'task',Buttons:[],Roles:[],Users:[{userid:'3',username:'李四'}]},{id:'#3',name:'End',type:'end'}],"
             + "lines:[{id:'#4',from:'#0',to:'#1'},{id:'#5',from:'#1',to:'#2'},{id:'#6',from:'#2',to:'#3'}],areas:[]}";
 
-        class Design
+        internal class Design
         {
             public Guid Process;
             public Guid[] A = Enumerable.Range(0, 7).Select(i => Guid.NewGuid()).ToArray();

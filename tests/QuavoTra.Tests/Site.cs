@@ -23,6 +23,8 @@ namespace QuavoTra.Tests
             return client;
         }
 
+        public static string Get(string path) { using (var r = Client.GetAsync(Url + "/QuavoTra.Web/" + path).Result) { Assert.Equal(HttpStatusCode.OK, r.StatusCode); return r.Content.ReadAsStringAsync().Result; } }
+
         /// <summary>
         /// Posts the fields (name, value, name, value, …) to a path under QuavoTra.Web and returns
         /// the body of its answer, which must be a 200.
