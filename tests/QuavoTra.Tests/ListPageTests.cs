@@ -59,7 +59,7 @@ namespace QuavoTra.Tests
         {
             string page = Site.Get("Layout/Layout.aspx");
             foreach (int type in Enum.GetValues(typeof(TasksType)))
-                Assert.Contains("href=\"ListTemplate.aspx?TasksType=" + type + "\"", page);
+                if (type != (int)TasksType.Other) Assert.Contains("href=\"ListTemplate.aspx?TasksType=" + type + "\"", page);
             foreach (string screen in new[] { "TaskList/AllTaskList", "TaskList/ProcessList", "TaskList/FormList", "WFDesign/Design/AddFlow", "FormDesignDrag/DragLayout2",
                 "TempFile/ShowTasks", "TempFile/TestProcess", "StartProcess", "RunProcessTeach", "Remind/UserMessage" })
                 Assert.Contains("href=\"../" + screen + ".aspx\"", page);

@@ -20,7 +20,6 @@
         <a href="ListTemplate.aspx?TasksType=4" target="main">已办任务</a>
         <a href="ListTemplate.aspx?TasksType=5" target="main">委托任务</a>
         <a href="ListTemplate.aspx?TasksType=6" target="main">他人处理</a>
-        <a href="ListTemplate.aspx?TasksType=8" target="main">其他</a>
         <a href="ListTemplate.aspx?TasksType=1" target="main">我发起的流程</a>
         <a href="ListTemplate.aspx?TasksType=2" target="main">我发起已办结的流程</a>
         <a href="../TaskList/AllTaskList.aspx" target="main">全部待办(批量)</a>
