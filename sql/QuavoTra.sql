@@ -28,9 +28,10 @@ create table WFFORMINSTANCE (
   ProcessInstanceID int, FORM_ID int, activityGUID varchar(100), AppInstanceID int, ProcessGUID varchar(100),
   FORM_VALUE text, UPDATETIME timestamp, CREATETIME timestamp, primary key (ProcessInstanceID, FORM_ID));
 
--- Helper: the teaching pages' demo data
+-- Helper: the teaching pages' demo data. StartProcess keys a row by its app instance from WFAPP_SQ and
+-- FlowStartProcess takes an inserted row's identity: one sequence gives both, so neither meets the other's.
 create table WF_DEMO_TEST (
-  ID serial primary key, ProcessGUID varchar(100), Title varchar(200), InstrumentName varchar(200),
+  ID int default nextval('WFAPP_SQ') primary key, ProcessGUID varchar(100), Title varchar(200), InstrumentName varchar(200),
   Price numeric(18,2), Detail varchar(2000));
 
 -- Helper: the demo user directory (ProductUser = UserHelper)
