@@ -17,7 +17,6 @@ namespace QuavoTra.Tests
     {
         static readonly string Root = Environment.GetEnvironmentVariable("QT_SITEURL");
         static readonly HttpClient Web = SignedIn();
-        const string Empty = "{\"count\":\"0\",\"list\":[]}";
 
         // Start -> Apply (张三; run, withdraw) -> Check (李四; run, send back) -> End, each on form F.
         const string Json = "{initNum:4,title:'Form',nodes:[{id:'#0',name:'Start',type:'start round',open:'F',Buttons:[],Roles:[],Users:[]},"
@@ -31,48 +30,41 @@ namespace QuavoTra.Tests
         const string Table = "create table if not exists FormPageValues (Title varchar(200), Agree varchar(10), Who varchar(100), "
             + "PROCESSINSTANCEID int, FORM_ID int, APPINSTANCEID int, PROCESSGUID varchar(100), UPDATETIME timestamp, CREATETIME timestamp)";
 
-        class Design
+        static readonly Guid[] A = Enumerable.Range(0, 7).Select(i => Guid.NewGuid()).ToArray();
+        static readonly Lazy<Tuple<int, Guid>> Designed = new Lazy<Tuple<int, Guid>>(Design);
+
+        // The form is saved as DragLayout's script saves it, with a data set and Title read-only at Check;
+        // the process is designed through AddFlow1 with the form on its activities.
+        static Tuple<int, Guid> Design()
         {
-            public int Form;
-            public Guid Process;
-            public Guid[] A = Enumerable.Range(0, 7).Select(i => Guid.NewGuid()).ToArray();
-
-            // The form is saved as DragLayout's script saves it, with a data set and Title read-only at
-            // Check; the process is designed through AddFlow1 with the form on its activities.
-            public Design()
-            {
-                using (var session = SessionFactory.CreateSession())
-                    RepositoryFactory.CreateRepository().Execute(session.Connection, Table, null, session.Transaction);
-                Form = int.Parse(Body(Send("FormDesignDrag/saveLayout.ashx", "FORM_ID", "", "FORM_NAME", "Apply", "FORM_DESC", "FormPageValues", "LAYOUT", Html, "LAYOUTHTML", Html,
-                    "LAYOUTHTMLElement", Values("", "false", "", true))));
-                Assert.Equal("1", Body(Send("FormDesignDrag/saveDB.ashx", "DataSetOrPara", "DataSet_Save", "FORM_ID", Form, "DS_NAME", "users", "DS_SQL", "select uBID, uName from Wf_Demo_User")));
-                string name = "Form" + Guid.NewGuid().ToString("N");
-                Process = Guid.Parse(Body(Send("WFDesign/Design/AddFlow1.ashx", "AjaxType", "info", "ProcessName", name, "XmlFileName", name, "XmlFilePath", "Web")));
-                string json = Enumerable.Range(0, 7).Aggregate(Json.Replace("open:'F'", "open:'" + Form + "'"), (s, i) => s.Replace("#" + i, A[i].ToString()));
-                Body(Send("WFDesign/Design/AddFlow1.ashx", "AjaxType", "save-flow", "ProcessGUID", Process, "isadd", "0", "result", json));
-                Assert.Equal("1", Body(Send("WFDesign/GooFlow0/_7/GetAddFormRole.ashx", "GetAdd", "Add", "FORM_ID", Form, "PROCESSGUID", Process, "ACTIVITYGUID", A[2],
-                    "ISREADONLY", "true", "ISHIDE", "false", "REGULAREX", "", "CONTROLID", "Title")));
-            }
-
-            // The process's tasks (activity, state, user) and links (from-to:type), in order, activities by number.
-            public string Tasks(int instance)
-            {
-                var repository = RepositoryFactory.CreateRepository();
-                string s = string.Join(",", repository.Query<string>("select ActivityGUID || ' ' || TaskState || ' ' || AssignedToUserID from vwWfActivityInstanceTasks where ProcessInstanceID=@p order by TaskID", new { p = instance }))
-                    + " | " + string.Join(",", repository.Query<string>("select FromActivityGUID || '-' || ToActivityGUID || ':' || TransitionType from WfTransitionInstance where ProcessInstanceID=@p order by TransitionInstanceID", new { p = instance }));
-                return Enumerable.Range(0, 7).Aggregate(s, (t, i) => t.Replace(A[i].ToString(), i.ToString()));
-            }
-
-            public int OpenTask(int instance)
-            {
-                return RepositoryFactory.CreateRepository().Query<int>("select TaskID from vwWfActivityInstanceTasks where ProcessInstanceID=@p and TaskState=1", new { p = instance }).Single();
-            }
-
-            // 张三 chosen at Check.
-            public string Performers { get { return A[2] + "*2*张三"; } }
+            using (var session = SessionFactory.CreateSession())
+                RepositoryFactory.CreateRepository().Execute(session.Connection, Table, null, session.Transaction);
+            int form = int.Parse(Page("FormDesignDrag/saveLayout.ashx", "FORM_ID", "", "FORM_NAME", "Apply", "FORM_DESC", "FormPageValues", "LAYOUT", Html, "LAYOUTHTML", Html,
+                "LAYOUTHTMLElement", Values("", "false", "", true)));
+            Assert.Equal("1", Page("FormDesignDrag/saveDB.ashx", "DataSetOrPara", "DataSet_Save", "FORM_ID", form, "DS_NAME", "users", "DS_SQL", "select uBID, uName from Wf_Demo_User"));
+            string name = "Form" + Guid.NewGuid().ToString("N");
+            var process = Guid.Parse(Page("WFDesign/Design/AddFlow1.ashx", "AjaxType", "info", "ProcessName", name, "XmlFileName", name, "XmlFilePath", "Web"));
+            string json = Enumerable.Range(0, 7).Aggregate(Json.Replace("open:'F'", "open:'" + form + "'"), (t, i) => t.Replace("#" + i, A[i].ToString()));
+            Page("WFDesign/Design/AddFlow1.ashx", "AjaxType", "save-flow", "ProcessGUID", process, "isadd", "0", "result", json);
+            Assert.Equal("1", Page("WFDesign/GooFlow0/_7/GetAddFormRole.ashx", "GetAdd", "Add", "FORM_ID", form, "PROCESSGUID", process, "ACTIVITYGUID", A[2],
+                "ISREADONLY", "true", "ISHIDE", "false", "REGULAREX", "", "CONTROLID", "Title"));
+            return Tuple.Create(form, process);
         }
 
-        static readonly Lazy<Design> Designed = new Lazy<Design>(() => new Design());
+        static IEnumerable<T> Query<T>(string sql, int p) { return RepositoryFactory.CreateRepository().Query<T>(sql, new { p }); }
+
+        // The process's tasks (activity, state, user) and links (from-to:type), in order, activities by number.
+        static string Tasks(int instance)
+        {
+            string s = string.Join(",", Query<string>("select ActivityGUID || ' ' || TaskState || ' ' || AssignedToUserID from vwWfActivityInstanceTasks where ProcessInstanceID=@p order by TaskID", instance))
+                + " | " + string.Join(",", Query<string>("select FromActivityGUID || '-' || ToActivityGUID || ':' || TransitionType from WfTransitionInstance where ProcessInstanceID=@p order by TransitionInstanceID", instance));
+            return Enumerable.Range(0, 7).Aggregate(s, (t, i) => t.Replace(A[i].ToString(), i.ToString()));
+        }
+
+        static int OpenTask(int instance) { return Query<int>("select TaskID from vwWfActivityInstanceTasks where ProcessInstanceID=@p and TaskState=1", instance).Single(); }
+
+        // 张三 chosen at Check.
+        static readonly string Performers = A[2] + "*2*张三";
 
         static HttpClient SignedIn()
         {
@@ -90,6 +82,8 @@ namespace QuavoTra.Tests
                 .Select(i => new KeyValuePair<string, string>(fields[2 * i].ToString(), fields[2 * i + 1].ToString())))).Result;
         }
 
+        static string Page(string path, params object[] fields) { return Body(Send(path, fields)); }
+
         static string Body(HttpResponseMessage response)
         {
             using (response)
@@ -102,7 +96,7 @@ namespace QuavoTra.Tests
         // Posts a page's server form as a browser does: with the hidden state fields of its GET.
         static HttpResponseMessage Submit(string path, params object[] fields)
         {
-            var state = Regex.Matches(Body(Send(path)), "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
+            var state = Regex.Matches(Page(path), "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
                 .SelectMany(m => new object[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) });
             return Send(path, state.Concat(fields).ToArray());
         }
@@ -120,88 +114,86 @@ namespace QuavoTra.Tests
         // The form's values as the pages' script posts them in txt_flowhtml (the designer's element list with the button).
         static string Values(string title, string agree, string who, bool button = false)
         {
-            var list = new List<string> { "{\"id\":\"Title\",\"name\":\"标题\",\"type\":\"text\",\"value\":\"" + title + "\"}",
-                "{\"id\":\"Agree\",\"name\":\"同意\",\"type\":\"checkbox\",\"value\":\"on\",\"checked\":\"" + agree + "\"}", "{\"id\":\"Who\",\"name\":\"Who\",\"type\":\"select-one\",\"value\":\"" + who + "\"}" };
-            if (button) list.Add("{\"id\":\"Btn_CisSaveForm\",\"name\":\"Btn_CisSaveForm\",\"type\":\"button\",\"value\":\"保存\"}");
-            return "{\"count\":\"" + list.Count + "\",\"list\":[" + string.Join(",", list) + "]}";
+            return ("{'count':'" + (button ? 4 : 3) + "','list':[{'id':'Title','name':'标题','type':'text','value':'" + title + "'},{'id':'Agree','name':'同意','type':'checkbox','value':'on','checked':'" + agree
+                + "'},{'id':'Who','name':'Who','type':'select-one','value':'" + who + "'}" + (button ? ",{'id':'Btn_CisSaveForm','name':'Btn_CisSaveForm','type':'button','value':'保存'}" : "") + "]}").Replace('\'', '"');
         }
+
+        // The workflow buttons that BehaviorHtml renders.
+        static string Buttons(string page) { return string.Join(" ", Regex.Matches(page, "name=\"Btn_(\\w+)Process\"").Cast<Match>().Select(m => m.Groups[1].Value)); }
 
         static string Stored(int instance)
         {
-            return RepositoryFactory.CreateRepository().Query<string>("select Title || ' ' || Agree || ' ' || Who from FormPageValues where PROCESSINSTANCEID=@p", new { p = instance }).Single();
+            return Query<string>("select Title || ' ' || Agree || ' ' || Who from FormPageValues where PROCESSINSTANCEID=@p", instance).Single();
         }
 
         [Fact]
         public void TheDesignersAndTheTeachingStartPageOpen()
         {
-            var d = Designed.Value;
-            Assert.Contains("saveLayout.ashx", Body(Send("FormDesignDrag/DragLayout.aspx")));
+            Assert.Contains("saveLayout.ashx", Page("FormDesignDrag/DragLayout.aspx"));
             // DragLayout2 lists the form's data sets after a blank entry, for text boxes and drop-downs.
-            string page = Body(Send("FormDesignDrag/DragLayout2.aspx?INI_FORM_ID=" + d.Form));
+            string page = Page("FormDesignDrag/DragLayout2.aspx?INI_FORM_ID=" + Designed.Value.Item1);
             Assert.Equal(2, Regex.Matches(page, "<option value=\"\"></option>\\s*<option value=\"users\">users</option>").Count);
             Assert.Contains("id=\"DsField\"", page);
-            Assert.Contains("value=\"06ae1d18-8bdb-4610-8a07-a41a0130de4b\"", Body(Send("StartProcess.aspx")));
+            Assert.Contains("value=\"06ae1d18-8bdb-4610-8a07-a41a0130de4b\"", Page("StartProcess.aspx"));
         }
 
         [Fact]
         public void AFormsProcessStartsThroughProcessStartAndItsTasksRunWithdrawAndSendBackThroughProcessRun()
         {
-            var d = Designed.Value;
-            string start = Body(Send("FormDesignDrag/ProcessStart.aspx?ProcessGUID=" + d.Process));
+            string start = Page("FormDesignDrag/ProcessStart.aspx?ProcessGUID=" + Designed.Value.Item2);
             Assert.Contains(Html, start);
             Assert.Contains("张三", start);
             Assert.Contains("FlowTitle_server", start);
-            int instance = Redirected(Submit("FormDesignDrag/ProcessStart.aspx?ProcessGUID=" + d.Process,
+            int instance = Redirected(Submit("FormDesignDrag/ProcessStart.aspx?ProcessGUID=" + Designed.Value.Item2,
                 "FlowTitle_server", "Mine", "txt_flowhtml", Values("Hello", "true", "3"), "Btn_CisSaveForm_server", "发起"));
-            Assert.Equal("1 1 2 | 0-1:1", d.Tasks(instance));
+            Assert.Equal("1 1 2 | 0-1:1", Tasks(instance));
             Assert.Equal("Hello true 3", Stored(instance));
-            Assert.EndsWith("]Mine", RepositoryFactory.CreateRepository().Query<string>("select AppName from WfProcessInstance where ProcessInstanceID=@p", new { p = instance }).Single());
+            Assert.EndsWith("]Mine", Query<string>("select AppName from WfProcessInstance where ProcessInstanceID=@p", instance).Single());
 
-            int app = RepositoryFactory.CreateRepository().Query<int>("select AppInstanceID from WfProcessInstance where ProcessInstanceID=@p", new { p = instance }).Single();
+            int app = Query<int>("select AppInstanceID from WfProcessInstance where ProcessInstanceID=@p", instance).Single();
             Func<int, string> run = task => "FormDesignDrag/ProcessRun.aspx?AppInstanceID=" + app + "&ProcessInstanceID=" + instance + "&TaskID=" + task + "&TasksType=3";
-            int apply = d.OpenTask(instance);
-            string page = Body(Send(run(apply)));
+            int apply = OpenTask(instance);
+            string page = Page(run(apply));
             Assert.Contains(Html, page);
             Assert.Contains("\\\"value\\\":\\\"Hello\\\"", page);
             Assert.Contains("SelectNextStepZTree.aspx?TaskID=" + apply, page);
-            Assert.True(page.Contains("name=\"Btn_RunProcess\"") && page.Contains("name=\"Btn_WithdrawProcess\"") && !page.Contains("name=\"Btn_SentBackProcess\""));
+            Assert.Equal("Run Withdraw Resume Suspended Canceled Discarded", Buttons(page));
 
-            Redirected(Send(run(apply), "txt_flowhtml", Values("World", "false", "2"), "PerformersJSON", d.Performers, "Btn_RunProcess", "提交"));
-            Assert.Equal("1 4 2,2 1 2 | 0-1:1,1-2:1", d.Tasks(instance));
+            Redirected(Send(run(apply), "txt_flowhtml", Values("World", "false", "2"), "PerformersJSON", Performers, "Btn_RunProcess", "提交"));
+            Assert.Equal("1 4 2,2 1 2 | 0-1:1,1-2:1", Tasks(instance));
             Assert.Equal("World false 2", Stored(instance));
             Redirected(Send(run(apply), "txt_flowhtml", "", "PerformersJSON", "", "Btn_WithdrawProcess", "撤回"));
-            Assert.Equal("1 4 2,2 8 2,1 1 2 | 0-1:1,1-2:1,2-1:2", d.Tasks(instance));
+            Assert.Equal("1 4 2,2 8 2,1 1 2 | 0-1:1,1-2:1,2-1:2", Tasks(instance));
 
-            Redirected(Send(run(d.OpenTask(instance)), "txt_flowhtml", Values("Again", "true", "2"), "PerformersJSON", d.Performers, "Btn_RunProcess", "提交"));
-            int check = d.OpenTask(instance);
-            page = Body(Send(run(check)));
+            Redirected(Send(run(OpenTask(instance)), "txt_flowhtml", Values("Again", "true", "2"), "PerformersJSON", Performers, "Btn_RunProcess", "提交"));
+            int check = OpenTask(instance);
+            page = Page(run(check));
             Assert.Contains("\\\"CONTROLID\\\":\\\"Title\\\"", page);
-            Assert.True(page.Contains("name=\"Btn_SentBackProcess\"") && !page.Contains("name=\"Btn_WithdrawProcess\""));
+            Assert.Equal("Run SentBack Resume Suspended Canceled Discarded", Buttons(page));
             // Title is read-only at Check: its posted value is not kept.
             Redirected(Send(run(check), "txt_flowhtml", Values("Lost", "false", "1"), "PerformersJSON", "", "Btn_SentBackProcess", "送回"));
-            Assert.Equal("1 4 2,2 8 2,1 4 2,2 16 2,1 1 2 | 0-1:1,1-2:1,2-1:2,1-2:1,2-1:2", d.Tasks(instance));
+            Assert.Equal("1 4 2,2 8 2,1 4 2,2 16 2,1 1 2 | 0-1:1,1-2:1,2-1:2,1-2:1,2-1:2", Tasks(instance));
             Assert.Equal("Again false 1", Stored(instance));
         }
 
         [Fact]
         public void StartProcessStartsAndRecordsADemoRowThatRunProcessTeachShowsRunsAndSendsBack()
         {
-            var d = Designed.Value;
             string title = "Teach" + Guid.NewGuid().ToString("N");
-            Assert.Contains("流程启动成功", Body(Submit("StartProcess.aspx", "ProcessGUID", d.Process, "TB_Title", title, "TB_InstrumentName", "天平", "TB_Price", "12.50", "TB_Detail", "称重", "Btn_StartProcess", "启动流程")));
+            Assert.Contains("流程启动成功", Body(Submit("StartProcess.aspx", "ProcessGUID", Designed.Value.Item2, "TB_Title", title, "TB_InstrumentName", "天平", "TB_Price", "12.50", "TB_Detail", "称重", "Btn_StartProcess", "启动流程")));
             var row = RepositoryFactory.CreateRepository().Query<string>("select ProcessGUID || ' ' || Price || ' ' || ID from WF_DEMO_TEST where Title=@t", new { t = title }).Single().Split(' ');
-            Assert.Equal(d.Process + " 12.50", row[0] + " " + row[1]);
-            int instance = RepositoryFactory.CreateRepository().Query<int>("select ProcessInstanceID from WfProcessInstance where AppInstanceID=@a", new { a = int.Parse(row[2]) }).Single();
-            Func<string> teach = () => "RunProcessTeach.aspx?AppInstanceID=" + row[2] + "&ProcessInstanceID=" + instance + "&TaskID=" + d.OpenTask(instance);
+            Assert.Equal(Designed.Value.Item2 + " 12.50", row[0] + " " + row[1]);
+            int instance = Query<int>("select ProcessInstanceID from WfProcessInstance where AppInstanceID=@p", int.Parse(row[2])).Single();
+            Func<string> teach = () => "RunProcessTeach.aspx?AppInstanceID=" + row[2] + "&ProcessInstanceID=" + instance + "&TaskID=" + OpenTask(instance);
 
-            string page = Body(Send(teach()));
+            string page = Page(teach());
             Assert.True(page.Contains(title) && page.Contains("天平") && page.Contains("12.50") && page.Contains("称重") && page.Contains("非退回但运行到该步骤"));
-            Assert.Contains("name=\"Btn_RunProcess\"", page);
+            Assert.Equal("Run Withdraw Resume Suspended Canceled Discarded", Buttons(page));
             // The page posts an empty value list (it has no designed form).
-            Body(Send(teach(), "txt_flowhtml", Empty, "PerformersJSON", d.Performers, "Btn_RunProcess", "提交"));
-            Assert.Equal("1 4 2,2 1 2 | 0-1:1,1-2:1", d.Tasks(instance));
-            Body(Send(teach(), "txt_flowhtml", Empty, "PerformersJSON", "", "Btn_SentBackProcess", "送回"));
-            Assert.Contains("是否被退回就是使用IsSendBack", Body(Send(teach())));
+            Page(teach(), "txt_flowhtml", "{\"count\":\"0\",\"list\":[]}", "PerformersJSON", Performers, "Btn_RunProcess", "提交");
+            Assert.Equal("1 4 2,2 1 2 | 0-1:1,1-2:1", Tasks(instance));
+            Page(teach(), "txt_flowhtml", "{\"count\":\"0\",\"list\":[]}", "PerformersJSON", "", "Btn_SentBackProcess", "送回");
+            Assert.Contains("是否被退回就是使用IsSendBack", Page(teach()));
         }
     }
 }
