@@ -36,8 +36,5 @@ namespace QuavoTra.Tests
                 return response.Content.ReadAsStringAsync().Result;
             }
         }
-
-        /// <summary>Gets a path under QuavoTra.Web and returns the body of its answer, which must be a 200.</summary>
-        public static string Get(string path) { using (var r = Client.GetAsync(Url + "/QuavoTra.Web/" + path).Result) { Assert.Equal(HttpStatusCode.OK, r.StatusCode); return r.Content.ReadAsStringAsync().Result; } }
     }
 }
