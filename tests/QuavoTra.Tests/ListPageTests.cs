@@ -61,7 +61,7 @@ namespace QuavoTra.Tests
             foreach (int type in Enum.GetValues(typeof(TasksType)))
                 if (type != (int)TasksType.Other) Assert.Contains("href=\"ListTemplate.aspx?TasksType=" + type + "\"", page);
             foreach (string screen in new[] { "TaskList/AllTaskList", "TaskList/ProcessList", "TaskList/FormList", "WFDesign/Design/AddFlow", "FormDesignDrag/DragLayout2",
-                "TempFile/ShowTasks", "TempFile/TestProcess", "StartProcess", "RunProcessTeach", "Remind/UserMessage" })
+                "TempFile/ShowTasks", "TempFile/TestProcess", "StartProcess", "Remind/UserMessage" })
                 Assert.Contains("href=\"../" + screen + ".aspx\"", page);
         }
 

@@ -34,7 +34,7 @@
         <a href="../TempFile/TestProcess.aspx" target="main">流程测试</a>
         <h4>开发教学</h4>
         <a href="../StartProcess.aspx" target="main">发起流程</a>
-        <a href="../RunProcessTeach.aspx" target="main">运行流程</a>
+        <span>运行流程：由待办任务打开（RunProcessTeach.aspx）</span>
     </nav>
     <iframe name="main" src="ListTemplate.aspx?TasksType=3"></iframe>
 </body>
