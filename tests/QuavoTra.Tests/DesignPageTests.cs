@@ -133,8 +133,9 @@ namespace QuavoTra.Tests
             string page = Site.Get("WFDesign/Design/ViewFlow.aspx?ProcessInstanceID=" + instance + "&TaskID=" + task);
             Assert.Contains("<span id=\"NOWActivityName\">Apply#</span>", page);
             Assert.Contains("value=\"" + d.A["Apply"] + "#\"", page);
-            Assert.Contains("to:'" + d.A["Apply"] + "',TransitionType:'Backward',name:'退回已提交\\u003c-\\u003e被退回'", page);
-            Assert.Matches("name:'退回已提交[^}]*marked:true", page);
+            Assert.Contains("from:'" + d.A["Apply"] + "',to:'" + d.A["Check"] + "',TransitionType:'Forward',name:'已提交\\u003c-\\u003e被退回'", page);
+            Assert.Matches("to:'" + d.A["Apply"] + "',TransitionType:'Forward',name:'已提交'[^}]*marked:true", page);
+            Assert.Matches("name:'退回',[^}]*marked:false", page);
         }
 
         [Fact]

@@ -162,11 +162,11 @@ namespace QuavoTra.Web.WFDesign.Design
                 TNum++;
                 sb.Append("'" + ac.TransitionGUID.ToString() + "':");
                 sb.Append("{");
-                List<TransitionInstanceEntity> BackTransition2 = ALLTransitionList.Where(jk => jk.TransitionType == (int)TransitionTypeEnum.Backward && jk.FromActivityGUID == ac.FromActivityGUID && jk.ToActivityGUID == ac.ToActivityGUID).ToList();
-                List<TransitionInstanceEntity> BackTransition = ALLTransitionList.Where(jk => jk.TransitionType != (int)TransitionTypeEnum.Backward && jk.FromActivityGUID == ac.ToActivityGUID && jk.ToActivityGUID == ac.FromActivityGUID).ToList();
+                List<TransitionInstanceEntity> BackTransition2 = ALLTransitionList.Where(jk => jk.TransitionType != (int)TransitionTypeEnum.Backward && jk.FromActivityGUID == ac.FromActivityGUID && jk.ToActivityGUID == ac.ToActivityGUID).ToList();
+                List<TransitionInstanceEntity> BackTransition = ALLTransitionList.Where(jk => jk.TransitionType == (int)TransitionTypeEnum.Backward && jk.FromActivityGUID == ac.ToActivityGUID && jk.ToActivityGUID == ac.FromActivityGUID).ToList();
                 if (BackTransition.Count==0)
                 {
-                    BackTransition = ALLTransitionList.Where(jk => jk.TransitionType != (int)TransitionTypeEnum.Backward && jk.ToActivityGUID == ac.FromActivityGUID && jk.FlyingType == 0).ToList();
+                    BackTransition = ALLTransitionList.Where(jk => jk.TransitionType == (int)TransitionTypeEnum.Backward && jk.ToActivityGUID == ac.FromActivityGUID && jk.FlyingType == 0).ToList();
                 }
                 
                 TransitionInstanceEntity Transit = BackTransition2.FirstOrDefault();
