@@ -186,7 +186,7 @@ namespace QuavoTra.Tests
             Assert.Equal("1", post(new object[] { "DataSetOrPara", "DataSet_Save", "DS_SQL", "select t.ID, t.NAME as title from T t" }));
             var list = JArray.Parse(post(new object[] { "DataSetOrPara", "DataSet" }));
             Assert.Equal("ds select t.ID, t.NAME as title from T t", list.Single()["DS_NAME"] + " " + list.Single()["DS_SQL"]);
-            Assert.Equal("ID title", string.Join(" ", JArray.Parse(post(new object[] { "DataSetOrPara", "DataSet_Field" })).Select(f => ((string)f["fieldname"]).Trim())));
+            Assert.Equal("ID title", string.Join(" ", JArray.Parse(post(new object[] { "DataSetOrPara", "DataSet_Field" })).Select(f => (string)f["fieldname"])));
             Assert.Equal("1", post(new object[] { "DataSetOrPara", "DataSet_Del" }));
             Assert.Equal("[]", post(new object[] { "DataSetOrPara", "DataSet" }));
         }

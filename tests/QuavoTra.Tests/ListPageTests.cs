@@ -108,7 +108,7 @@ namespace QuavoTra.Tests
             new SortHelper().Add(new SortHelper.WFSORT { SORT_NAME = sort, SORT_TYPE = "1" });
             var root = JArray.Parse((string)Direct("TaskList/ProcessList.aspx", "RefreshTree", "1")["result"]).Single();
             Assert.Equal("所有分类 False", root["text"] + " " + root["checked"]);
-            Assert.Contains(root["children"], n => (string)n["SORT_NAME"] == sort);
+            Assert.Contains(root["children"], n => (string)n["text"] == sort);
         }
 
         [Fact]

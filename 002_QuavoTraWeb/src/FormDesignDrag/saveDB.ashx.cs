@@ -83,7 +83,7 @@ namespace QuavoTra.Web.FormDesignDrag
                             {
                                 string sqlfieldRep = sqlfield.Replace(" as ", "叒");
                                 string[] sqlfieldRepArray = sqlfieldRep.Split('叒');
-                                item.fieldname = sqlfieldRepArray[1];
+                                item.fieldname = sqlfieldRepArray[1].Trim();
                                 SqlFiledList.Add(item);
                             }
                             else

@@ -35,7 +35,7 @@
         }
         // The categories from RefreshTree: [{text, children: [...]}, ...] as nested lists.
         function list(nodes) {
-            return '<ul>' + nodes.map(function (n) { return '<li>' + (n.SORT_NAME || n.text).replace(/</g, '&lt;') + (n.children ? list(n.children) : '') + '</li>'; }).join('') + '</ul>';
+            return '<ul>' + nodes.map(function (n) { return '<li>' + n.text.replace(/</g, '&lt;') + (n.children ? list(n.children) : '') + '</li>'; }).join('') + '</ul>';
         }
         App.direct.RefreshTree(0, function (json) { document.getElementById('tree').innerHTML = list(JSON.parse(json)); });
     </script>

@@ -106,7 +106,7 @@ namespace QuavoTra.Web.TaskList
 
                 Ext.Net.Node rootchild = new Ext.Net.Node();
                 rootchild.NodeID = "";
-                rootchild.Text = "所有分类";
+                rootchild.Text = sort.SORT_NAME;
                 if (isEdit)
                     rootchild.Checked = false;
                 rootchild.Expanded = true;
