@@ -2,9 +2,10 @@
 # worktree root by .ci/start and .ci/run, with PGPORT set.
 # The site is served by fastcgi-mono-server4 behind nginx, both on 127.0.0.1, at the virtual path
 # /CIS.MES.Site; QT_SITEPORT picks nginx's port (8080), QT_FCGIPORT the FastCGI server's (site's + 1000).
-# Everything lives in .site/: root/ (the application's physical root), nginx.conf, logs/, pid files.
-SITE=$PWD/.site
+# Everything lives in .site/<site port>/: root/ (the application's physical root), nginx.conf, logs/,
+# pid files; so a run on other ports leaves a started site alone.
 SITE_PORT=${QT_SITEPORT:-8080}
+SITE=$PWD/.site/$SITE_PORT
 FCGI_PORT=${QT_FCGIPORT:-$((SITE_PORT + 1000))}
 export QT_SITEURL=http://127.0.0.1:$SITE_PORT/CIS.MES.Site
 
@@ -21,7 +22,7 @@ qt_install() {
   fi
 }
 
-# Lays out the built site in .site/root; the process XML folder is kept unless "fresh" is given.
+# Lays out the built site in $SITE/root; the process XML folder is kept unless "fresh" is given.
 site_assemble() {
   local root=$SITE/root d
   [ "${1:-}" = fresh ] && rm -rf "$root/WorkflowFiles"
@@ -59,7 +60,7 @@ http {
   server {
     listen 127.0.0.1:$SITE_PORT;
     root $SITE/root;
-    location / {
+    location /CIS.MES.Site/ {
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;

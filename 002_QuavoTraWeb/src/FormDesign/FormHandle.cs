@@ -7,11 +7,11 @@ using QuavoTra.Helper;
 namespace QuavoTra.Web.FormDesign
 {
     /// <summary>
-    /// A designed form: its name and its fields (the designer's element list).
+    /// A designed form: the table its values go to (FORM_DESC) and its fields (the designer's element list).
     /// </summary>
     public class FormInfo
     {
-        public string FORM_NAME { get; set; }
+        public string FORM_DESC { get; set; }
         public IList<FormHelper.LAYOUTHTMLElementWithRole> Fields { get; set; }
     }
 
@@ -21,22 +21,25 @@ namespace QuavoTra.Web.FormDesign
     public static class FormHandle
     {
         /// <summary>
-        /// The form posted as FORM_NAME and LAYOUTHTMLElement (the element list, as saveLayout takes it).
+        /// The form posted as FORM_DESC and LAYOUTHTMLElement (the element list, as saveLayout takes it).
         /// </summary>
         public static FormInfo GetByPost(HttpRequest request)
         {
             string elements = request.Form["LAYOUTHTMLElement"];
             FormHelper.ELELIST list = string.IsNullOrEmpty(elements) ? null : CommonHelper.JsonToObject<FormHelper.ELELIST>(elements);
-            return new FormInfo { FORM_NAME = request.Form["FORM_NAME"], Fields = list?.list ?? new List<FormHelper.LAYOUTHTMLElementWithRole>() };
+            return new FormInfo { FORM_DESC = request.Form["FORM_DESC"], Fields = list?.list ?? new List<FormHelper.LAYOUTHTMLElementWithRole>() };
         }
 
         /// <summary>
-        /// The CREATE TABLE statement of the form: a key column ID and one text column per field name.
+        /// The CREATE TABLE statement of the form's table, as FormHelper's DB_InsertFormINSTANCE writes
+        /// it: one text column per value field (by its id) and the instance's columns.
         /// </summary>
         public static string GetSql(FormInfo info)
         {
-            IEnumerable<string> columns = info.Fields.Select(f => f.name).Where(n => !string.IsNullOrEmpty(n)).Distinct().Select(n => n + " varchar(4000)");
-            return "create table " + info.FORM_NAME + " (ID int primary key" + string.Concat(columns.Select(c => ", " + c)) + ")";
+            string[] valueTypes = { "text", "textarea", "select-one", "checkbox", "radio" };
+            IEnumerable<string> columns = info.Fields.Where(f => valueTypes.Contains(f.type) && !string.IsNullOrEmpty(f.id)).Select(f => f.id).Distinct();
+            return "create table " + info.FORM_DESC + " (" + string.Concat(columns.Select(c => c + " varchar(4000), "))
+                + "PROCESSINSTANCEID int, FORM_ID int, APPINSTANCEID int, PROCESSGUID varchar(100), UPDATETIME timestamp, CREATETIME timestamp)";
         }
 
         /// <summary>

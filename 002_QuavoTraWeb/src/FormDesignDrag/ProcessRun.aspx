@@ -9,6 +9,7 @@
 <body>
     <form id="form1" runat="server" onsubmit="collect()">
         <h3>办理任务 <%= HttpUtility.HtmlEncode(ActivityName) %></h3>
+        <% if (IsPostBack) { %><script>location.replace(location.href);</script><% } %><%-- a draft was saved: show the task again --%>
         <div id="cisform"><%= LAYOUTHTML %></div>
         <% if (!string.IsNullOrEmpty(OutFrame)) { %><iframe id="OutFrame" src="<%= OutFrame %>" style="width:100%;height:480px;border:0"></iframe><% } %>
         <input type="hidden" id="txt_flowhtml" name="txt_flowhtml" />

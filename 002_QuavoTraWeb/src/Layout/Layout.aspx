@@ -21,7 +21,7 @@
         <a href="ListTemplate.aspx?TasksType=5" target="main">委托任务</a>
         <a href="ListTemplate.aspx?TasksType=6" target="main">他人处理</a>
         <a href="ListTemplate.aspx?TasksType=1" target="main">我发起的流程</a>
-        <a href="ListTemplate.aspx?TasksType=2" target="main">我发起已办结的流程</a>
+        <a href="ListTemplate.aspx?TasksType=2" target="main">我办结的流程</a>
         <a href="../TaskList/AllTaskList.aspx" target="main">全部待办(批量)</a>
         <a href="../Remind/UserMessage.aspx" target="main">我的提醒</a>
         <h4>流程与表单</h4>
@@ -34,7 +34,7 @@
         <a href="../TempFile/TestProcess.aspx" target="main">流程测试</a>
         <h4>开发教学</h4>
         <a href="../StartProcess.aspx" target="main">发起流程</a>
-        <span>运行流程：由待办任务打开（RunProcessTeach.aspx）</span>
+        <span>运行流程：流程的页面地址设为“表单ID#../RunProcessTeach.aspx”后，在办理任务时打开</span>
     </nav>
     <iframe name="main" src="ListTemplate.aspx?TasksType=3"></iframe>
 </body>

@@ -12,7 +12,7 @@
     System.Collections.Generic.IEnumerable<Message> Messages()
     {
         return QuavoTra.Engine.Data.RepositoryFactory.CreateRepository().Query<Message>(
-            "select Title, Content, Url, CreatedDateTime from WfUserMessage where UserID = @UserID order by CreatedDateTime desc, MessageID desc",
+            "select Title, Content, Url, CreatedDateTime from WfUserMessage where UserID = " + QuavoTra.Engine.Utility.ConfigHelper.ParameterPrefix + "UserID order by CreatedDateTime desc, MessageID desc",
             new { UserID = QuavoTra.Helper.CommonHelper.GetLoginUserId() });
     }
 </script>

@@ -88,7 +88,8 @@
         return '<select name="' + k + '">' + html + '</select>';
     }
     function list(id) { return [].map.call($(id).options, function (o) { return [o.value, o.text]; }); }
-    function pairs(a, id, name) { return (a || []).map(function (x) { return x[id] + ':' + (x[name] || ''); }).join(','); }
+    var roleNames = {}; // the role list's names, for roles the stored definition gives by id alone
+    function pairs(a, id, name) { return (a || []).map(function (x) { return x[id] + ':' + (x[name] || (id == 'roleid' && roleNames[x[id]]) || ''); }).join(','); }
     function unpairs(s, id, name) {
         return s.split(',').filter(function (x) { return x.trim(); }).map(function (x) { var p = x.split(':'), o = {}; o[id] = p[0].trim(); o[name] = (p[1] || '').trim(); return o; });
     }
@@ -117,7 +118,12 @@
                 + '<td>' + impl.map(function (k) { return inp(k, n[k], 60); }).join('') + '</td>'
                 + '<td><button type="button" onclick="delNode(' + i + ')">删除</button>'
                 + (/^[0-9a-f-]{36}$/.test(n.id) ? ' <button type="button" onclick="getRole(' + i + ')">字段权限</button>' : '') + '</td>';
-            tr.querySelector('[name=name]').onchange = tr.querySelector('[name=type]').onchange = function () { sync(); render(); };
+            tr.querySelector('[name=type]').onchange = function () { sync(); render(); };
+            // A new name only relabels the lines' choices, so the field clicked next keeps its click.
+            tr.querySelector('[name=name]').onchange = function () {
+                sync();
+                [].forEach.call($('lines').querySelectorAll('option'), function (o) { if (o.value == n.id) o.text = n.name; });
+            };
         });
         lines.forEach(function (l, i) {
             var tr = $('lines').insertRow(-1);
@@ -222,7 +228,9 @@
 
     // The roles and users there are to choose from.
     post('../../Common/NextStep/NextStepZTreeJson.ashx', { IsRole: 1 }, function (r) {
-        var roles = JSON.parse(r || '[]').slice(1).map(function (x) { return x.id + ':' + x.name; }).join(', ');
+        var roles = JSON.parse(r || '[]').slice(1).map(function (x) { roleNames[x.id] = x.name; return x.id + ':' + x.name; }).join(', ');
+        sync();
+        render();
         post('../../Common/NextStep/NextStepZTreeJson.ashx', {}, function (u) {
             $('people').innerHTML = '角色：' + esc(roles) + '<br />用户：' + esc(JSON.parse(u || '[]').slice(1).map(function (x) { return x.id + ':' + x.name; }).join(', '));
         });
