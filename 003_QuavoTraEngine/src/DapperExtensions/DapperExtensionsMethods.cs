@@ -24,10 +24,16 @@ namespace DapperExtensions
         }
 
         private static readonly ConcurrentDictionary<Type, EntityMap> Maps = new ConcurrentDictionary<Type, EntityMap>();
+        private static readonly ConcurrentDictionary<Type, List<PropertyInfo>> PropertyLists = new ConcurrentDictionary<Type, List<PropertyInfo>>();
 
         // The public properties of a type, the most derived one of each name (a property hidden with
-        // `new` stands for the base one).
+        // `new` stands for the base one); worked out once per type.
         internal static List<PropertyInfo> Properties(Type type)
+        {
+            return PropertyLists.GetOrAdd(type, FindProperties);
+        }
+
+        private static List<PropertyInfo> FindProperties(Type type)
         {
             var result = new List<PropertyInfo>();
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)

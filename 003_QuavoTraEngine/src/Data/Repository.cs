@@ -73,11 +73,6 @@ namespace QuavoTra.Engine.Data
             conn.LYInsert<T>(entity, trans);
         }
 
-        public int Update<T>(IDbConnection conn, T entity, IDbTransaction trans)
-        {
-            return conn.LYUpdate<T>(entity, trans);
-        }
-
         /// <summary>
         /// Deletes the row of T's table whose single key equals id.
         /// </summary>

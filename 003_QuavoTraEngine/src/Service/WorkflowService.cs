@@ -466,7 +466,7 @@ namespace QuavoTra.Engine.Service
             process.LastUpdatedByUserID = s.Runner.UserID;
             process.LastUpdatedByUserName = s.Runner.UserName;
             process.LastUpdatedDateTime = s.Now;
-            repository.Update(s.Session.Connection, process, s.Session.Transaction);
+            repository.LYUpdate(s.Session.Connection, process, s.Session.Transaction);
         }
 
         // The task's activity instance; loads the step's process instance and definition.
@@ -526,7 +526,7 @@ namespace QuavoTra.Engine.Service
             instance.LastUpdatedByUserID = instance.EndedByUserID = s.Runner.UserID;
             instance.LastUpdatedByUserName = instance.EndedByUserName = s.Runner.UserName;
             instance.LastUpdatedDateTime = instance.EndedDateTime = s.Now;
-            repository.Update(s.Session.Connection, instance, s.Session.Transaction);
+            repository.LYUpdate(s.Session.Connection, instance, s.Session.Transaction);
         }
 
         private void NewTask(Step s, ActivityInstanceEntity instance, Performer performer, short taskType)
@@ -552,7 +552,7 @@ namespace QuavoTra.Engine.Service
                 task.EndedByUserName = s.Runner.UserName;
                 task.EndedDateTime = s.Now;
             }
-            repository.Update(s.Session.Connection, task, s.Session.Transaction);
+            repository.LYUpdate(s.Session.Connection, task, s.Session.Transaction);
         }
 
         private void Move(Step s, Guid transitionGUID, ActivityInstanceEntity from, ActivityInstanceEntity to, TransitionTypeEnum type)
