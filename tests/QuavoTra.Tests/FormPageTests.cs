@@ -15,9 +15,6 @@ namespace QuavoTra.Tests
     /// </summary>
     public class FormPageTests
     {
-        static readonly string Root = Environment.GetEnvironmentVariable("QT_SITEURL");
-        static readonly HttpClient Web = SignedIn();
-
         // Start -> Apply (张三; run, withdraw) -> Check (李四; run, send back) -> End, each on form F.
         const string Json = "{initNum:4,title:'Form',nodes:[{id:'#0',name:'Start',type:'start round',open:'F',Buttons:[],Roles:[],Users:[]},"
             + "{id:'#1',name:'Apply',type:'task',open:'F',Buttons:[{Run:'1',RunStratight:'0',Withdraw:'1',SentBack:'0',Reverse:'0',Entrust:'0'}],Roles:[],Users:[{userid:'2',username:'张三'}]},"
@@ -66,39 +63,14 @@ namespace QuavoTra.Tests
         // 张三 chosen at Check.
         static readonly string Performers = A[2] + "*2*张三";
 
-        static HttpClient SignedIn()
-        {
-            var client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false });
-            client.GetAsync(Root + "/Frame/Login.aspx?UserID=2&ReturnUrl=%2F").Result.Dispose();
-            return client;
-        }
-
-        // GETs a path under QuavoTra.Web, or POSTs the fields (name, value, …) to it.
-        static HttpResponseMessage Send(string path, params object[] fields)
-        {
-            string url = Root + "/QuavoTra.Web/" + path;
-            if (fields.Length == 0) return Web.GetAsync(url).Result;
-            return Web.PostAsync(url, new FormUrlEncodedContent(Enumerable.Range(0, fields.Length / 2)
-                .Select(i => new KeyValuePair<string, string>(fields[2 * i].ToString(), fields[2 * i + 1].ToString())))).Result;
-        }
-
-        static string Page(string path, params object[] fields) { return Body(Send(path, fields)); }
-
-        static string Body(HttpResponseMessage response)
-        {
-            using (response)
-            {
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                return response.Content.ReadAsStringAsync().Result;
-            }
-        }
+        static string Page(string path, params object[] fields) { return Site.Body(Site.Send(path, fields)); }
 
         // Posts a page's server form as a browser does: with the hidden state fields of its GET.
         static HttpResponseMessage Submit(string path, params object[] fields)
         {
             var state = Regex.Matches(Page(path), "name=\"(__\\w+)\" id=\"\\w+\" value=\"([^\"]*)\"").Cast<Match>()
                 .SelectMany(m => new object[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) });
-            return Send(path, state.Concat(fields).ToArray());
+            return Site.Send(path, state.Concat(fields).ToArray());
         }
 
         // The process instance that a post's redirect to ViewFlow names.
@@ -159,19 +131,19 @@ namespace QuavoTra.Tests
             Assert.Contains("SelectNextStepZTree.aspx?TaskID=" + apply, page);
             Assert.Equal("Run Withdraw Resume Suspended Canceled Discarded", Buttons(page));
 
-            Redirected(Send(run(apply), "txt_flowhtml", Values("World", "false", "2"), "PerformersJSON", Performers, "Btn_RunProcess", "提交"));
+            Redirected(Site.Send(run(apply), "txt_flowhtml", Values("World", "false", "2"), "PerformersJSON", Performers, "Btn_RunProcess", "提交"));
             Assert.Equal("1 4 2,2 1 2 | 0-1:1,1-2:1", Tasks(instance));
             Assert.Equal("World false 2", Stored(instance));
-            Redirected(Send(run(apply), "txt_flowhtml", "", "PerformersJSON", "", "Btn_WithdrawProcess", "撤回"));
+            Redirected(Site.Send(run(apply), "txt_flowhtml", "", "PerformersJSON", "", "Btn_WithdrawProcess", "撤回"));
             Assert.Equal("1 4 2,2 8 2,1 1 2 | 0-1:1,1-2:1,2-1:2", Tasks(instance));
 
-            Redirected(Send(run(OpenTask(instance)), "txt_flowhtml", Values("Again", "true", "2"), "PerformersJSON", Performers, "Btn_RunProcess", "提交"));
+            Redirected(Site.Send(run(OpenTask(instance)), "txt_flowhtml", Values("Again", "true", "2"), "PerformersJSON", Performers, "Btn_RunProcess", "提交"));
             int check = OpenTask(instance);
             page = Page(run(check));
             Assert.Contains("\\\"CONTROLID\\\":\\\"Title\\\"", page);
             Assert.Equal("Run SentBack Resume Suspended Canceled Discarded", Buttons(page));
             // Title is read-only at Check: its posted value is not kept.
-            Redirected(Send(run(check), "txt_flowhtml", Values("Lost", "false", "1"), "PerformersJSON", "", "Btn_SentBackProcess", "送回"));
+            Redirected(Site.Send(run(check), "txt_flowhtml", Values("Lost", "false", "1"), "PerformersJSON", "", "Btn_SentBackProcess", "送回"));
             Assert.Equal("1 4 2,2 8 2,1 4 2,2 16 2,1 1 2 | 0-1:1,1-2:1,2-1:2,1-2:1,2-1:2", Tasks(instance));
             Assert.Equal("Again false 1", Stored(instance));
         }
@@ -180,7 +152,7 @@ namespace QuavoTra.Tests
         public void StartProcessStartsAndRecordsADemoRowThatRunProcessTeachShowsRunsAndSendsBack()
         {
             string title = "Teach" + Guid.NewGuid().ToString("N");
-            Assert.Contains("流程启动成功", Body(Submit("StartProcess.aspx", "ProcessGUID", Designed.Value.Item2, "TB_Title", title, "TB_InstrumentName", "天平", "TB_Price", "12.50", "TB_Detail", "称重", "Btn_StartProcess", "启动流程")));
+            Assert.Contains("流程启动成功", Site.Body(Submit("StartProcess.aspx", "ProcessGUID", Designed.Value.Item2, "TB_Title", title, "TB_InstrumentName", "天平", "TB_Price", "12.50", "TB_Detail", "称重", "Btn_StartProcess", "启动流程")));
             var row = RepositoryFactory.CreateRepository().Query<string>("select ProcessGUID || ' ' || Price || ' ' || ID from WF_DEMO_TEST where Title=@t", new { t = title }).Single().Split(' ');
             Assert.Equal(Designed.Value.Item2 + " 12.50", row[0] + " " + row[1]);
             int instance = Query<int>("select ProcessInstanceID from WfProcessInstance where AppInstanceID=@p", int.Parse(row[2])).Single();

@@ -23,20 +23,37 @@ namespace QuavoTra.Tests
             return client;
         }
 
-        public static string Get(string path) { using (var r = Client.GetAsync(Url + "/QuavoTra.Web/" + path).Result) { Assert.Equal(HttpStatusCode.OK, r.StatusCode); return r.Content.ReadAsStringAsync().Result; } }
-
         /// <summary>
-        /// Posts the fields (name, value, name, value, …) to a path under QuavoTra.Web and returns
-        /// the body of its answer, which must be a 200.
+        /// GETs a path under QuavoTra.Web, or POSTs the fields (name, value, name, value, …) to it.
         /// </summary>
-        public static string Post(string path, params object[] fields)
+        public static HttpResponseMessage Send(string path, params object[] fields)
+        {
+            return fields.Length == 0 ? Client.GetAsync(Url + "/QuavoTra.Web/" + path).Result : PostForm(path, fields);
+        }
+
+        static HttpResponseMessage PostForm(string path, object[] fields)
         {
             var form = new FormUrlEncodedContent(Enumerable.Range(0, fields.Length / 2).Select(i => new KeyValuePair<string, string>(fields[2 * i].ToString(), fields[2 * i + 1].ToString())));
-            using (var response = Client.PostAsync(Url + "/QuavoTra.Web/" + path, form).Result)
+            return Client.PostAsync(Url + "/QuavoTra.Web/" + path, form).Result;
+        }
+
+        /// <summary>
+        /// The body of an answer, which must be a 200.
+        /// </summary>
+        public static string Body(HttpResponseMessage response)
+        {
+            using (response)
             {
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 return response.Content.ReadAsStringAsync().Result;
             }
         }
+
+        public static string Get(string path) { return Body(Send(path)); }
+
+        /// <summary>
+        /// Posts the fields to a path under QuavoTra.Web and returns the body of its answer, which must be a 200.
+        /// </summary>
+        public static string Post(string path, params object[] fields) { return Body(PostForm(path, fields)); }
     }
 }
