@@ -105,6 +105,20 @@ namespace QuavoTra.Tests
         }
 
         [Fact]
+        public void AddFlowShowsAQuotedNameAndConditionAsSavedAndKeepsThePreviousFileInBackUp()
+        {
+            DateTime from = DateTime.Now;
+            var d = new HandlerTests.Design("{initNum:3,title:'Web',nodes:[{id:'#0',name:'Start',type:'start round',Buttons:[],Roles:[],Users:[]},{id:'#1',name:\"Bob's step\",type:'task',Buttons:[],Roles:[],Users:[]}],"
+                + "lines:[{id:'#2',from:'#0',to:'#1',conditiontype:'Expression',conditiontext:\"status == 'ok'\"}],areas:[]}");
+            string page = Site.Get("WFDesign/Design/AddFlow.aspx?ProcessGUID=" + d.Process);
+            Assert.Contains("{name:'Bob\\u0027s step',id:'" + d.A[1] + "'", page);
+            Assert.Contains("conditiontext:'status == \\u0027ok\\u0027'", page);
+            // The save after "info" moved the file "info" made to BackUp, named by the time of the move.
+            var backups = Enumerable.Range(0, (int)(DateTime.Now - from).TotalSeconds + 2).Select(i => from.AddSeconds(i).ToString("yyyy-MM-dd-hh-mm-ss-") + d.Name + ".xml");
+            Assert.Contains(backups, name => Site.Send("../WorkflowFiles/BackUp/" + name).StatusCode == System.Net.HttpStatusCode.OK);
+        }
+
+        [Fact]
         public void TheNextStepPickerListsTheNextUsersAndItsChoiceRunsTheTask()
         {
             var d = Designed.Value;

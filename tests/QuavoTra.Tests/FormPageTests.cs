@@ -151,19 +151,23 @@ namespace QuavoTra.Tests
         [Fact]
         public void StartProcessStartsAndRecordsADemoRowThatRunProcessTeachShowsRunsAndSendsBack()
         {
+            // The process's page is form F with the teaching page, which ProcessRun shows in its frame.
+            var d = new HandlerTests.Design(Json.Replace("open:'F'", "open:'0'"));
+            Page("WFDesign/Design/AddFlow1.ashx", "AjaxType", "save-form", "ProcessGUID", d.Process, "FORM_ID", Designed.Value.Item1 + "#../RunProcessTeach.aspx");
             string title = "Teach" + Guid.NewGuid().ToString("N");
-            Assert.Contains("流程启动成功", Site.Body(Submit("StartProcess.aspx", "ProcessGUID", Designed.Value.Item2, "TB_Title", title, "TB_InstrumentName", "天平", "TB_Price", "12.50", "TB_Detail", "称重", "Btn_StartProcess", "启动流程")));
+            Assert.Contains("流程启动成功", Site.Body(Submit("StartProcess.aspx", "ProcessGUID", d.Process, "TB_Title", title, "TB_InstrumentName", "天平", "TB_Price", "12.50", "TB_Detail", "称重", "Btn_StartProcess", "启动流程")));
             var row = RepositoryFactory.CreateRepository().Query<string>("select ProcessGUID || ' ' || Price || ' ' || ID from WF_DEMO_TEST where Title=@t", new { t = title }).Single().Split(' ');
-            Assert.Equal(Designed.Value.Item2 + " 12.50", row[0] + " " + row[1]);
+            Assert.Equal(d.Process + " 12.50", row[0] + " " + row[1]);
             int instance = Query<int>("select ProcessInstanceID from WfProcessInstance where AppInstanceID=@p", int.Parse(row[2])).Single();
-            Func<string> teach = () => "RunProcessTeach.aspx?AppInstanceID=" + row[2] + "&ProcessInstanceID=" + instance + "&TaskID=" + OpenTask(instance);
+            Func<string> teach = () => Regex.Match(Page("FormDesignDrag/ProcessRun.aspx?AppInstanceID=" + row[2] + "&ProcessInstanceID=" + instance + "&TaskID=" + OpenTask(instance) + "&TasksType=3"),
+                "<iframe id=\"OutFrame\" src=\"\\.\\./([^\"]+)\"").Groups[1].Value;
 
             string page = Page(teach());
             Assert.True(page.Contains(title) && page.Contains("天平") && page.Contains("12.50") && page.Contains("称重") && page.Contains("非退回但运行到该步骤"));
             Assert.Equal("Run Withdraw Resume Suspended Canceled Discarded", Buttons(page));
             // The page posts an empty value list (it has no designed form).
-            Page(teach(), "txt_flowhtml", "{\"count\":\"0\",\"list\":[]}", "PerformersJSON", Performers, "Btn_RunProcess", "提交");
-            Assert.Equal("1 4 2,2 1 2 | 0-1:1,1-2:1", Tasks(instance));
+            Page(teach(), "txt_flowhtml", "{\"count\":\"0\",\"list\":[]}", "PerformersJSON", d.A[2] + "*2*张三", "Btn_RunProcess", "提交");
+            Assert.Equal(d.Task(instance, 2), OpenTask(instance));
             Page(teach(), "txt_flowhtml", "{\"count\":\"0\",\"list\":[]}", "PerformersJSON", "", "Btn_SentBackProcess", "送回");
             Assert.Contains("是否被退回就是使用IsSendBack", Page(teach()));
         }

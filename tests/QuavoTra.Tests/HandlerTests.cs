@@ -33,9 +33,9 @@ namespace QuavoTra.Tests
 
             // Designs the process through AddFlow1 (info, then save-flow) and writes the same
             // definition for the engine of the tests.
-            public Design()
+            public Design(string flow = Json)
             {
-                string json = Enumerable.Range(0, 7).Aggregate(Json, (s, i) => s.Replace("#" + i, A[i].ToString()));
+                string json = Enumerable.Range(0, 7).Aggregate(flow, (s, i) => s.Replace("#" + i, A[i].ToString()));
                 Process = Guid.Parse(Site.Post(Designer, "AjaxType", "info", "ProcessName", Name, "XmlFileName", Name, "XmlFilePath", "Web"));
                 Site.Post(Designer, "AjaxType", "save-flow", "ProcessGUID", Process, "isadd", "0", "result", json);
                 new AddFlow1().JsonToWorkFlowXML(new ProcessManager().GetById(Process), CommonHelper.JsonToObject<JsonData>(json), 2)

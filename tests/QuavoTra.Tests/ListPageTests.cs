@@ -134,6 +134,24 @@ namespace QuavoTra.Tests
         }
 
         [Fact]
+        public void TestProcessRunsAStepWithTwoNextStepsForThePeopleItGot()
+        {
+            // Apply (张三) leads to Check (李四) and to Pay (王五) at once.
+            var d = new HandlerTests.Design("{initNum:4,title:'Web',nodes:[{id:'#0',name:'Start',type:'start round',Buttons:[],Roles:[],Users:[]},"
+                + "{id:'#1',name:'Apply',type:'task',Buttons:[],Roles:[],Users:[{userid:'2',username:'张三'}]},{id:'#2',name:'Check',type:'task',Buttons:[],Roles:[],Users:[{userid:'3',username:'李四'}]},"
+                + "{id:'#3',name:'Pay',type:'task',Buttons:[],Roles:[],Users:[{userid:'4',username:'王五'}]}],lines:[{id:'#4',from:'#0',to:'#1'},{id:'#5',from:'#1',to:'#2'},{id:'#6',from:'#1',to:'#3'}],areas:[]}");
+            string record = Guid.NewGuid().ToString(), path = "TempFile/TestProcess.aspx", page = Site.Get(path), performers = "";
+            Action<string> click = button => page = Submit(path, page, "PROCESSGUID_SELECT", d.Process, "IDType", "1", "Text_RECORDGUID", record, "TextField1", performers, "TextField2", "", button, "1");
+            click("Btn_StartProcess");
+            click("Button1");
+            performers = WebUtility.HtmlDecode(Regex.Match(page, "name=\"TextField1\" value=\"([^\"]*)\"").Groups[1].Value);
+            click("Btn_RunProcess");
+            int instance = new DeveloperPackage().DeveloperGetProcess(record, d.Process.ToString(), null).PROCESSINSTANCEID;
+            Assert.Equal(new[] { d.A[2] + " 3", d.A[3] + " 4" }, RepositoryFactory.CreateRepository().Query<string>(
+                "select ActivityGUID || ' ' || AssignedToUserID from vwWfActivityInstanceTasks where ProcessInstanceID=@instance and TaskState=1 order by AssignedToUserID", new { instance }));
+        }
+
+        [Fact]
         public void ShowTasksCountsTheUsersTasksOfTheDayAndOfEveryUser()
         {
             int instance = new HandlerTests.Design().Start();
@@ -141,6 +159,9 @@ namespace QuavoTra.Tests
             Assert.Matches("<tr><td>待处理任务</td><td>[1-9][0-9]*</td><td>[^<]*流程号:" + instance + " 标题:Web 任务人:张三", page);
             Assert.Matches("<tr><td>" + DateTime.Now.Day + "号</td><td>[1-9][0-9]*</td><td>[1-9][0-9]*</td><td>[^<]*流程号:" + instance + " ", page);
             Assert.Matches("<tr><td>张三</td><td><a href='\\?UserID=2'>[1-9][0-9]*</a></td>", Site.Get("TempFile/ShowTasks.aspx?IsMain=1"));
+            // A range's last day counts its tasks too.
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
+            Assert.Matches("<tr><td>" + today + "</td><td>[1-9][0-9]*</td>", Site.Get("TempFile/ShowTasks.aspx?DayFrom=" + today + "&DayTo=" + today));
         }
 
         [Fact]

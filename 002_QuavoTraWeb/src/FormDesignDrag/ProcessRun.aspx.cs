@@ -74,7 +74,7 @@ namespace QuavoTra.Web.FormDesignDrag
 
         public string OutFrameGetParam()
         {
-            return "AppInstanceID=" + this.AppInstanceID + "&ProcessInstanceID=" + this.ProcessInstanceID + "&TaskID&TasksType=" + this.TasksType;
+            return "AppInstanceID=" + this.AppInstanceID + "&ProcessInstanceID=" + this.ProcessInstanceID + "&TaskID=" + this.TaskID + "&TasksType=" + this.TasksType;
         }
 
         public void GetFormLAYOUTHTML()

@@ -385,7 +385,7 @@ namespace QuavoTra.Web.TempFile
                 DateTime dFrom = DateTime.Parse(DayFrom);
                 DateTime dTo = DateTime.Parse(DayTo);
                 //筛选日期
-                list = list.Where(x => x.TACreatedDateTime >= dFrom && x.TACreatedDateTime <= dTo).ToList();
+                list = list.Where(x => x.TACreatedDateTime >= dFrom && x.TACreatedDateTime < dTo.AddDays(1)).ToList();
 
                 for (DateTime dt = dFrom; dt <= dTo; dt = dt.AddDays(1))
                 {
@@ -420,7 +420,7 @@ namespace QuavoTra.Web.TempFile
                 DateTime dFrom = DateTime.Parse(DefaultDayFrom);
                 DateTime dTo = DateTime.Parse(DefaultDayTo);
                 //筛选日期
-                list = list.Where(x => x.TACreatedDateTime >= dFrom && x.TACreatedDateTime <= dTo).ToList();
+                list = list.Where(x => x.TACreatedDateTime >= dFrom && x.TACreatedDateTime < dTo.AddDays(1)).ToList();
 
                 for (DateTime dt = dFrom; dt <= dTo; dt = dt.AddDays(1))
                 {

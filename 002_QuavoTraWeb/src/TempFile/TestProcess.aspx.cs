@@ -111,7 +111,7 @@ namespace QuavoTra.Web.TempFile
             else
                 sb.Replace("+,", ",");
 
-            TextField1.Text = sb.ToString();
+            TextField1.Text = sb.ToString().TrimEnd(',');
         }
 
 

@@ -134,6 +134,11 @@ namespace QuavoTra.Web.WFDesign.Design
             }
         }
 
+        private static string Js(string value)
+        {
+            return HttpUtility.JavaScriptStringEncode(value);
+        }
+
         public string XMLTOJSON(string ProcessGUID)
         {
             ProcessEntity entity = _pm.GetById(Guid.Parse(ProcessGUID));
@@ -144,7 +149,7 @@ namespace QuavoTra.Web.WFDesign.Design
             StringBuilder json = new StringBuilder();
             string a = XMLHelper.GetXmlNodeByXpath(xmlDoc, XPDLDefinition.StrXmlWorkflowProcessPath) == null ? "0" : XMLHelper.GetXmlAttribute(XMLHelper.GetXmlNodeByXpath(xmlDoc, XPDLDefinition.StrXmlWorkflowProcessPath), "initNum");
             string initNum = a == null ? "0" : a;
-            json.Append("{initNum:" + initNum + ",title:'" + entity.ProcessName + "',nodes:{");
+            json.Append("{initNum:" + initNum + ",title:'" + Js(entity.ProcessName) + "',nodes:{");
             ProcessModel ProcessModel = new ProcessModel(entity);
             List<ActivityEntity> list = ProcessModel.GetActivityList(xmlDoc);
             int j = 0;
@@ -153,7 +158,7 @@ namespace QuavoTra.Web.WFDesign.Design
                 j++;
                 json.Append("'" + activity.ActivityGUID.ToString() + "':");
                 json.Append("{");
-                json.Append("name:'" + activity.ActivityName + "',id:'" + activity.ActivityGUID.ToString() + "',open:'" + activity.open + "'");
+                json.Append("name:'" + Js(activity.ActivityName) + "',id:'" + activity.ActivityGUID.ToString() + "',open:'" + Js(activity.open) + "'");
                 XmlNode Locations = activity.LocationNode;
                 if (Locations != null)
                 {
@@ -174,7 +179,7 @@ namespace QuavoTra.Web.WFDesign.Design
                         foreach (string s in roles)
                         {
                             i++;
-                            json.Append("{roleid:'" + s + "'");
+                            json.Append("{roleid:'" + Js(s) + "'");
                             if (i < roles.Count)
                                 json.Append("},");
                             else
@@ -187,7 +192,7 @@ namespace QuavoTra.Web.WFDesign.Design
                         foreach (Performer s in users)
                         {
                             x++;
-                            json.Append("{userid:'" + s.UserID.ToString() + "',username:'" + s.UserName + "'");
+                            json.Append("{userid:'" + s.UserID.ToString() + "',username:'" + Js(s.UserName) + "'");
                             if (x < users.Count)
                                 json.Append("},");
                             else
@@ -214,14 +219,14 @@ namespace QuavoTra.Web.WFDesign.Design
                         }
                         if (activity.TaskImplementDetail != null)
                         {
-                            json.Append(",assembly:'" + activity.TaskImplementDetail.Assembly + "'");
-                            json.Append(",Ainterface:'" + activity.TaskImplementDetail.Interface + "'");
-                            json.Append(",modelclass:'" + activity.TaskImplementDetail.ModelClass + "'");
-                            json.Append(",method:'" + activity.TaskImplementDetail.Method + "'");
-                            json.Append(",methodafter:'" + activity.TaskImplementDetail.MethodAfter + "'");
-                            json.Append(",methodback:'" + activity.TaskImplementDetail.MethodBack + "'");
-                            json.Append(",methodbackafter:'" + activity.TaskImplementDetail.MethodBackAfter + "'");
-                            json.Append(",methodcondition:'" + activity.TaskImplementDetail.methodcondition + "'");
+                            json.Append(",assembly:'" + Js(activity.TaskImplementDetail.Assembly) + "'");
+                            json.Append(",Ainterface:'" + Js(activity.TaskImplementDetail.Interface) + "'");
+                            json.Append(",modelclass:'" + Js(activity.TaskImplementDetail.ModelClass) + "'");
+                            json.Append(",method:'" + Js(activity.TaskImplementDetail.Method) + "'");
+                            json.Append(",methodafter:'" + Js(activity.TaskImplementDetail.MethodAfter) + "'");
+                            json.Append(",methodback:'" + Js(activity.TaskImplementDetail.MethodBack) + "'");
+                            json.Append(",methodbackafter:'" + Js(activity.TaskImplementDetail.MethodBackAfter) + "'");
+                            json.Append(",methodcondition:'" + Js(activity.TaskImplementDetail.methodcondition) + "'");
                         }
                         ButtonControl btns = activity.BC;
 
@@ -235,7 +240,7 @@ namespace QuavoTra.Web.WFDesign.Design
                         foreach (string s in Taskroles)
                         {
                             Tk++;
-                            json.Append("{roleid:'" + s + "'");
+                            json.Append("{roleid:'" + Js(s) + "'");
                             if (Tk < Taskroles.Count)
                                 json.Append("},");
                             else
@@ -248,7 +253,7 @@ namespace QuavoTra.Web.WFDesign.Design
                         foreach (Performer s in Taskusers)
                         {
                             Tus++;
-                            json.Append("{userid:'" + s.UserID.ToString() + "',username:'" + s.UserName + "'");
+                            json.Append("{userid:'" + s.UserID.ToString() + "',username:'" + Js(s.UserName) + "'");
                             if (Tus < Taskusers.Count)
                                 json.Append("},");
                             else
@@ -259,7 +264,7 @@ namespace QuavoTra.Web.WFDesign.Design
                         break;
                     case ActivityTypeEnum.SubProcessNode:
                         string subid = XMLHelper.GetXmlAttribute(ProcessModel.GetXmlActivityNodeFromXmlFile(activity.ActivityGUID).SelectSingleNode("ActivityType"), "subid");
-                        json.Append("type:'complex mix',subid:'" + subid + "'");
+                        json.Append("type:'complex mix',subid:'" + Js(subid) + "'");
                         break;
                     case ActivityTypeEnum.GatewayNode:
                         json.Append("type:'" + (activity.GatewaySplitJoinType == GatewaySplitJoinTypeEnum.Split ? "fork" : "join") + "'");
@@ -269,14 +274,14 @@ namespace QuavoTra.Web.WFDesign.Design
                         json.Append("type:'node'");
                         if (activity.TaskImplementDetail != null)
                         {
-                            json.Append(",assembly:'" + activity.TaskImplementDetail.Assembly + "'");
-                            json.Append(",Ainterface:'" + activity.TaskImplementDetail.Interface + "'");
-                            json.Append(",modelclass:'" + activity.TaskImplementDetail.ModelClass + "'");
-                            json.Append(",method:'" + activity.TaskImplementDetail.Method + "'");
-                            json.Append(",methodafter:'" + activity.TaskImplementDetail.MethodAfter + "'");
-                            json.Append(",methodback:'" + activity.TaskImplementDetail.MethodBack + "'");
-                            json.Append(",methodbackafter:'" + activity.TaskImplementDetail.MethodBackAfter + "'");
-                            json.Append(",methodcondition:'" + activity.TaskImplementDetail.methodcondition + "'");
+                            json.Append(",assembly:'" + Js(activity.TaskImplementDetail.Assembly) + "'");
+                            json.Append(",Ainterface:'" + Js(activity.TaskImplementDetail.Interface) + "'");
+                            json.Append(",modelclass:'" + Js(activity.TaskImplementDetail.ModelClass) + "'");
+                            json.Append(",method:'" + Js(activity.TaskImplementDetail.Method) + "'");
+                            json.Append(",methodafter:'" + Js(activity.TaskImplementDetail.MethodAfter) + "'");
+                            json.Append(",methodback:'" + Js(activity.TaskImplementDetail.MethodBack) + "'");
+                            json.Append(",methodbackafter:'" + Js(activity.TaskImplementDetail.MethodBackAfter) + "'");
+                            json.Append(",methodcondition:'" + Js(activity.TaskImplementDetail.methodcondition) + "'");
                         }
                         break;
                     default:
@@ -298,10 +303,10 @@ namespace QuavoTra.Web.WFDesign.Design
                 i2++;
                 json.Append("'" + transition.TransitionGUID.ToString() + "':");
                 json.Append("{");
-                json.Append("from:'" + transition.FromActivityGUID.ToString() + "',to:'" + transition.ToActivityGUID.ToString() + "',TransitionType:'" + transition.DirectionType.ToString() + "',name:'" + transition.Name + "',id:'" + transition.TransitionGUID.ToString() + "',type:'" + transition.type + "',M:" + transition.M + ",marked:'" + transition.marked + "',alt:'" + transition.alt + "'");
+                json.Append("from:'" + transition.FromActivityGUID.ToString() + "',to:'" + transition.ToActivityGUID.ToString() + "',TransitionType:'" + transition.DirectionType.ToString() + "',name:'" + Js(transition.Name) + "',id:'" + transition.TransitionGUID.ToString() + "',type:'" + transition.type + "',M:" + transition.M + ",marked:'" + transition.marked + "',alt:'" + Js(transition.alt) + "'");
                 if (transition.Condition != null)
                 {
-                    json.Append(",conditiontype:'" + transition.Condition.ConditionType.ToString() + "',conditiontext:'" + System.Text.RegularExpressions.Regex.Replace(transition.Condition.ConditionText, @"[\n\r]", "") + "'");
+                    json.Append(",conditiontype:'" + transition.Condition.ConditionType.ToString() + "',conditiontext:'" + Js(System.Text.RegularExpressions.Regex.Replace(transition.Condition.ConditionText, @"[\n\r]", "")) + "'");
                 }
                 if (transition.GroupBehaviour != null)
                 {
