@@ -37,7 +37,7 @@ namespace QuavoTra.Tests
             return new WFREFER { PROCESSINSTANCEID = id, RECORDGUID = "R" + id, STATUS = "open", PARENT_PROCESSINSTANCEID = parent, UPDATETIME = DateTime.Now };
         }
 
-        private static int NextId() { return Repo.GetSequenceBytablename("WFREFER", "PROCESSINSTANCEID") + new Random().Next(1000); }
+        private static int NextId() { return new Random().Next(300000000, 400000000); }
 
         [Fact]
         public void SortHelperRoundTripsThroughTheExtensions()
@@ -56,7 +56,7 @@ namespace QuavoTra.Tests
         [Fact]
         public void CompositeKeyUpdateAndDeleteTouchOnlyTheirRow()
         {
-            int form = Repo.GetSequenceBytablename("WFFORMROLE", "FORM_ID");
+            int form = Repo.GetSequenceBytablename("WFFORM", "FORM_ID");
             var a = new FormRole { FORM_ID = form, PROCESSGUID = "p", ACTIVITYGUID = "a", CONTROLID = "c1" };
             var b = new FormRole { FORM_ID = form, PROCESSGUID = "p", ACTIVITYGUID = "a", CONTROLID = "c2" };
             Repo.LYInsert(a);
@@ -127,9 +127,6 @@ namespace QuavoTra.Tests
             var repo = RepositoryFactory.CreateRepository();
             int first = ConfigHelper.GetSQ(repo, "WFAPP_SQ");
             Assert.Equal(first + 1, ConfigHelper.GetSQ(repo, "WFAPP_SQ"));
-            int id = NextId();
-            repo.LYInsert(NewRefer(id));
-            Assert.True(repo.GetSequenceBytablename("WFREFER", "PROCESSINSTANCEID") > id);
         }
 
         [Fact]

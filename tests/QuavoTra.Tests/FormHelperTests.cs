@@ -86,9 +86,11 @@ namespace QuavoTra.Tests
             Forms.DeleteForm(new Layout.WFFORM { FORM_ID = copy });
             Assert.DoesNotContain(copy, Forms.GetFormList().Select(f => f.FORM_ID));
             Assert.Equal(new[] { 0, 1 }, new[] { InFile(copy), InFile(id) });
-            // Saving a form no longer there saves nothing.
+            // Saving a form no longer there saves nothing; a new form never takes a deleted form's number.
             Assert.Equal(0, Forms.SaveForm(saved));
             Assert.Equal(0, InFile(copy));
+            saved.FORM_ID = 0;
+            Assert.True(Forms.SaveForm(saved) > copy);
         }
 
         [Fact]

@@ -8,6 +8,8 @@ using QuavoTra.Engine.Common;
 using QuavoTra.Engine.Core.Result;
 using QuavoTra.Engine.Data;
 using QuavoTra.Engine.Service;
+using QuavoTra.Helper;
+using QuavoTra.Helper.Entity;
 using Xunit;
 
 namespace QuavoTra.Tests
@@ -169,15 +171,28 @@ namespace QuavoTra.Tests
             Assert.Null(Run(Parallel, app, Cid, 8, Ann, Bob).Message);
             Assert.Equal(calls + 1, Plugin.Calls);
             Assert.Equal(2, Tasks(Parallel, app).Count(t => t.ActivityGUID == A(Parallel, 8)));
-            // Half of "Together" done completes it; "In turn" gives its performers tasks one by one.
+            // Half of "Together" done completes it, and Bob's task there is one handled by another;
+            // "In turn" gives its performers tasks one by one.
             Assert.Null(Run(Parallel, app, Ann, 9, Bob, Cid).Message);
-            Assert.Equal(32, Tasks(Parallel, app).Single(t => t.ActivityGUID == A(Parallel, 8) && t.AssignedToUserID == Bob.UserID).TaskState);
+            Assert.Equal(A(Parallel, 8), new DisplayHelper().GetTasksByTasksType(Tasks(Parallel, app), TasksType.MyTaskOther, Bob.UserID).Single().ActivityGUID);
             Assert.Equal(A(Parallel, 9), Task(Parallel, app, Bob).ActivityGUID);
             Assert.Null(Task(Parallel, app, Cid));
             Assert.Null(Run(Parallel, app, Bob, 10, Bob).Message);
             Assert.Equal(2, Process(Parallel, app).ProcessState);
             Assert.Null(Run(Parallel, app, Cid, 10, Cid).Message);
             Assert.Equal(4, Process(Parallel, app).ProcessState);
+        }
+
+        [Fact]
+        public void ProcessesStartedAtTheSameMomentEachStart()
+        {
+            var barrier = new Barrier(4);
+            var starts = Enumerable.Range(0, 4).Select(i => Interlocked.Increment(ref lastApp)).Select(app => System.Threading.Tasks.Task.Run(() =>
+            {
+                barrier.SignalAndWait();
+                return Service.StartProcess(Runner(Flow, app, Ann)).Message;
+            })).ToArray();
+            Assert.All(starts, start => Assert.Null(start.Result));
         }
 
         [Fact]

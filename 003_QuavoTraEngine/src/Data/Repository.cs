@@ -56,8 +56,8 @@ namespace QuavoTra.Engine.Data
         }
 
         /// <summary>
-        /// Inserts the entity into T's table; a single int key left at 0 first gets the next free
-        /// value of its column, written back onto the entity.
+        /// Inserts the entity into T's table; a single int key left at 0 first gets the next value
+        /// of its column's sequence, written back onto the entity.
         /// </summary>
         public void Insert<T>(IDbConnection conn, T entity, IDbTransaction trans)
         {
@@ -114,7 +114,8 @@ namespace QuavoTra.Engine.Data
         }
 
         /// <summary>
-        /// The next free value of an int column: one more than the largest, 1 in an empty table.
+        /// The next value of the sequence of an int identity column: a value once handed out, even to
+        /// a transaction at the same moment, is never handed out again.
         /// </summary>
         public int GetSequenceBytablename(string tableName, string columnName)
         {
@@ -123,7 +124,7 @@ namespace QuavoTra.Engine.Data
 
         private static int NextValue(IDbConnection conn, string tableName, string columnName, IDbTransaction trans)
         {
-            return conn.ExecuteScalar<int>("select coalesce(max(" + columnName + "), 0) + 1 from " + tableName, null, trans);
+            return conn.ExecuteScalar<int>("select nextval(pg_get_serial_sequence(@tableName, @columnName))", new { tableName, columnName = columnName.ToLowerInvariant() }, trans);
         }
 
         private static DynamicParameters KeyParameter(DapperExtensionsMethods.EntityMap map, object id)

@@ -517,10 +517,12 @@ namespace QuavoTra.Engine.Service
             return Open(s, s.Model.GetActivity(old.ActivityGUID), performers, backwardType, from.ActivityInstanceID);
         }
 
-        // Ends an activity instance in the given state, and its tasks still open in the given task state.
-        private void Close(Step s, ActivityInstanceEntity instance, ActivityStateEnum state, short taskState = 32)
+        // Ends an activity instance in the given state, and its tasks still open in the given task state;
+        // without one (a completed activity) they stay open, as handled by another (TasksType.MyTaskOther).
+        private void Close(Step s, ActivityInstanceEntity instance, ActivityStateEnum state, short taskState = 0)
         {
-            foreach (var t in related.GetTasksByActivityInstanceID(instance.ActivityInstanceID, s.Session).Where(t => t.TaskState <= 2)) SetTask(s, t, taskState);
+            if (taskState != 0)
+                foreach (var t in related.GetTasksByActivityInstanceID(instance.ActivityInstanceID, s.Session).Where(t => t.TaskState <= 2)) SetTask(s, t, taskState);
             instance.ActivityState = (short)state;
             instance.IsActivityCompleted = 1;
             instance.LastUpdatedByUserID = instance.EndedByUserID = s.Runner.UserID;
