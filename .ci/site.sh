@@ -86,7 +86,7 @@ CONF
 site_stop() {
   local f
   for f in "$SITE/nginx.pid" "$SITE/fastcgi.pid"; do
-    [ -s "$f" ] && kill "$(cat "$f")" 2>/dev/null
+    [ -s "$f" ] && kill "$(cat "$f")" 2>/dev/null || true
     rm -f "$f"
   done
   return 0
