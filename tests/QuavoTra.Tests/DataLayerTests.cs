@@ -73,14 +73,14 @@ namespace QuavoTra.Tests
         public void NoUpdateColumnsKeepTheirValueAndReadPropertiesAreNoColumns()
         {
             int id = NextId();
-            var refer = NewRefer(id, 7);
+            var refer = NewRefer(id, id + 1);
             Repo.LYInsert(refer, null);
-            refer.PARENT_PROCESSINSTANCEID = 8;
+            refer.PARENT_PROCESSINSTANCEID = id + 2;
             refer.STATUS = "done";
             Repo.LYUpdate(refer, null);
             var stored = Repo.Query<WFREFER>("select * from WFREFER where PROCESSINSTANCEID=@id", new { id }).Single();
             Assert.Equal("done", stored.STATUS);
-            Assert.Equal(7, stored.PARENT_PROCESSINSTANCEID);
+            Assert.Equal(id + 1, stored.PARENT_PROCESSINSTANCEID);
 
             var form = new Form { FORM_ID = Repo.GetSequenceBytablename("WFFORM", "FORM_ID"), FORM_NAME = "f", LAYOUTHTML = "<p/>" };
             Assert.Equal(1, Repo.LYInsert(form));
