@@ -73,6 +73,9 @@ namespace QuavoTra.Helper
                     CurrentProcess = Related.GetProcessInstanceByAppInstanceIDAndProcessGUID(AppInstanceID, Guid.Parse(ProcessGUID), session).Where(x => x.ProcessState == 2).FirstOrDefault();
                 else
                     CurrentProcess = Related.GetProcessInstanceByAppInstanceIDAndProcessGUID(AppInstanceID, Guid.Parse(ProcessGUID), session).FirstOrDefault();
+                // No such process (or none running when one is needed): no nodes.
+                if (CurrentProcess == null)
+                    return new List<ActivityInstanceEntity>();
 
                 //节点ActivityGUID可能更换了,一个流程里可能有多个相同的节点名称，故用此方法获取运行中的节点
                 List<ActivityInstanceEntity> All = Related.GetActivityInstances(CurrentProcess.ProcessInstanceID, session).ToList();
@@ -127,7 +130,7 @@ namespace QuavoTra.Helper
                 if (UserID != null)
                     entity = ie.Where(x => x.AssignedToUserID == UserID.Value).FirstOrDefault();
                 else
-                    entity = ie.ToList()[0];
+                    entity = ie.FirstOrDefault();
 
                 return entity;
             }
@@ -156,7 +159,7 @@ namespace QuavoTra.Helper
                 if (UserID != null)
                     entity = ie.Where(x => x.AssignedToUserID == UserID.Value).FirstOrDefault();
                 else
-                    entity = ie.ToList()[0];
+                    entity = ie.FirstOrDefault();
 
                 return entity;
             }
@@ -174,6 +177,8 @@ namespace QuavoTra.Helper
         public IDictionary<Guid, PerformerList> DeveloperGetRunningNodeNext(int AppInstanceID, string ProcessGUID, int? UserID, IDictionary<string, string> TransCondition = null, string ActivityGUID = null)
         {
             TaskViewEntity entity = DeveloperGetRunningTask(AppInstanceID, ProcessGUID, ActivityGUID, UserID);
+            if (entity == null)
+                return null;
             if (TransCondition == null)
                 TransCondition = TreeHelper.GetConditionByTask(entity);
             WfAppRunner runner = flow.GetWfAppRunnerByTaskID(entity, true);
@@ -214,6 +219,7 @@ namespace QuavoTra.Helper
         #endregion
 
         #region 流转相关
+        private const string NoTask = "对不起，没有找到可办理的任务！";
         /// <summary>
         /// 开始流程流转
         /// </summary>
@@ -259,6 +265,8 @@ namespace QuavoTra.Helper
             // All four transitions look up the task first and use it both for the engine call and
             // for refreshing the link row.
             TaskViewEntity entity = DeveloperGetRunningTask(AppInstanceID, ProcessGUID, ActivityGUID, UserID);
+            if (entity == null)
+                return new WfRunAppResult { Status = WfExecutedStatus.NotFound, Message = NoTask };
             if (TransCondition == null)
                 TransCondition = TreeHelper.GetConditionByTask(entity);
             WfRunAppResult result;
@@ -288,6 +296,8 @@ namespace QuavoTra.Helper
             // Withdrawal starts from a completed task, not a pending one, because it pulls back a
             // step already done.
             TaskViewEntity entity = DeveloperGetCompleteTask(AppInstanceID, ProcessGUID, ActivityGUID, UserID);
+            if (entity == null)
+                return new WfWithdrawResult { Status = WfExecutedStatus.NotFound, Message = NoTask };
             WfWithdrawResult result = flow.FlowWithdraw(entity, true);
             if (string.IsNullOrEmpty(result.Message))
                 UpdateRecordProcess(entity.ProcessInstanceID, entity.AppInstanceID, entity.ProcessGUID.ToString());
@@ -304,6 +314,8 @@ namespace QuavoTra.Helper
         public WfSentBackResult DeveloperSendBack(int AppInstanceID, string ProcessGUID, int? UserID, string ActivityGUID = null)
         {
             TaskViewEntity entity = DeveloperGetRunningTask(AppInstanceID, ProcessGUID, ActivityGUID, UserID);
+            if (entity == null)
+                return new WfSentBackResult { Status = WfExecutedStatus.NotFound, Message = NoTask };
             WfSentBackResult result = flow.FlowSendBack(entity, true);
             if (string.IsNullOrEmpty(result.Message))
                 UpdateRecordProcess(entity.ProcessInstanceID, entity.AppInstanceID, entity.ProcessGUID.ToString());

@@ -40,8 +40,9 @@ namespace QuavoTra.Helper
                 }
                 catch (Exception e)
                 {
+                    // Nothing is moved: the caller learns of the failure.
                     session.RollbackTransaction();
-
+                    throw;
                 }
 
             }

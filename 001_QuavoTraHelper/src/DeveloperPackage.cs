@@ -21,6 +21,8 @@ namespace QuavoTra.Helper
         /// </summary>
         private DeveloperHelper flow = new DeveloperHelper();
 
+        private const string NoProcess = "对不起，该记录没有关联的流程！";
+
         /// <summary>
         /// 得到一个流程实体
         /// </summary>
@@ -91,6 +93,9 @@ namespace QuavoTra.Helper
                 // With both keys missing the caller gets null, not an empty list.
                 return null;
             }
+            // A key with no link row has no process tree.
+            if (wfPROCESS == null)
+                return new List<WFREFER>();
             List<WFREFER> ls = null;
             using (var conn=SessionFactory.CreateSession())
             {
@@ -253,7 +258,8 @@ namespace QuavoTra.Helper
             if (!string.IsNullOrEmpty(RECORDGUID))
             {
                 WFREFER wfPROCESS = flow.DeveloperGetProcess(RECORDGUID, ProcessGUID);
-
+                if (wfPROCESS == null)
+                    return WfExecutedResult.Failed(NoProcess);
                 return flow.DeveloperRunProcess(wfPROCESS.APPINSTANCEID, wfPROCESS.PROCESSGUID, UserID, TransCondition, PerformersJSON, ActivityGUID);
             }
             else if (PROCESSINSTANCEID != null)
@@ -279,7 +285,8 @@ namespace QuavoTra.Helper
             if (!string.IsNullOrEmpty(RECORDGUID))
             {
                 WFREFER wfPROCESS = flow.DeveloperGetProcess(RECORDGUID, ProcessGUID);
-
+                if (wfPROCESS == null)
+                    return null;
                 // ActivityGUID is passed through unchanged; when it is null the choice of node is
                 // left to the helper.
                 return flow.DeveloperGetRunningNodeNext(wfPROCESS.APPINSTANCEID, wfPROCESS.PROCESSGUID, UserID, TransCondition, ActivityGUID);
@@ -305,7 +312,8 @@ namespace QuavoTra.Helper
             if (!string.IsNullOrEmpty(RECORDGUID))
             {
                 WFREFER wfPROCESS = flow.DeveloperGetProcess(RECORDGUID, ProcessGUID);
-
+                if (wfPROCESS == null)
+                    return WfExecutedResult.Failed(NoProcess);
                 return flow.DeveloperWithdraw(wfPROCESS.APPINSTANCEID, wfPROCESS.PROCESSGUID, UserID, ActivityGUID);
             }
             else if (PROCESSINSTANCEID != null)
@@ -328,7 +336,8 @@ namespace QuavoTra.Helper
             if (!string.IsNullOrEmpty(RECORDGUID))
             {
                 WFREFER wfPROCESS = flow.DeveloperGetProcess(RECORDGUID, ProcessGUID);
-
+                if (wfPROCESS == null)
+                    return WfExecutedResult.Failed(NoProcess);
                 return flow.DeveloperSendBack(wfPROCESS.APPINSTANCEID, wfPROCESS.PROCESSGUID, UserID, ActivityGUID);
             }
             else if (PROCESSINSTANCEID != null)
@@ -350,7 +359,8 @@ namespace QuavoTra.Helper
             if (!string.IsNullOrEmpty(RECORDGUID))
             {
                 WFREFER wfPROCESS = flow.DeveloperGetProcess(RECORDGUID, ProcessGUID);
-
+                if (wfPROCESS == null)
+                    return WfExecutedResult.Failed(NoProcess);
                 // The reverse works on the process instance ID alone; ProcessGUID only helps find
                 // the link row.
                 return flow.DeveloperReverse(wfPROCESS.PROCESSINSTANCEID);
@@ -377,6 +387,8 @@ namespace QuavoTra.Helper
             if (!string.IsNullOrEmpty(RECORDGUID))
             {
                 WFREFER wfPROCESS = flow.DeveloperGetProcess(RECORDGUID, ProcessGUID);
+                if (wfPROCESS == null)
+                    return WfExecutedResult.Failed(NoProcess);
                 row=flow.UpdateRecordProcess(wfPROCESS.PROCESSINSTANCEID, wfPROCESS.APPINSTANCEID, wfPROCESS.PROCESSGUID);
             }
             else if (PROCESSINSTANCEID != null)
@@ -440,7 +452,8 @@ namespace QuavoTra.Helper
             if (!string.IsNullOrEmpty(RECORDGUID))
             {
                 WFREFER wfPROCESS = flow.DeveloperGetProcess(RECORDGUID, ProcessGUID);
-
+                if (wfPROCESS == null)
+                    return NoProcess;
                 // Returns HTML markup for embedding, not a result object. TaskID is always 0.
                 return "<iframe src='/CIS.MES.Site/QuavoTra.Web/WFDesign/Design/ViewFlow.aspx?ProcessInstanceID=" + wfPROCESS.PROCESSINSTANCEID + "&TaskID=0' width='100%' height='100%' frameborder='0'></iframe>";
             }
@@ -472,7 +485,8 @@ namespace QuavoTra.Helper
                 if (!string.IsNullOrEmpty(RECORDGUID))
                 {
                     WFREFER wfPROCESS = flow.DeveloperGetProcess(RECORDGUID, ProcessGUID);
-
+                    if (wfPROCESS == null)
+                        return 0;
                     // This writes the engine's instance table, not WFREFER, so
                     // WFREFER.PROCESSSTATE is left unchanged by this call.
                     return conn.Connection.Execute("update WFPROCESSINSTANCE t set t.processstate=" + newPorcessState + " where t.processinstanceid=" + wfPROCESS.PROCESSINSTANCEID);

@@ -348,7 +348,7 @@ namespace QuavoTra.Helper
                 ProcessInstanceEntity p = Related.GetProcessInstanceByProcessInstanceID(ProcessInstanceID, session);
                 List<TaskViewEntity> tasklist = Related.GetTaskViewEntityList(p.AppInstanceID, p.ProcessGUID, session);
 
-                List<TaskViewEntity> result = tasklist.Where(x => x.ActivityGUID == Guid.Parse(ActivityGUID)).OrderBy(x => x.TAEndedDateTime).OrderByDescending(x => x.TaskID).ToList();
+                List<TaskViewEntity> result = tasklist.Where(x => x.ActivityGUID == Guid.Parse(ActivityGUID)).OrderBy(x => x.TAEndedDateTime).ThenByDescending(x => x.TaskID).ToList();
                 return result;
             }
 

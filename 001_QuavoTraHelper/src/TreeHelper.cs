@@ -12,6 +12,7 @@ using System.Data.OleDb;
 using QuavoTra.Helper.Entity;
 using System.Data.SqlClient;
 using System.Data.Common;
+using System.Web;
 
 namespace QuavoTra.Helper
 {
@@ -339,27 +340,27 @@ namespace QuavoTra.Helper
             Performer _CurrentSystemUser = GetUserAndTaskMethod.GetUserMethod.GetCurrentLoginUser();
             TaskViewEntity _taskview = _workflowservice.GetTaskView(TaskID);
             IList<NodeView> ListNew = _workflowservice.GetNextActivityTreeByTask(_taskview, TransCondition);
-            // The text is built by concatenation with names quoted in single quotes, and a
-            // trailing comma follows every item.
+            // The text is built by concatenation with names quoted in single quotes (their text
+            // escaped for script), and a trailing comma follows every item.
             string tStr = "";
             tStr += "[";
             foreach (NodeView activity in ListNew)
             {
-                tStr += "{text:'" + activity.Text + "',ID:'" + activity.ID.ToString() + "',leaf: false, expanded: true,checked:false,children: [";
+                tStr += "{text:'" + HttpUtility.JavaScriptStringEncode(activity.Text) + "',ID:'" + activity.ID.ToString() + "',leaf: false, expanded: true,checked:false,children: [";
                 if (activity.ActivityType == ActivityTypeEnum.EndNode)
                 {
-                    tStr += "{text:'" + _CurrentSystemUser.UserName + "',ID:'" + _CurrentSystemUser.UserID.ToString() + "',leaf: true,checked:false},";
+                    tStr += "{text:'" + HttpUtility.JavaScriptStringEncode(_CurrentSystemUser.UserName) + "',ID:'" + _CurrentSystemUser.UserID.ToString() + "',leaf: true,checked:false},";
                     tStr += "]},";
                 }
                 else
                 {
                     foreach (Performer _per in GetUserAndTaskMethod.GetUserMethod.GetUserListByRoleIDList(activity.Roles)) //得到组下面的用户
                     {
-                        tStr += "{text:'" + _per.UserName + "',ID:'" + _per.UserID.ToString() + "',leaf: true,checked:false},";
+                        tStr += "{text:'" + HttpUtility.JavaScriptStringEncode(_per.UserName) + "',ID:'" + _per.UserID.ToString() + "',leaf: true,checked:false},";
                     }
                     foreach (Performer _per1 in activity.Users)  //这个是得到业务类返回的角色的人
                     {
-                        tStr += "{text:'" + _per1.UserName + "',ID:'" + _per1.UserID.ToString() + "',leaf: true,checked:false},";
+                        tStr += "{text:'" + HttpUtility.JavaScriptStringEncode(_per1.UserName) + "',ID:'" + _per1.UserID.ToString() + "',leaf: true,checked:false},";
                     }
                     tStr += "]},";
                 }
@@ -379,9 +380,8 @@ namespace QuavoTra.Helper
             Performer _CurrentSystemUser = GetUserAndTaskMethod.GetUserMethod.GetCurrentLoginUser();
             TaskViewEntity _taskview = _workflowservice.GetTaskView(TaskID);
             IList<NodeView> ListNew = _workflowservice.GetNextActivityTreeByTask(_taskview, TransCondition);
-            // Only the first next step is tested, so ListNew must not be empty; when it is an end
-            // step, only the current user and role are shown.
-            if (ListNew[0].ActivityType == ActivityTypeEnum.EndNode)//如果当前步骤为结束节点
+            // When the only next step is an end step, only the current user and role are shown.
+            if (ListNew.Count == 1 && ListNew[0].ActivityType == ActivityTypeEnum.EndNode)//如果当前步骤为结束节点
             {
                 List<TreeActivityRoleModel> _CurrentActivityRoles = new List<TreeActivityRoleModel>();
                 _CurrentActivityRoles.Add(new TreeActivityRoleModel(ListNew[0].ID, _CurrentSystemUser.RoleID));
@@ -420,8 +420,8 @@ namespace QuavoTra.Helper
                 }
                 _CurrentActivityUsers.AddRange(_CurrentActivityUsers2);
                 // Role pairs and users are deduplicated before the tree is built, so each role
-                // appears once per step and each user once overall.
-                CreateTreeView(treeView, ListNew, _CurrentActivityRoles.Distinct(new TreeActivityRoleModel.TreeActivityRoleModelComparer()).ToList<TreeActivityRoleModel>(), _CurrentActivityUsers.Distinct(new PerformerComparer()).ToList<Performer>());
+                // appears once per step and each user once under each of their roles.
+                CreateTreeView(treeView, ListNew, _CurrentActivityRoles.Distinct(new TreeActivityRoleModel.TreeActivityRoleModelComparer()).ToList<TreeActivityRoleModel>(), _CurrentActivityUsers.GroupBy(p => new { p.UserID, p.RoleID }).Select(g => g.First()).ToList<Performer>());
 
             }
          

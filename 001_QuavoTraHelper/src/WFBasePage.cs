@@ -252,8 +252,9 @@ namespace QuavoTra.Helper
             }
 
             if (TaskID != 0)
-            {
                 thisTask = mesflow.GetTaskViewEntity(TaskID);
+            if (thisTask != null)
+            {
                 ActivityGUID = thisTask.ActivityGUID.ToString();
                 ActivityInstanceID = thisTask.ActivityInstanceID;
                 ActivityName = thisTask.ActivityName;
@@ -386,7 +387,7 @@ namespace QuavoTra.Helper
         public void Base_FlowUpdateProcess(int ProcessInstanceID, ProcessInstanceEntity task, ProcessStateEnum PSE, int RecordStatusInvalid)
         {
             bool haveUpdated = mesflow.UpdateProcessState(ProcessInstanceID, task, PSE, RecordStatusInvalid);
-            ResponseMsg(WfExecutedResult.Success());
+            ResponseMsg(haveUpdated ? WfExecutedResult.Success() : WfExecutedResult.Failed("对不起，执行失败！"));
         }
 
         public void ResponseMsg(WfExecutedResult _WfExecutedResult)
@@ -405,7 +406,7 @@ namespace QuavoTra.Helper
             else
                 ShowMessage = "0";
 
-            return Request.ApplicationPath + "/QuavoTra.Web/WFDesign/Design/ViewFlow.aspx?ProcessInstanceID=" + TempProcessInstanceID.ToString() + "&TaskID=0";
+            return Request.ApplicationPath + "/QuavoTra.Web/WFDesign/Design/ViewFlow.aspx?ProcessInstanceID=" + TempProcessInstanceID.ToString() + "&TaskID=0&ShowMessage=" + ShowMessage;
         }
 
         /// <summary>

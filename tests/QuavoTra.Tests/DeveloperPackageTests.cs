@@ -212,6 +212,30 @@ namespace QuavoTra.Tests
         }
 
         [Fact]
+        public void ARecordWithoutALinkOrATaskToActOnFailsInsteadOfThrowing()
+        {
+            string none = Guid.NewGuid().ToString();
+            Assert.Equal(WfExecutedStatus.Error, pkg.DeveloperRunProcess(none, P, null, 1).Status);
+            Assert.Equal(WfExecutedStatus.Error, pkg.DeveloperWithdrawProcess(none, P, null, 1).Status);
+            Assert.Equal(WfExecutedStatus.Error, pkg.DeveloperSendBackProcess(none, P, null, 1).Status);
+            Assert.Equal(WfExecutedStatus.Error, pkg.DeveloperReverseProcess(none, P, null).Status);
+            Assert.Equal(WfExecutedStatus.Error, pkg.DeveloperSaveProcess(none, P, null).Status);
+            Assert.DoesNotContain("iframe", pkg.DeveloperViewProcess(none, P, null));
+            Assert.Equal(0, pkg.UpdateProcessState(5, none, P, null));
+            Assert.Null(pkg.DeveloperGetProcessNext(none, P, null, 1));
+            Assert.Empty(pkg.DeveloperGetProcessWithParent(none, P, null));
+            // Without a user: no step done yet to withdraw, and no task left once the process ends.
+            string r = Start();
+            Assert.Equal(WfExecutedStatus.NotFound, pkg.DeveloperWithdrawProcess(r, P, null, null).Status);
+            pkg.DeveloperRunProcess(r, P, null, 1);
+            Assert.Null(pkg.DeveloperRunProcess(r, P, null, 2, PackageFlow.Short).Message);
+            Assert.Equal(WfExecutedStatus.NotFound, pkg.DeveloperRunProcess(r, P, null, null).Status);
+            Assert.Equal(WfExecutedStatus.NotFound, pkg.DeveloperSendBackProcess(r, P, null, null).Status);
+            Assert.Null(pkg.DeveloperGetProcessNext(r, P, null, null));
+            Assert.Empty(new DeveloperHelper().DeveloperGetRunningNodeList(PackageFlow.Link(r).APPINSTANCEID, P, true));
+        }
+
+        [Fact]
         public void ViewProcessIsAnIframeOfTheProcessView()
         {
             string r = Start();

@@ -130,6 +130,8 @@ namespace QuavoTra.Tests
             Assert.Contains("\\\"value\\\":\\\"Hello\\\"", page);
             Assert.Contains("SelectNextStepZTree.aspx?TaskID=" + apply, page);
             Assert.Equal("Run Withdraw Resume Suspended Canceled Discarded", Buttons(page));
+            // A task that doesn't exist opens no form.
+            Assert.DoesNotContain(Html, Page(run(int.MaxValue)));
 
             Redirected(Site.Send(run(apply), "txt_flowhtml", Values("World", "false", "2"), "PerformersJSON", Performers, "Btn_RunProcess", "提交"));
             Assert.Equal("1 4 2,2 1 2 | 0-1:1,1-2:1", Tasks(instance));

@@ -17,7 +17,7 @@ namespace QuavoTra.Tests
     /// The process Data/Helper2/Tree.xml: Start, Ask (the activity of FunctionCondition's routine:
     /// Price above 10000 goes to Big, else to Small), Big (role 2 and user 2; Kind e goes to End, a to
     /// Small and Check, by the condition stored for it), Small (role 3, form 9 of its own), Check
-    /// (role 3 and user 1), End. Its form is number 7.
+    /// (role 3 and user 1, named O'Neil there), End. Its form is number 7.
     /// </summary>
     public static class TreeProcess
     {
@@ -147,12 +147,12 @@ namespace QuavoTra.Tests
             var big = TreeProcess.Run(TreeProcess.Start(1), 3, 2, "Price", "20000");
             var a = new Dictionary<string, string> { { "Kind", "a" } };
             var e = new Dictionary<string, string> { { "Kind", "e" } };
-            Assert.Equal("[" + Step("Small", 4, "3:李四", "4:王五") + Step("Check", 6, "3:李四", "4:王五", "1:管理员") + "]", TreeHelper.GetNextActivityTreeByTaskTOJsonTree(big.TaskID, a));
+            Assert.Equal("[" + Step("Small", 4, "3:李四", "4:王五") + Step("Check", 6, "3:李四", "4:王五", "1:O\\u0027Neil") + "]", TreeHelper.GetNextActivityTreeByTaskTOJsonTree(big.TaskID, a));
             Assert.Equal("[" + Step("End", 5, "2:张三") + "]", TreeHelper.GetNextActivityTreeByTaskTOJsonTree(big.TaskID, e));
             // Under each step its roles with their users, and the step's own users under no role.
             var view = new TreeView();
             TreeHelper.GetNextActivityTreeByTaskToNetTreeView(view, big.TaskID, a);
-            Assert.Equal("选择下步处理人(Check((管理员),员工(李四,王五)),Small(员工(李四,王五)))", Nodes(view.Nodes));
+            Assert.Equal("选择下步处理人(Check((O'Neil),员工(李四,王五)),Small(员工(李四,王五)))", Nodes(view.Nodes));
             view = new TreeView();
             TreeHelper.GetNextActivityTreeByTaskToNetTreeView(view, big.TaskID, e);
             Assert.Equal("选择下步处理人(End(部门经理(张三)))", Nodes(view.Nodes));

@@ -39,6 +39,8 @@ namespace QuavoTra.Tests
             Assert.Equal("1 管理员 P01 总经理,2 张三 P02,P03 部门经理,员工", Users(helper.GetUserListByRoleIDList(new[] { "P01", "P02" })));
             // One holding two of the positions is listed once.
             Assert.Equal("2,3,4", string.Join(",", helper.GetUserListByRoleIDList(new[] { "P02", "P03" }).Select(u => u.UserID).OrderBy(u => u)));
+            // A role is matched whole, not as part of another's ID.
+            Assert.Empty(helper.GetUserListByRoleIDList(new[] { "P0" }));
             Assert.Empty(helper.GetUserListByRoleIDList(new string[0]));
         }
     }

@@ -126,7 +126,7 @@ namespace QuavoTra.Helper.Product
                 PerformerList all = GetAllUsers();
                 foreach (string s in roleList)
                 {
-                    List<Performer> per = all.Where(x => x.RoleID.IndexOf(s) != -1).ToList();
+                    List<Performer> per = all.Where(x => x.RoleID.Split(',').Contains(s)).ToList();
                     if (per.Count > 0)
                     {
                         resultList.AddRange(per.Except(resultList));

@@ -86,6 +86,8 @@ namespace QuavoTra.Web.FormDesignDrag
             if (TaskID != 0)//如果是任务列表
             {
                 TaskViewEntity tasktask = GetTaskViewEntity();
+                if (tasktask == null)//任务不存在，不显示表单
+                    return;
                 ActivityEntity act = wfform.GetFormID(tasktask.ProcessGUID, tasktask.ActivityGUID, out OutFrame, (TasksType)TasksType);
                 FORM_ID = int.Parse(act.open);
                 WfFormLayout.WFFORM layouthtml = wfform.GetFormByID(FORM_ID);

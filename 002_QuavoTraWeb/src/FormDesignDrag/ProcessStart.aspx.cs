@@ -73,7 +73,7 @@ namespace QuavoTra.Web.FormDesignDrag
             if (string.IsNullOrEmpty(result.Message)) wfform.SaveFlowFormInstance(result.TempAppInstanceID, result.ProcessInstanceID, act, txt_flowhtml.Text, null);
            //只是工作流引擎启动的信息
             // A WFBasePage made here serves no request, so its GetSucessURL can't read one: the same URL from this page's.
-            Response.Redirect(Request.ApplicationPath + "/QuavoTra.Web/WFDesign/Design/ViewFlow.aspx?ProcessInstanceID=" + result.ProcessInstanceID.ToString() + "&TaskID=0");
+            Response.Redirect(Request.ApplicationPath + "/QuavoTra.Web/WFDesign/Design/ViewFlow.aspx?ProcessInstanceID=" + result.ProcessInstanceID.ToString() + "&TaskID=0&ShowMessage=" + (string.IsNullOrEmpty(result.Message) ? "1" : "0"));
         }
     }
 }
