@@ -26,6 +26,12 @@ namespace QuavoTra.Web
 
         protected void Btn_StartProcess_Click(object sender, EventArgs e)
         {
+            // The GUID and the price are read before the start, so a wrong value starts no workflow.
+            if (!Guid.TryParse(this.ProcessGUID.Text, out _) || !decimal.TryParse(this.TB_Price.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out _))
+            {
+                ClientScript.RegisterStartupScript(this.GetType(), "msg", "<script>alert('流程启动失败！');</script>");
+                return;
+            }
             WFBasePage wfBase = new WFBasePage();
             // The returned instance ID becomes the demo row's ID; zero or less means the start
             // failed and no row is written.
@@ -35,8 +41,7 @@ namespace QuavoTra.Web
                 DbUtility dbUtility = DBFactory.CreateDBHelperInstance();
                 // Single quotes are doubled to stay inside SQL string literals. The price is
                 // parsed and re-emitted with the invariant culture so the decimal separator is
-                // always '.', e.g. "12.50" stays "12.50". A non-numeric price throws here, after
-                // the workflow has started.
+                // always '.', e.g. "12.50" stays "12.50".
                 string sql = "insert into WF_DEMO_TEST(ID,ProcessGUID,Title,InstrumentName,Price,Detail) values("
                             + appInstanceID.ToString() + ",'"
                             + Guid.Parse(this.ProcessGUID.Text).ToString() + "','"

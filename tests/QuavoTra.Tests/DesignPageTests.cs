@@ -114,7 +114,7 @@ namespace QuavoTra.Tests
             Assert.Contains("{name:'Bob\\u0027s step',id:'" + d.A[1] + "'", page);
             Assert.Contains("conditiontext:'status == \\u0027ok\\u0027'", page);
             // The save after "info" moved the file "info" made to BackUp, named by the time of the move.
-            var backups = Enumerable.Range(0, (int)(DateTime.Now - from).TotalSeconds + 2).Select(i => from.AddSeconds(i).ToString("yyyy-MM-dd-hh-mm-ss-") + d.Name + ".xml");
+            var backups = Enumerable.Range(0, (int)(DateTime.Now - from).TotalSeconds + 2).Select(i => from.AddSeconds(i).ToString("yyyy-MM-dd-HH-mm-ss-") + d.Name + ".xml");
             Assert.Contains(backups, name => Site.Send("../WorkflowFiles/BackUp/" + name).StatusCode == System.Net.HttpStatusCode.OK);
         }
 

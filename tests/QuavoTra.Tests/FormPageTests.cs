@@ -160,6 +160,9 @@ namespace QuavoTra.Tests
             Assert.Contains("流程启动成功", Site.Body(Submit("StartProcess.aspx", "ProcessGUID", d.Process, "TB_Title", title, "TB_InstrumentName", "天平", "TB_Price", "12.50", "TB_Detail", "称重", "Btn_StartProcess", "启动流程")));
             var row = RepositoryFactory.CreateRepository().Query<string>("select ProcessGUID || ' ' || Price || ' ' || ID from WF_DEMO_TEST where Title=@t", new { t = title }).Single().Split(' ');
             Assert.Equal(d.Process + " 12.50", row[0] + " " + row[1]);
+            // A price that is no number starts no process.
+            Assert.Contains("流程启动失败", Site.Body(Submit("StartProcess.aspx", "ProcessGUID", d.Process, "TB_Title", title, "TB_InstrumentName", "天平", "TB_Price", "12元", "TB_Detail", "称重", "Btn_StartProcess", "启动流程")));
+            Assert.Equal(1, RepositoryFactory.CreateRepository().Query<int>("select count(*) from WfProcessInstance where ProcessGUID=@g", new { g = d.Process }).Single());
             int instance = Query<int>("select ProcessInstanceID from WfProcessInstance where AppInstanceID=@p", int.Parse(row[2])).Single();
             Func<string> teach = () => Regex.Match(Page("FormDesignDrag/ProcessRun.aspx?AppInstanceID=" + row[2] + "&ProcessInstanceID=" + instance + "&TaskID=" + OpenTask(instance) + "&TasksType=3"),
                 "<iframe id=\"OutFrame\" src=\"\\.\\./([^\"]+)\"").Groups[1].Value;

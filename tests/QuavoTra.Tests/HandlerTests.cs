@@ -114,6 +114,8 @@ namespace QuavoTra.Tests
             Assert.Equal(d.Process.ToString(), Site.Post(Designer, "AjaxType", "info", "ProcessGUID", d.Process, "ProcessName", "Renamed", "XmlFileName", d.Name, "XmlFilePath", "Web"));
             Assert.Equal("Renamed", new ProcessManager().GetById(d.Process).ProcessName);
             Assert.Equal("Update-1", Site.Post(Designer, "AjaxType", "info", "ProcessGUID", d.Process, "ProcessName", "Lost", "XmlFileName", "None", "XmlFilePath", "Web"));
+            // No file goes outside the process folder.
+            Assert.Equal("Add0", Site.Post(Designer, "AjaxType", "info", "ProcessName", "Out", "XmlFileName", d.Name, "XmlFilePath", ".."));
 
             var form = Form("Sign");
             Site.Post(Designer, "AjaxType", "save-form", "ProcessGUID", d.Process, "FORM_ID", form["FORM_ID"]);
@@ -186,6 +188,8 @@ namespace QuavoTra.Tests
             Assert.Equal("1", post(new object[] { "DataSetOrPara", "DataSet_Save", "DS_SQL", "select t.ID, t.NAME as title from T t" }));
             var list = JArray.Parse(post(new object[] { "DataSetOrPara", "DataSet" }));
             Assert.Equal("ds select t.ID, t.NAME as title from T t", list.Single()["DS_NAME"] + " " + list.Single()["DS_SQL"]);
+            Assert.Equal("ID title", string.Join(" ", JArray.Parse(post(new object[] { "DataSetOrPara", "DataSet_Field" })).Select(f => (string)f["fieldname"])));
+            Assert.Equal("1", post(new object[] { "DataSetOrPara", "DataSet_Save", "DS_SQL", "select t.ID, t.NAME AS title from T t" }));
             Assert.Equal("ID title", string.Join(" ", JArray.Parse(post(new object[] { "DataSetOrPara", "DataSet_Field" })).Select(f => (string)f["fieldname"])));
             Assert.Equal("1", post(new object[] { "DataSetOrPara", "DataSet_Del" }));
             Assert.Equal("[]", post(new object[] { "DataSetOrPara", "DataSet" }));

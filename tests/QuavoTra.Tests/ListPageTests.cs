@@ -154,7 +154,8 @@ namespace QuavoTra.Tests
         [Fact]
         public void ShowTasksCountsTheUsersTasksOfTheDayAndOfEveryUser()
         {
-            int instance = new HandlerTests.Design().Start();
+            var d = new HandlerTests.Design();
+            int instance = d.Start();
             string page = Site.Get("TempFile/ShowTasks.aspx?Month=" + DateTime.Now.ToString("yyyy-MM"));
             Assert.Matches("<tr><td>待处理任务</td><td>[1-9][0-9]*</td><td>[^<]*流程号:" + instance + " 标题:Web 任务人:张三", page);
             Assert.Matches("<tr><td>" + DateTime.Now.Day + "号</td><td>[1-9][0-9]*</td><td>[1-9][0-9]*</td><td>[^<]*流程号:" + instance + " ", page);
@@ -162,6 +163,12 @@ namespace QuavoTra.Tests
             // A range's last day counts its tasks too.
             string today = DateTime.Now.ToString("yyyy-MM-dd");
             Assert.Matches("<tr><td>" + today + "</td><td>[1-9][0-9]*</td>", Site.Get("TempFile/ShowTasks.aspx?DayFrom=" + today + "&DayTo=" + today));
+            // A day's first row counts the tasks of the hour from 8 too.
+            string day = new DateTime(2001, 1, 1).AddDays(new Random().Next(365)).ToString("yyyy-MM-dd");
+            using (var session = SessionFactory.CreateSession())
+                RepositoryFactory.CreateRepository().Execute(session.Connection, "update WfTasks set CreatedDateTime=@t where TaskID=@id",
+                    new { t = DateTime.Parse(day + " 08:30:00"), id = d.Task(d.Start(), 1) }, session.Transaction);
+            Assert.Contains("<tr><td>&lt;=8点</td><td>1</td><td>1</td>", Site.Get("TempFile/ShowTasks.aspx?Day=" + day));
         }
 
         [Fact]

@@ -79,9 +79,9 @@ namespace QuavoTra.Web.FormDesignDrag
                         foreach (string sqlfield in sArray)
                         {
                             SqlFiled item = new SqlFiled();
-                            if (sqlfield.IndexOf(" as ") >= 0)
+                            if (sqlfield.IndexOf(" as ", StringComparison.OrdinalIgnoreCase) >= 0)
                             {
-                                string sqlfieldRep = sqlfield.Replace(" as ", "叒");
+                                string sqlfieldRep = Regex.Replace(sqlfield, " as ", "叒", RegexOptions.IgnoreCase);
                                 string[] sqlfieldRepArray = sqlfieldRep.Split('叒');
                                 item.fieldname = sqlfieldRepArray[1].Trim();
                                 SqlFiledList.Add(item);

@@ -311,7 +311,7 @@ namespace QuavoTra.Web.TempFile
 
                 //对应标签的值
                 //<=8点
-                List<TaskViewEntity> task0 = list.Where(x => x.TACreatedDateTime <= DateTime.Parse(Day + " 08:00:00")).ToList();
+                List<TaskViewEntity> task0 = list.Where(x => x.TACreatedDateTime < DateTime.Parse(Day + " 09:00:00")).ToList();
                 ValueCal.Add(new DataItemValue
                 {
                     TasksType = -1,

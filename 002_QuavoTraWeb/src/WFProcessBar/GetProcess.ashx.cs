@@ -103,13 +103,14 @@ namespace QuavoTra.Web.WFProcessBar
                     if (reffer_manufacture != null)
                     {
                         ProcessInstanceEntity processinstanceEntity_mmsOrder = dPackage.GetProcessInstance(reffer_manufacture.PROCESSINSTANCEID);
-                        // Without a bill confirmation no purchase entry is added at all, so the
-                        // list is one item shorter.
+                        // Without a bill confirmation the purchase entry is empty.
                         if (processinstanceEntity_billConfirm != null)
                         {
                             content.Add(new Content() { title = "物料采购", content = processinstanceEntity_billConfirm.EndedByUserName + "确认了采购需求 " + processinstanceEntity_billConfirm.EndedDateTime.ToString() });
                             step = 5;
                         }
+                        else
+                            content.Add(new Content() { title = "物料采购", content = "" });
                         content.Add(new Content() { title = "产品生产", content = processinstanceEntity_mmsOrder.CreatedByUserName + "安排产品生产 " + processinstanceEntity_mmsOrder.CreatedDateTime.ToString() });
                         step = 6;
                     }
@@ -120,6 +121,8 @@ namespace QuavoTra.Web.WFProcessBar
                             content.Add(new Content() { title = "物料采购", content = processinstanceEntity_billConfirm.EndedByUserName + "确认了采购需求 " + processinstanceEntity_billConfirm.EndedDateTime.ToString() });
                             step = 5;
                         }
+                        else
+                            content.Add(new Content() { title = "物料采购", content = "" });
                         content.Add(new Content() { title = "产品生产", content = "" });
                         // Step reaches 6 whenever an MMS order exists, even with no manufacturing
                         // process yet.

@@ -34,9 +34,15 @@ namespace QuavoTra.Web.WFDesign.Design
                 entity.Description = context.Request.Form["ProcessDescription"];
                 entity.CreatedDateTime = DateTime.Now;
                 entity.LastUpdatedDateTime = DateTime.Now;
-                string path = AppDomain.CurrentDomain.BaseDirectory + ConfigHelper.GetAppSettingString("WorkflowFileServer") + "\\" + entity.XmlFilePath + "\\" + entity.XmlFileName;//xml完整路径
+                string folder = AppDomain.CurrentDomain.BaseDirectory + ConfigHelper.GetAppSettingString("WorkflowFileServer");
+                string path = folder + "\\" + entity.XmlFilePath + "\\" + entity.XmlFileName;//xml完整路径
 
-                if (string.IsNullOrEmpty(context.Request.Form["ProcessGUID"]))
+                //XML文件只能在流程文件夹内
+                if (!Path.GetFullPath(path.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(Path.GetFullPath(folder.Replace('\\', Path.DirectorySeparatorChar)) + Path.DirectorySeparatorChar))
+                {
+                    context.Response.Write(string.IsNullOrEmpty(context.Request.Form["ProcessGUID"]) ? "Add0" : "Update-1");
+                }
+                else if (string.IsNullOrEmpty(context.Request.Form["ProcessGUID"]))
                 {
                     if (File.Exists(path))
                     {
@@ -123,7 +129,7 @@ namespace QuavoTra.Web.WFDesign.Design
                 if (File.Exists(path))
                 {
                     XmlDocument doc = new XmlDocument();
-                    string path2 = AppDomain.CurrentDomain.BaseDirectory + ConfigHelper.GetAppSettingString("WorkflowFileServer") + "\\BackUp\\" + System.DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss-") + entity.XmlFileName;//xml完整路径
+                    string path2 = AppDomain.CurrentDomain.BaseDirectory + ConfigHelper.GetAppSettingString("WorkflowFileServer") + "\\BackUp\\" + System.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss-") + entity.XmlFileName;//xml完整路径
                     RemoveXmlFile(path, path2);
                     JsonData jdata = CommonHelper.JsonToObject<JsonData>(context.Request.Form["result"]);
                     doc = JsonToWorkFlowXML(entity, jdata, context.Request.Form["isadd"] == "0" ? 2 : 1);
@@ -516,7 +522,7 @@ namespace QuavoTra.Web.WFDesign.Design
                     XmlElement Condition = xmlDoc.CreateElement("Condition");
                     Condition.SetAttribute("type", x.conditiontype);//条件类型
                     XmlElement ConditionText = xmlDoc.CreateElement("ConditionText");
-                    ConditionText.InnerXml = "<![CDATA[" + x.conditiontext + "]]>";
+                    ConditionText.InnerXml = "<![CDATA[" + x.conditiontext.Replace("]]>", "]]]]><![CDATA[>") + "]]>";
                     Condition.AppendChild(ConditionText);
                     Transition.AppendChild(Condition);
                 }
@@ -629,6 +635,7 @@ namespace QuavoTra.Web.WFDesign.Design
             catch (Exception e)
             {
                 Console.WriteLine("The process failed: {0}", e.ToString());
+                throw;//没有备份，不覆盖原文件
             }
 
         }
