@@ -138,8 +138,7 @@ namespace QuavoTra.Helper
             public List<LAYOUTHTMLElementWithRole> GetWFFORMROLE(int FORM_ID, string PROCESSGUID, string ACTIVITYGUID)
             {
 
-                List<LAYOUTHTMLElementWithRole> _list = FORMRepository.Query<LAYOUTHTMLElementWithRole>("SELECT * FROM WFFORMROLE T WHERE T.FORM_ID=" + ParameterPrefix + "FORM_ID AND T.PROCESSGUID=" + ParameterPrefix + "PROCESSGUID AND T.ACTIVITYGUID=" + ParameterPrefix + "ACTIVITYGUID", new { FORM_ID = FORM_ID, PROCESSGUID = PROCESSGUID, ACTIVITYGUID = ACTIVITYGUID }).ToList();
-                return _list;
+                return FORMRepository.Query<LAYOUTHTMLElementWithRole>("SELECT * FROM WFFORMROLE T WHERE T.FORM_ID=" + ParameterPrefix + "FORM_ID AND T.PROCESSGUID=" + ParameterPrefix + "PROCESSGUID AND T.ACTIVITYGUID=" + ParameterPrefix + "ACTIVITYGUID", new { FORM_ID = FORM_ID, PROCESSGUID = PROCESSGUID, ACTIVITYGUID = ACTIVITYGUID }).ToList();
             }
 
             /// <summary>
@@ -252,8 +251,7 @@ namespace QuavoTra.Helper
             public List<WFFORMDS> GetDSByFORM_ID(int FORM_ID)
             {
 
-                List<WFFORMDS> _list = FORMRepository.Query<WFFORMDS>("SELECT * FROM WFFORMDS T WHERE T.FORM_ID=" + ParameterPrefix + "FORM_ID", new { FORM_ID = FORM_ID }).ToList();
-                return _list;
+                return FORMRepository.Query<WFFORMDS>("SELECT * FROM WFFORMDS T WHERE T.FORM_ID=" + ParameterPrefix + "FORM_ID", new { FORM_ID = FORM_ID }).ToList();
             }
            
 
@@ -349,7 +347,7 @@ namespace QuavoTra.Helper
 
                     _feob.FORM_VALUE = CommonHelper.ObjectToJson(_FORMVALUE);
 
-                    int db = DB_UpdateFormINSTANCE(_feob, _FORMVALUE);
+                    DB_UpdateFormINSTANCE(_feob, _FORMVALUE);
 
                     return wfForm.UpdateFormINSTANCE(_feob);
                 }
@@ -381,7 +379,7 @@ namespace QuavoTra.Helper
                     _fe.FORM_VALUE = CommonHelper.ObjectToJson(_FORMVALUE);
 
 
-                    int db = DB_AddFormINSTANCE(_fe, _FORMVALUE);
+                    DB_AddFormINSTANCE(_fe, _FORMVALUE);
 
                     return wfForm.AddFormINSTANCE(_fe);
                 }
@@ -745,8 +743,7 @@ namespace QuavoTra.Helper
             /// <returns></returns>
             public List<WFFORMINSTANCE> GetFormINSTANCEByProcessInstanceID(int ProcessInstanceID)
             {
-                List<WFFORMINSTANCE> _list = FORMRepository.Query<WFFORMINSTANCE>("SELECT * FROM WFFORMINSTANCE T WHERE T.ProcessInstanceID=" + ParameterPrefix + "ProcessInstanceID", new { ProcessInstanceID = ProcessInstanceID }).ToList();
-                return _list;
+                return FORMRepository.Query<WFFORMINSTANCE>("SELECT * FROM WFFORMINSTANCE T WHERE T.ProcessInstanceID=" + ParameterPrefix + "ProcessInstanceID", new { ProcessInstanceID = ProcessInstanceID }).ToList();
             }
 
 
