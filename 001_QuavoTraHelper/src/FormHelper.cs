@@ -322,7 +322,7 @@ namespace QuavoTra.Helper
 
                 
 
-                ELELIST newlist = CommonHelper.JsonToObject<ELELIST>(txt_flowhtml); ;
+                ELELIST newlist = CommonHelper.JsonToObject<ELELIST>(txt_flowhtml);
                 WFFORMINSTANCE _feob = wfForm.GetFormINSTANCEByProcessInstanceID(ProcessInstanceID).Where(x => x.FORM_ID == FORM_ID).FirstOrDefault();
                 //修改数据
                 if (_feob != null)
