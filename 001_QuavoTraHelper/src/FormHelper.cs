@@ -860,8 +860,8 @@ namespace QuavoTra.Helper
                 FORM_VALUE.Value = wr.FORM_VALUE;
                 _paras.Add(FORM_VALUE);
 
-                DbUtility lx = DBFactory.CreateDBHelperInstance();
-                return lx.ExecuteNonQuery("INSERT INTO WFFORMINSTANCE(ProcessInstanceID,FORM_ID,activityGUID,AppInstanceID,ProcessGUID,FORM_VALUE,UPDATETIME,CREATETIME) VALUES(" + wr.ProcessInstanceID.ToString() + "," + wr.FORM_ID.ToString() + ",:activityGUID," + wr.AppInstanceID.ToString() + ",:ProcessGUID,:FORM_VALUE,getdate(),getdate())", _paras);
+                DbUtility dbhelper = DBFactory.CreateDBHelperInstance();
+                return dbhelper.ExecuteNonQuery("INSERT INTO WFFORMINSTANCE(ProcessInstanceID,FORM_ID,activityGUID,AppInstanceID,ProcessGUID,FORM_VALUE,UPDATETIME,CREATETIME) VALUES(" + wr.ProcessInstanceID.ToString() + "," + wr.FORM_ID.ToString() + ",:activityGUID," + wr.AppInstanceID.ToString() + ",:ProcessGUID,:FORM_VALUE,getdate(),getdate())", _paras);
             }
 
             /// <summary>
@@ -886,8 +886,8 @@ namespace QuavoTra.Helper
                 FORM_VALUE.Value = wr.FORM_VALUE;
                 _paras.Add(FORM_VALUE);
 
-                DbUtility lx = DBFactory.CreateDBHelperInstance();
-                return lx.ExecuteNonQuery("UPDATE WFFORMINSTANCE T SET FORM_VALUE = :FORM_VALUE,UPDATETIME=getdate() where T.ProcessInstanceID=" + wr.ProcessInstanceID.ToString() + " AND T.FORM_ID=" + wr.FORM_ID.ToString(), _paras);
+                DbUtility dbhelper = DBFactory.CreateDBHelperInstance();
+                return dbhelper.ExecuteNonQuery("UPDATE WFFORMINSTANCE T SET FORM_VALUE = :FORM_VALUE,UPDATETIME=getdate() where T.ProcessInstanceID=" + wr.ProcessInstanceID.ToString() + " AND T.FORM_ID=" + wr.FORM_ID.ToString(), _paras);
             }
 
             /// <summary>
@@ -934,8 +934,8 @@ namespace QuavoTra.Helper
                 ProcessGUID.Value = wr.ProcessGUID ?? "";
                 _paras.Add(ProcessGUID);
 
-                DbUtility lx = DBFactory.CreateDBHelperInstance();
-                return lx.ExecuteNonQuery(sb.ToString(), _paras);
+                DbUtility dbhelper = DBFactory.CreateDBHelperInstance();
+                return dbhelper.ExecuteNonQuery(sb.ToString(), _paras);
             }
 
 
@@ -966,8 +966,8 @@ namespace QuavoTra.Helper
 
                 sb.Append("UPDATETIME=getdate() where ProcessInstanceID=" + wr.ProcessInstanceID.ToString() + " AND FORM_ID=" + wr.FORM_ID.ToString());
 
-                DbUtility lx = DBFactory.CreateDBHelperInstance();
-                return lx.ExecuteNonQuery(sb.ToString(), _paras);
+                DbUtility dbhelper = DBFactory.CreateDBHelperInstance();
+                return dbhelper.ExecuteNonQuery(sb.ToString(), _paras);
             }
             #endregion
             #endregion
