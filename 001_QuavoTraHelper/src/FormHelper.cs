@@ -323,11 +323,11 @@ namespace QuavoTra.Helper
                 
 
                 ELELIST newlist = CommonHelper.JsonToObject<ELELIST>(txt_flowhtml);
-                WFFORMINSTANCE _feob = wfForm.GetFormINSTANCEByProcessInstanceID(ProcessInstanceID).Where(x => x.FORM_ID == FORM_ID).FirstOrDefault();
+                WFFORMINSTANCE _formInstance = wfForm.GetFormINSTANCEByProcessInstanceID(ProcessInstanceID).Where(x => x.FORM_ID == FORM_ID).FirstOrDefault();
                 //修改数据
-                if (_feob != null)
+                if (_formInstance != null)
                 {
-                    FORM_VALUELIST _FORMVALUE = CommonHelper.JsonToObject<FORM_VALUELIST>(_feob.FORM_VALUE);
+                    FORM_VALUELIST _FORMVALUE = CommonHelper.JsonToObject<FORM_VALUELIST>(_formInstance.FORM_VALUE);
 
                     foreach (LAYOUTHTMLElementWithRole item in eles.list)
                     {
@@ -345,11 +345,11 @@ namespace QuavoTra.Helper
 
                     }
 
-                    _feob.FORM_VALUE = CommonHelper.ObjectToJson(_FORMVALUE);
+                    _formInstance.FORM_VALUE = CommonHelper.ObjectToJson(_FORMVALUE);
 
-                    DB_UpdateFormINSTANCE(_feob, _FORMVALUE);
+                    DB_UpdateFormINSTANCE(_formInstance, _FORMVALUE);
 
-                    return wfForm.UpdateFormINSTANCE(_feob);
+                    return wfForm.UpdateFormINSTANCE(_formInstance);
                 }
                 else
                 {
@@ -370,18 +370,18 @@ namespace QuavoTra.Helper
                         }
                     }
 
-                    WFFORMINSTANCE _fe = new WFFORMINSTANCE();
-                    _fe.ProcessInstanceID = ProcessInstanceID;
-                    _fe.FORM_ID = FORM_ID;
-                    _fe.activityGUID = null;
-                    _fe.AppInstanceID = AppInstanceID;
-                    _fe.ProcessGUID = activity.ProcessGUID.ToString();
-                    _fe.FORM_VALUE = CommonHelper.ObjectToJson(_FORMVALUE);
+                    WFFORMINSTANCE _newInstance = new WFFORMINSTANCE();
+                    _newInstance.ProcessInstanceID = ProcessInstanceID;
+                    _newInstance.FORM_ID = FORM_ID;
+                    _newInstance.activityGUID = null;
+                    _newInstance.AppInstanceID = AppInstanceID;
+                    _newInstance.ProcessGUID = activity.ProcessGUID.ToString();
+                    _newInstance.FORM_VALUE = CommonHelper.ObjectToJson(_FORMVALUE);
 
 
-                    DB_AddFormINSTANCE(_fe, _FORMVALUE);
+                    DB_AddFormINSTANCE(_newInstance, _FORMVALUE);
 
-                    return wfForm.AddFormINSTANCE(_fe);
+                    return wfForm.AddFormINSTANCE(_newInstance);
                 }
 
                 
