@@ -575,23 +575,23 @@ namespace QuavoTra.Helper
                 XmlNode root = doc.SelectSingleNode("Package//FormList");
 
                 //增加一个<Form>节点
-                XmlElement fromNode = doc.CreateElement("Form");
+                XmlElement formNode = doc.CreateElement("Form");
 
-                fromNode.SetAttribute("FORM_ID", FORM_ID.ToString());
+                formNode.SetAttribute("FORM_ID", FORM_ID.ToString());
 
-                root.AppendChild(fromNode);
+                root.AppendChild(formNode);
 
                 XmlElement LAYOUT_node = doc.CreateElement("LAYOUT");
                 LAYOUT_node.InnerText = LAYOUT;
-                fromNode.AppendChild(LAYOUT_node);
+                formNode.AppendChild(LAYOUT_node);
 
                 XmlElement LAYOUTHTML_node = doc.CreateElement("LAYOUTHTML");
                 LAYOUTHTML_node.InnerText = LAYOUTHTML;
-                fromNode.AppendChild(LAYOUTHTML_node);
+                formNode.AppendChild(LAYOUTHTML_node);
 
                 XmlElement LAYOUTHTMLElement_node = doc.CreateElement("LAYOUTHTMLElement");
                 LAYOUTHTMLElement_node.InnerText = LAYOUTHTMLElement;
-                fromNode.AppendChild(LAYOUTHTMLElement_node);
+                formNode.AppendChild(LAYOUTHTMLElement_node);
                
 
                 doc.Save(physicalFileName);
