@@ -703,7 +703,7 @@ namespace QuavoTra.Helper
                 }
                 
 
-                if (!string.IsNullOrEmpty(ActivityObj.open) && ActivityObj.open.ToString() != "0")
+                if (!string.IsNullOrEmpty(ActivityObj.open) && ActivityObj.open != "0")
                 {
                     if ((ActivityObj.open.IndexOf("#") != -1))
                     {
