@@ -85,17 +85,17 @@ namespace QuavoTra.Web.FormDesignDrag
 
             if (TaskID != 0)//如果是任务列表
             {
-                TaskViewEntity tasktask = GetTaskViewEntity();
-                if (tasktask == null)//任务不存在，不显示表单
+                TaskViewEntity task = GetTaskViewEntity();
+                if (task == null)//任务不存在，不显示表单
                     return;
-                ActivityEntity act = wfform.GetFormID(tasktask.ProcessGUID, tasktask.ActivityGUID, out OutFrame, (TasksType)TasksType);
+                ActivityEntity act = wfform.GetFormID(task.ProcessGUID, task.ActivityGUID, out OutFrame, (TasksType)TasksType);
                 FORM_ID = int.Parse(act.open);
                 WfFormLayout.WFFORM layouthtml = wfform.GetFormByID(FORM_ID);
                 LAYOUTHTML = layouthtml.LAYOUTHTML;             
 
 
                 WfFormLayout.WFFORMINSTANCE FORMINSTANCE =
-                   wfform.GetFormINSTANCEByProcessInstanceID(tasktask.ProcessInstanceID).Where(x => x.FORM_ID == FORM_ID).FirstOrDefault();
+                   wfform.GetFormINSTANCEByProcessInstanceID(task.ProcessInstanceID).Where(x => x.FORM_ID == FORM_ID).FirstOrDefault();
                 if (FORMINSTANCE != null)
                 {
                     LAYOUTHTMLValue = FORMINSTANCE.FORM_VALUE;
@@ -104,11 +104,11 @@ namespace QuavoTra.Web.FormDesignDrag
                 else
                 {
                     FORMINSTANCE = new WfFormLayout.WFFORMINSTANCE();
-                    FORMINSTANCE.AppInstanceID = tasktask.AppInstanceID;
+                    FORMINSTANCE.AppInstanceID = task.AppInstanceID;
                     FORMINSTANCE.FORM_ID = FORM_ID;
                     FORMINSTANCE.FORM_VALUE = layouthtml.LAYOUTHTMLElement;
-                    FORMINSTANCE.ProcessGUID = tasktask.ProcessGUID.ToString();
-                    FORMINSTANCE.ProcessInstanceID = tasktask.ProcessInstanceID;
+                    FORMINSTANCE.ProcessGUID = task.ProcessGUID.ToString();
+                    FORMINSTANCE.ProcessInstanceID = task.ProcessInstanceID;
                     LAYOUTHTMLValue = layouthtml.LAYOUTHTMLElement;
                     LAYOUTHTMLValue = CommonHelper.String2Json(LAYOUTHTMLValue);
                 }
