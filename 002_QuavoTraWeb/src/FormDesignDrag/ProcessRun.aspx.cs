@@ -90,8 +90,8 @@ namespace QuavoTra.Web.FormDesignDrag
                     return;
                 ActivityEntity act = wfform.GetFormID(task.ProcessGUID, task.ActivityGUID, out OutFrame, (TasksType)TasksType);
                 FORM_ID = int.Parse(act.open);
-                WfFormLayout.WFFORM layouthtml = wfform.GetFormByID(FORM_ID);
-                LAYOUTHTML = layouthtml.LAYOUTHTML;             
+                WfFormLayout.WFFORM wfmodel = wfform.GetFormByID(FORM_ID);
+                LAYOUTHTML = wfmodel.LAYOUTHTML;             
 
 
                 WfFormLayout.WFFORMINSTANCE FORMINSTANCE =
@@ -106,10 +106,10 @@ namespace QuavoTra.Web.FormDesignDrag
                     FORMINSTANCE = new WfFormLayout.WFFORMINSTANCE();
                     FORMINSTANCE.AppInstanceID = task.AppInstanceID;
                     FORMINSTANCE.FORM_ID = FORM_ID;
-                    FORMINSTANCE.FORM_VALUE = layouthtml.LAYOUTHTMLElement;
+                    FORMINSTANCE.FORM_VALUE = wfmodel.LAYOUTHTMLElement;
                     FORMINSTANCE.ProcessGUID = task.ProcessGUID.ToString();
                     FORMINSTANCE.ProcessInstanceID = task.ProcessInstanceID;
-                    LAYOUTHTMLValue = layouthtml.LAYOUTHTMLElement;
+                    LAYOUTHTMLValue = wfmodel.LAYOUTHTMLElement;
                     LAYOUTHTMLValue = CommonHelper.String2Json(LAYOUTHTMLValue);
                 }
 
@@ -127,8 +127,8 @@ namespace QuavoTra.Web.FormDesignDrag
                 ProcessInstanceEntity app = GetProcessInstance();
                 ActivityEntity act = wfform.GetFormID(app.ProcessGUID, System.Guid.NewGuid(), out OutFrame, (TasksType)TasksType);
                 FORM_ID = int.Parse(act.open);
-                WfFormLayout.WFFORM layouthtml = wfform.GetFormByID(FORM_ID);
-                LAYOUTHTML = layouthtml.LAYOUTHTML;
+                WfFormLayout.WFFORM wfmodel = wfform.GetFormByID(FORM_ID);
+                LAYOUTHTML = wfmodel.LAYOUTHTML;
 
                 WfFormLayout.WFFORMINSTANCE FORMINSTANCE =
                     wfform.GetFormINSTANCEByProcessInstanceID(app.ProcessInstanceID).Where(x => x.FORM_ID == FORM_ID).FirstOrDefault();
@@ -142,10 +142,10 @@ namespace QuavoTra.Web.FormDesignDrag
                     FORMINSTANCE = new WfFormLayout.WFFORMINSTANCE();
                     FORMINSTANCE.AppInstanceID = app.AppInstanceID;
                     FORMINSTANCE.FORM_ID = FORM_ID;
-                    FORMINSTANCE.FORM_VALUE = layouthtml.LAYOUTHTMLElement;
+                    FORMINSTANCE.FORM_VALUE = wfmodel.LAYOUTHTMLElement;
                     FORMINSTANCE.ProcessGUID = app.ProcessGUID.ToString();
                     FORMINSTANCE.ProcessInstanceID = app.ProcessInstanceID;
-                    LAYOUTHTMLValue = layouthtml.LAYOUTHTMLElement;
+                    LAYOUTHTMLValue = wfmodel.LAYOUTHTMLElement;
                     LAYOUTHTMLValue = CommonHelper.String2Json(LAYOUTHTMLValue);
                 }
                 

@@ -40,9 +40,9 @@ namespace QuavoTra.Web.FormDesignDrag
             WfFormLayout wfform = new WfFormLayout();
             ActivityEntity act = wfform.GetFormID(GetProcessGuid(), System.Guid.NewGuid(), out OutFrame, TasksType.MyProcessStart);
             int FORM_ID = int.Parse(act.open);
-            WfFormLayout.WFFORM layouthtml = wfform.GetFormByID(FORM_ID);
-            LAYOUTHTML = layouthtml.LAYOUTHTML;           
-            LAYOUTHTMLValue = CommonHelper.String2Json(layouthtml.LAYOUTHTMLElement);
+            WfFormLayout.WFFORM wfmodel = wfform.GetFormByID(FORM_ID);
+            LAYOUTHTML = wfmodel.LAYOUTHTML;           
+            LAYOUTHTMLValue = CommonHelper.String2Json(wfmodel.LAYOUTHTMLElement);
             //获取权限
             ELEMethod el = new ELEMethod();
             ELELIST LAYOUTHTMLRoleEntity = el.GetELEENTITY(FORM_ID, act.ProcessGUID.ToString(), act.ActivityGUID.ToString());
@@ -51,7 +51,7 @@ namespace QuavoTra.Web.FormDesignDrag
             WfFormLayout.WFFORMINSTANCE FORMINSTANCE = new WfFormLayout.WFFORMINSTANCE();
             FORMINSTANCE.AppInstanceID = 0;
             FORMINSTANCE.FORM_ID = FORM_ID;
-            FORMINSTANCE.FORM_VALUE = layouthtml.LAYOUTHTMLElement;
+            FORMINSTANCE.FORM_VALUE = wfmodel.LAYOUTHTMLElement;
             FORMINSTANCE.ProcessGUID = act.ProcessGUID.ToString();
             FORMINSTANCE.ProcessInstanceID = 0;
             LAYOUTHTMLDBData = wfform.GetFORM_DBData(FORM_ID,null);
