@@ -42,8 +42,7 @@ namespace QuavoTra.Web.FormDesignDrag
                     List<int> userIdList = new List<int>();
                     foreach (KeyValuePair<Guid, QuavoTra.Engine.Common.PerformerList> item in NextActivityPerformers)
                     {
-                        QuavoTra.Engine.Common.PerformerList actor = item.Value;
-                        actor.ForEach(y => userIdList.Add(y.UserID));
+                        item.Value.ForEach(y => userIdList.Add(y.UserID));
                     }
                     if (userIdList.Count > 0)
                     {
