@@ -21,15 +21,15 @@ namespace QuavoTra.Web.FormDesignDrag
                 // Without INI_FORM_ID both lists stay empty. A non-numeric id throws.
                 if (Request.QueryString["INI_FORM_ID"] != null)
                 {
-                    var dr = new WfFormData();
-                    var dt = dr.GetDSByFORM_ID(int.Parse(Request.QueryString["INI_FORM_ID"]));
+                    var wfdata = new WfFormData();
+                    var dslist = wfdata.GetDSByFORM_ID(int.Parse(Request.QueryString["INI_FORM_ID"]));
 
                     WfFormData.WFFORMDS wfDs = new WfFormData.WFFORMDS();
                     wfDs.DS_NAME = "";
                     // A blank entry at index 0 makes both lists start with no data source chosen.
-                    dt.Insert(0,wfDs);
-                    InitDropDownListGroup(this.Ds, dt, "DS_NAME", "DS_NAME");
-                    InitDropDownListGroup(this.DsDrop, dt, "DS_NAME", "DS_NAME");
+                    dslist.Insert(0,wfDs);
+                    InitDropDownListGroup(this.Ds, dslist, "DS_NAME", "DS_NAME");
+                    InitDropDownListGroup(this.DsDrop, dslist, "DS_NAME", "DS_NAME");
                 }
             }
         }
