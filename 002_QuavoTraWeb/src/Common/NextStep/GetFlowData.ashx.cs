@@ -58,8 +58,7 @@ namespace QuavoTra.Web.Common.NextStep
                     TaskID = TaskID_r
                 };
 
-                string str = QuavoTra.Helper.CommonHelper.ObjectToJson(obj);
-                context.Response.Write(str);
+                context.Response.Write(QuavoTra.Helper.CommonHelper.ObjectToJson(obj));
 
             }
         }

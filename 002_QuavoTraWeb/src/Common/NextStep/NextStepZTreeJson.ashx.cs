@@ -18,8 +18,7 @@ namespace QuavoTra.Web.Common.NextStep
             if (context.Request.Form["TaskID"] != null)
             {
                 int TaskID = Convert.ToInt32(context.Request.Form["TaskID"]);
-                string str = TreeHelper.GetNextActivityTreeByTaskByZTree(TaskID);
-                context.Response.Write(str);
+                context.Response.Write(TreeHelper.GetNextActivityTreeByTaskByZTree(TaskID));
             }
             else if (context.Request.Form["IsRole"] != null)
             {
