@@ -27,8 +27,7 @@ namespace QuavoTra.Web.FormDesignDrag
             if (DataSetOrPara == "DataSet")
             {
                 List<WfFormData.WFFORMDS> dslist = wfdata.GetDSByFORM_ID(int.Parse(context.Request.Form["FORM_ID"]));
-                string dsjson = CommonHelper.ObjectToJson(dslist);
-                context.Response.Write(dsjson);
+                context.Response.Write(CommonHelper.ObjectToJson(dslist));
             }
 
             //保存数据集
@@ -109,9 +108,7 @@ namespace QuavoTra.Web.FormDesignDrag
 
                     }
 
-                    string str = CommonHelper.ObjectToJson(SqlFiledList);
-                     
-                    context.Response.Write(str);
+                    context.Response.Write(CommonHelper.ObjectToJson(SqlFiledList));
 
                 }
             }

@@ -22,8 +22,7 @@ namespace QuavoTra.Web.FormDesignDrag
                 wfmodel = wfform.GetFormByID(int.Parse(context.Request.Form["INI_FORM_ID"]));
                 wfmodel.LAYOUT = wfmodel.LAYOUT.Replace("/CIS.MES.Site", context.Request.ApplicationPath);
                 wfmodel.LAYOUTHTML = wfmodel.LAYOUTHTML.Replace("/CIS.MES.Site", context.Request.ApplicationPath);
-                string str = QuavoTra.Helper.CommonHelper.ObjectToJson(wfmodel);
-                context.Response.Write(str);
+                context.Response.Write(QuavoTra.Helper.CommonHelper.ObjectToJson(wfmodel));
             }
             else
             {
