@@ -43,7 +43,7 @@ namespace QuavoTra.Tests
             var process = Guid.Parse(Page("WFDesign/Design/AddFlow1.ashx", "AjaxType", "info", "ProcessName", name, "XmlFileName", name, "XmlFilePath", "Web"));
             string json = Enumerable.Range(0, 7).Aggregate(Json.Replace("open:'F'", "open:'" + form + "'"), (t, i) => t.Replace("#" + i, A[i].ToString()));
             Page("WFDesign/Design/AddFlow1.ashx", "AjaxType", "save-flow", "ProcessGUID", process, "isadd", "0", "result", json);
-            Assert.Equal("1", Page("WFDesign/GooFlow0/_7/GetAddFormRole.ashx", "GetAdd", "Add", "FORM_ID", form, "PROCESSGUID", process, "ACTIVITYGUID", A[2],
+            Assert.Equal("1", Page("WFDesign/GooFlow0.7/GetAddFormRole.ashx", "GetAdd", "Add", "FORM_ID", form, "PROCESSGUID", process, "ACTIVITYGUID", A[2],
                 "ISREADONLY", "true", "ISHIDE", "false", "REGULAREX", "", "CONTROLID", "Title"));
             return Tuple.Create(form, process);
         }

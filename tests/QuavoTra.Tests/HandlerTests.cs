@@ -17,7 +17,7 @@ namespace QuavoTra.Tests
     /// </summary>
     public class HandlerTests
     {
-        const string Designer = "WFDesign/Design/AddFlow1.ashx", FormRole = "WFDesign/GooFlow0/_7/GetAddFormRole.ashx", Layout = "FormDesignDrag/saveLayout.ashx";
+        const string Designer = "WFDesign/Design/AddFlow1.ashx", FormRole = "WFDesign/GooFlow0.7/GetAddFormRole.ashx", Layout = "FormDesignDrag/saveLayout.ashx";
 
         // Start -> Apply (张三, with buttons) -> Check (李四) -> End; #0..#3 activities, #4..#6 lines.
         const string Json = "{initNum:4,title:'Web',nodes:[{id:'#0',name:'Start',type:'start round',Buttons:[],Roles:[],Users:[]},"
@@ -152,7 +152,7 @@ namespace QuavoTra.Tests
         public void GetTaskListByActivityGUIDShowsTheStartTheTasksAndTheEndOfAProcess()
         {
             var m = Main.Value;
-            Func<int, int, string> show = (instance, a) => Site.Post("WFDesign/GooFlow0/_7/GetTaskListByActivityGUID.ashx", "ActivityGUID", m.Item1.A[a], "ProcessInstanceID", instance);
+            Func<int, int, string> show = (instance, a) => Site.Post("WFDesign/GooFlow0.7/GetTaskListByActivityGUID.ashx", "ActivityGUID", m.Item1.A[a], "ProcessInstanceID", instance);
             Assert.Contains("提交人：</td><td>张三", show(m.Item4, 0));
             Assert.Contains("<td>Check</td><td>张三</td>", show(m.Item4, 2));
             Assert.Contains("<td>李四</td>", show(m.Item4, 2));
@@ -164,10 +164,10 @@ namespace QuavoTra.Tests
         public void GettreeAllProcessGivesAParentWithItsChildAndNothingForALoneProcess()
         {
             var m = Main.Value;
-            var tree = JArray.Parse(Site.Post("WFDesign/GooFlow0/_7/GettreeAllProcess.ashx", "ProcessInstanceID", m.Item2));
+            var tree = JArray.Parse(Site.Post("WFDesign/GooFlow0.7/GettreeAllProcess.ashx", "ProcessInstanceID", m.Item2));
             Assert.Equal(m.Item2 + ": " + m.Item3 + ":" + m.Item2, string.Join(" ", tree.Select(n => n["id"] + ":" + n["pId"])));
             Assert.All(tree, n => Assert.Equal(m.Item1.Name, (string)n["name"]));
-            Assert.Equal("流程无需树形展示", Site.Post("WFDesign/GooFlow0/_7/GettreeAllProcess.ashx", "ProcessInstanceID", m.Item4));
+            Assert.Equal("流程无需树形展示", Site.Post("WFDesign/GooFlow0.7/GettreeAllProcess.ashx", "ProcessInstanceID", m.Item4));
         }
 
         [Fact]

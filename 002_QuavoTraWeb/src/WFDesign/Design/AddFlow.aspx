@@ -200,7 +200,7 @@
     }
 
     // Form-field roles of an activity and the activities' statuses, through GetAddFormRole.ashx.
-    var role = '../GooFlow0/_7/GetAddFormRole.ashx';
+    var role = '../GooFlow0.7/GetAddFormRole.ashx';
     function getRole(i) {
         sync();
         var n = nodes[i], form = n.open && n.open != '0' ? n.open : $('PageUrl').value;

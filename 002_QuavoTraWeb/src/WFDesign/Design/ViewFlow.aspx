@@ -71,7 +71,7 @@
 
     for (var k in nodes) (function (n) {
         row('nodes', [n.name, types[n.type] || n.type], now.indexOf(n.id) >= 0 ? 'now' : '').onclick = function () {
-            post('../GooFlow0/_7/GetTaskListByActivityGUID.ashx', { ActivityGUID: n.id, ProcessInstanceID: pi }, function (r) { $('tasks').innerHTML = r; });
+            post('../GooFlow0.7/GetTaskListByActivityGUID.ashx', { ActivityGUID: n.id, ProcessInstanceID: pi }, function (r) { $('tasks').innerHTML = r; });
         };
     })(nodes[k]);
     for (var k in lines) {
@@ -80,7 +80,7 @@
     }
 
     // The process with its parent and child processes.
-    if (pi) post('../GooFlow0/_7/GettreeAllProcess.ashx', { ProcessInstanceID: pi }, function (r) {
+    if (pi) post('../GooFlow0.7/GettreeAllProcess.ashx', { ProcessInstanceID: pi }, function (r) {
         if (r.charAt(0) != '[') { $('tree').textContent = r; return; }
         var all = JSON.parse(r), ids = all.map(function (n) { return n.id; });
         function ul(parent) {
