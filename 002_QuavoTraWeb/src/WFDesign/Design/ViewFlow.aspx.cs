@@ -126,8 +126,8 @@ namespace QuavoTra.Web.WFDesign.Design
                         }
                         break;
                     case ActivityTypeEnum.SubProcessNode:
-                        XmlNode XX = pmodel.GetXmlActivityNodeFromXmlFile(ae.ActivityGUID);
-                        string activitysubids = XMLHelper.GetXmlAttribute(XX.SelectSingleNode("ActivityType"), "subid");
+                        XmlNode ActivityNode = pmodel.GetXmlActivityNodeFromXmlFile(ae.ActivityGUID);
+                        string activitysubids = XMLHelper.GetXmlAttribute(ActivityNode.SelectSingleNode("ActivityType"), "subid");
                         sb.Append("type:'complex mix',subid:'" + Js(activitysubids) + "'");
                         break;
 
@@ -153,27 +153,27 @@ namespace QuavoTra.Web.WFDesign.Design
             }
             sb.Append("},");
 
-            List<TransitionEntity> TListss = pmodel.GetTransitionEntity(xmlDoc);
+            List<TransitionEntity> TransitionList = pmodel.GetTransitionEntity(xmlDoc);
 
             sb.Append("lines:{");
             int TNum = 0;
-            foreach (TransitionEntity ac in TListss)
+            foreach (TransitionEntity ac in TransitionList)
             {
                 TNum++;
                 sb.Append("'" + ac.TransitionGUID.ToString() + "':");
                 sb.Append("{");
-                List<TransitionInstanceEntity> BackTransition2 = ALLTransitionList.Where(jk => jk.TransitionType != (int)TransitionTypeEnum.Backward && jk.FromActivityGUID == ac.FromActivityGUID && jk.ToActivityGUID == ac.ToActivityGUID).ToList();
+                List<TransitionInstanceEntity> ForwardTransition = ALLTransitionList.Where(jk => jk.TransitionType != (int)TransitionTypeEnum.Backward && jk.FromActivityGUID == ac.FromActivityGUID && jk.ToActivityGUID == ac.ToActivityGUID).ToList();
                 List<TransitionInstanceEntity> BackTransition = ALLTransitionList.Where(jk => jk.TransitionType == (int)TransitionTypeEnum.Backward && jk.FromActivityGUID == ac.ToActivityGUID && jk.ToActivityGUID == ac.FromActivityGUID).ToList();
                 if (BackTransition.Count==0)
                 {
                     BackTransition = ALLTransitionList.Where(jk => jk.TransitionType == (int)TransitionTypeEnum.Backward && jk.ToActivityGUID == ac.FromActivityGUID && jk.FlyingType == 0).ToList();
                 }
                 
-                TransitionInstanceEntity Transit = BackTransition2.FirstOrDefault();
-                TransitionInstanceEntity Transit2 = BackTransition.FirstOrDefault();
+                TransitionInstanceEntity ForwardTransit = ForwardTransition.FirstOrDefault();
+                TransitionInstanceEntity BackTransit = BackTransition.FirstOrDefault();
                 string name = ac.Name;
                 string marked = "false";
-                if (Transit != null && Transit2 != null)
+                if (ForwardTransit != null && BackTransit != null)
                 {
                     if (BackTransition.Count() > 1)
                         name += "已提交<->被退回" + BackTransition.Count().ToString() + "次";
@@ -181,10 +181,10 @@ namespace QuavoTra.Web.WFDesign.Design
                         name += "已提交<->被退回";
                     marked = "true";
                 }
-                else if (Transit != null && Transit2 == null)
+                else if (ForwardTransit != null && BackTransit == null)
                 {
-                    if (BackTransition2.Count() > 1)
-                        name += "已提交" + BackTransition2.Count().ToString() + "次";
+                    if (ForwardTransition.Count() > 1)
+                        name += "已提交" + ForwardTransition.Count().ToString() + "次";
                     else
                         name += "已提交";
                     marked = "true";
@@ -199,7 +199,7 @@ namespace QuavoTra.Web.WFDesign.Design
                 {
                     sb.Append(",priority:'" + ac.GroupBehaviour.Priority.ToString() + "',parallelOption:'" + ac.GroupBehaviour.ParallelOption.ToString() + "'");
                 }
-                if (TNum < TListss.Count) sb.Append("},"); else sb.Append("}");
+                if (TNum < TransitionList.Count) sb.Append("},"); else sb.Append("}");
             }
 
             sb.Append("},");
@@ -217,28 +217,28 @@ namespace QuavoTra.Web.WFDesign.Design
                 //显示工作流流程图
                 if (Request.QueryString["TaskID"] != null)
                 {
-                    TaskViewEntity AA = null;
+                    TaskViewEntity taskView = null;
 
                     if (int.Parse(Request.QueryString["TaskID"]) == 0)
                     {
-                        IList<ActivityInstanceEntity> AAAAA = mesflow.GetActivityInstances(int.Parse(Request.QueryString["ProcessInstanceID"]));
-                        var v1 = AAAAA.Where(x => (x.ActivityState == (int)ActivityStateEnum.Completed && (x.ActivityType == (int)ActivityTypeEnum.TaskNode || x.ActivityType == (int)ActivityTypeEnum.SubProcessNode)) || (x.ActivityState == (int)ActivityStateEnum.Open || x.ActivityState == (int)ActivityStateEnum.Running) && (x.ActivityType == (int)ActivityTypeEnum.TaskNode || x.ActivityType == (int)ActivityTypeEnum.SubProcessNode)).FirstOrDefault();
-                        int taskid = mesflow.GetTasksByActivityInstanceID(v1.ActivityInstanceID).FirstOrDefault().TaskID;
-                        AA = mesflow.GetTaskViewEntity(taskid);
+                        IList<ActivityInstanceEntity> processActivities = mesflow.GetActivityInstances(int.Parse(Request.QueryString["ProcessInstanceID"]));
+                        var taskActivity = processActivities.Where(x => (x.ActivityState == (int)ActivityStateEnum.Completed && (x.ActivityType == (int)ActivityTypeEnum.TaskNode || x.ActivityType == (int)ActivityTypeEnum.SubProcessNode)) || (x.ActivityState == (int)ActivityStateEnum.Open || x.ActivityState == (int)ActivityStateEnum.Running) && (x.ActivityType == (int)ActivityTypeEnum.TaskNode || x.ActivityType == (int)ActivityTypeEnum.SubProcessNode)).FirstOrDefault();
+                        int taskid = mesflow.GetTasksByActivityInstanceID(taskActivity.ActivityInstanceID).FirstOrDefault().TaskID;
+                        taskView = mesflow.GetTaskViewEntity(taskid);
                     }
                     else
-                        AA = mesflow.GetTaskViewEntity(int.Parse(Request.QueryString["TaskID"]));
+                        taskView = mesflow.GetTaskViewEntity(int.Parse(Request.QueryString["TaskID"]));
 
-                    ALLTransitionList = mesflow.GetTransitionListByProcessInstanceID(AA.ProcessInstanceID);
+                    ALLTransitionList = mesflow.GetTransitionListByProcessInstanceID(taskView.ProcessInstanceID);
 
-                    JSONDATA = XMLTOJSON(AA.ProcessGUID.ToString());
+                    JSONDATA = XMLTOJSON(taskView.ProcessGUID.ToString());
 
-                    ProcessState.Text = mesflow.ProcessStateRender(AA.ProcessState.ToString());
-                    AppInstanceID.Text = AA.ProcessInstanceID.ToString();
-                    AppName.Text = AA.AppName.ToString();
-                    CreatedByUserName.Text = AA.CreatedByUserName.ToString();
-                    CreatedDateTime.Text = AA.CreatedDateTime.ToString();
-                    if(int.Parse(Request.QueryString["TaskID"]) >0) TaskActivityName.Text = AA.ActivityName;
+                    ProcessState.Text = mesflow.ProcessStateRender(taskView.ProcessState.ToString());
+                    AppInstanceID.Text = taskView.ProcessInstanceID.ToString();
+                    AppName.Text = taskView.AppName.ToString();
+                    CreatedByUserName.Text = taskView.CreatedByUserName.ToString();
+                    CreatedDateTime.Text = taskView.CreatedDateTime.ToString();
+                    if(int.Parse(Request.QueryString["TaskID"]) >0) TaskActivityName.Text = taskView.ActivityName;
 
                     string NOWActivityGUIDtext = "";
                     string NOWActivityNametext = "";
@@ -248,9 +248,9 @@ namespace QuavoTra.Web.WFDesign.Design
                     string NOWAssignedtext = "";
 
 
-                    IList<ActivityInstanceEntity> dd = mesflow.GetActivityInstances(AA.ProcessInstanceID);
-                    var ff = dd.Where(y => (y.ActivityState == (int)ActivityStateEnum.Open || y.ActivityState == (int)ActivityStateEnum.Running));
-                    foreach (ActivityInstanceEntity aie in ff)
+                    IList<ActivityInstanceEntity> activityInstances = mesflow.GetActivityInstances(taskView.ProcessInstanceID);
+                    var openActivities = activityInstances.Where(y => (y.ActivityState == (int)ActivityStateEnum.Open || y.ActivityState == (int)ActivityStateEnum.Running));
+                    foreach (ActivityInstanceEntity aie in openActivities)
                     {
                         NOWActivityGUIDtext += aie.ActivityGUID.ToString() + "#";
                         NOWActivityNametext += aie.ActivityName + "#";
