@@ -205,9 +205,7 @@ namespace QuavoTra.Web.WFDesign.Design
             sb.Append("},");
             sb.Append("areas:{}"); sb.Append("}");
 
-            string sssssss = sb.ToString();
-
-            return sssssss;
+            return sb.ToString();
         }
 
         protected void Page_Load(object sender, EventArgs e)
