@@ -252,7 +252,7 @@ namespace QuavoTra.Web.WFDesign.Design
                     {
                         NOWActivityGUIDtext += aie.ActivityGUID.ToString() + "#";
                         NOWActivityNametext += aie.ActivityName + "#";
-                        NOWActivityStatetext += mesflow.ActivityStateRender(aie.ActivityState.ToString(), (int)aie.BackwardType) + "#";
+                        NOWActivityStatetext += mesflow.ActivityStateRender(aie.ActivityState.ToString(), aie.BackwardType) + "#";
                         NOWCreatedByUserNametext += aie.CreatedByUserName + "#";
                         NOWCreatedDateTimetext += aie.CreatedDateTime.ToString() + "#";
 
