@@ -58,8 +58,8 @@ namespace QuavoTra.Web.WFDesign.Design
         /// </summary>
         public void IniProcessInfo(string ProcessGUID)
         {
-            FormHelper.WfFormLayout ff = new FormHelper.WfFormLayout();
-            List<FormHelper.WfFormLayout.WFFORM> wfforms = ff.GetFormList();
+            FormHelper.WfFormLayout formLayout = new FormHelper.WfFormLayout();
+            List<FormHelper.WfFormLayout.WFFORM> wfforms = formLayout.GetFormList();
             FormHelper.WfFormLayout.WFFORM wfform = new FormHelper.WfFormLayout.WFFORM();
             wfform.FORM_ID = 0;
             wfform.FORM_NAME = "无选择";
@@ -88,12 +88,12 @@ namespace QuavoTra.Web.WFDesign.Design
             }
         }
 
-        private void InitDropDownListGroup(DropDownList DD, object DataSource, string DataTextField = null, string DataValueField = null)
+        private void InitDropDownListGroup(DropDownList dropDownList, object DataSource, string DataTextField = null, string DataValueField = null)
         {
-            DD.DataSource = DataSource;
-            DD.DataTextField = DataTextField == null ? "Text" : DataTextField;
-            DD.DataValueField = DataValueField == null ? "Value" : DataValueField;
-            DD.DataBind();
+            dropDownList.DataSource = DataSource;
+            dropDownList.DataTextField = DataTextField == null ? "Text" : DataTextField;
+            dropDownList.DataValueField = DataValueField == null ? "Value" : DataValueField;
+            dropDownList.DataBind();
         }
 
         public static IList EnumToList(Type enumType)
