@@ -88,11 +88,11 @@ namespace QuavoTra.Web.WFDesign.Design
             {
                 string ProcessGUID = context.Request.Form["ProcessGUID"];
                 ProcessEntity model = _pm.GetById(Guid.Parse(ProcessGUID));
-                WfFormLayout.WFFORM DD = wl.GetFormByID(int.Parse(model.PageUrl));
+                WfFormLayout.WFFORM form = wl.GetFormByID(int.Parse(model.PageUrl));
                 string suburl = context.Request.ApplicationPath;
-                DD.LAYOUT = DD.LAYOUT.Replace("/CIS.MES.Site", suburl);
-                DD.LAYOUTHTML = DD.LAYOUTHTML.Replace("/CIS.MES.Site", suburl);
-                string jsonForm = CommonHelper.ObjectToJson(DD);
+                form.LAYOUT = form.LAYOUT.Replace("/CIS.MES.Site", suburl);
+                form.LAYOUTHTML = form.LAYOUTHTML.Replace("/CIS.MES.Site", suburl);
+                string jsonForm = CommonHelper.ObjectToJson(form);
                 context.Response.Write(jsonForm);
             }
             if (context.Request.Form["AjaxType"] == "save-form")
@@ -111,10 +111,10 @@ namespace QuavoTra.Web.WFDesign.Design
                 }
                 else
                 {
-                    WfFormLayout.WFFORM DD = wl.GetFormByID(int.Parse(FORM_ID.Split('-')[0]));
-                    DD.FORM_ID = 0;
-                    DD.FORM_NAME = DD.FORM_NAME + "-副本";
-                    int id = wl.SaveForm(DD);
+                    WfFormLayout.WFFORM form = wl.GetFormByID(int.Parse(FORM_ID.Split('-')[0]));
+                    form.FORM_ID = 0;
+                    form.FORM_NAME = form.FORM_NAME + "-副本";
+                    int id = wl.SaveForm(form);
                     entity.PageUrl = id.ToString();
                     _pm.Update(entity);
                 }
@@ -153,8 +153,8 @@ namespace QuavoTra.Web.WFDesign.Design
             xmlDoc.XmlResolver = null;
             xmlDoc.Load(path);
             StringBuilder json = new StringBuilder();
-            string a = XMLHelper.GetXmlNodeByXpath(xmlDoc, XPDLDefinition.StrXmlWorkflowProcessPath) == null ? "0" : XMLHelper.GetXmlAttribute(XMLHelper.GetXmlNodeByXpath(xmlDoc, XPDLDefinition.StrXmlWorkflowProcessPath), "initNum");
-            string initNum = a == null ? "0" : a;
+            string initNumAttribute = XMLHelper.GetXmlNodeByXpath(xmlDoc, XPDLDefinition.StrXmlWorkflowProcessPath) == null ? "0" : XMLHelper.GetXmlAttribute(XMLHelper.GetXmlNodeByXpath(xmlDoc, XPDLDefinition.StrXmlWorkflowProcessPath), "initNum");
+            string initNum = initNumAttribute == null ? "0" : initNumAttribute;
             json.Append("{initNum:" + initNum + ",title:'" + Js(entity.ProcessName) + "',nodes:{");
             ProcessModel ProcessModel = new ProcessModel(entity);
             List<ActivityEntity> list = ProcessModel.GetActivityList(xmlDoc);
