@@ -17,11 +17,7 @@ namespace QuavoTra.Web.WFDesign.GooFlow0._7
 
         public string ConvertToIsCheck(int a)
         {
-            string b = a == 1 ? "checked" : "";
-
-
-
-            return b;
+            return a == 1 ? "checked" : "";
         }
         public void ProcessRequest(HttpContext context)
         {
