@@ -27,13 +27,13 @@ namespace QuavoTra.Web.WFDesign.GooFlow0._7
 
             if (operation == "Get")
             {
-                string s = context.Request.Form["form_id_open"];
+                string formIdText = context.Request.Form["form_id_open"];
                 int form_id = 0;
-                if (s.IndexOf("#")==-1)
-                { form_id = int.Parse(s); }
+                if (formIdText.IndexOf("#")==-1)
+                { form_id = int.Parse(formIdText); }
                 else
                 { 
-                    form_id = int.Parse(s.Split('#')[0]);
+                    form_id = int.Parse(formIdText.Split('#')[0]);
 
                 }
 
@@ -46,12 +46,12 @@ namespace QuavoTra.Web.WFDesign.GooFlow0._7
                 StringBuilder str = new StringBuilder();
                 str.Append("<table id='tb_formrole' class='table table-condensed table-bordered table-hover'>");
                 str.Append("<tr><th>控件ID</th><th>控件名称</th><th>控件类型</th><th>只读</th><th>隐藏</th><th>规则</th><th>操作</th></tr>");
-                foreach (FormHelper.LAYOUTHTMLElementWithRole ee in el.list)
+                foreach (FormHelper.LAYOUTHTMLElementWithRole element in el.list)
                 {
 
 
 
-                    str.Append("<tr id='" + HttpUtility.HtmlEncode(ee.id) + "'><td>" + HttpUtility.HtmlEncode(ee.id) + "</td><td>" + HttpUtility.HtmlEncode(ee.name) + "</td><td>" + HttpUtility.HtmlEncode(ee.type) + "</td><td><input type='checkbox' " + ConvertToIsCheck(ee.ISREADONLY) + "/></td><td><input type='checkbox' " + ConvertToIsCheck(ee.ISHIDE) + "/></td><td><input class='input-small' type='text' value='" + HttpUtility.HtmlEncode(ee.REGULAREX) + "'/></td><td><button class='btn btn-primary' type='button'>保存</button></td></tr>");
+                    str.Append("<tr id='" + HttpUtility.HtmlEncode(element.id) + "'><td>" + HttpUtility.HtmlEncode(element.id) + "</td><td>" + HttpUtility.HtmlEncode(element.name) + "</td><td>" + HttpUtility.HtmlEncode(element.type) + "</td><td><input type='checkbox' " + ConvertToIsCheck(element.ISREADONLY) + "/></td><td><input type='checkbox' " + ConvertToIsCheck(element.ISHIDE) + "/></td><td><input class='input-small' type='text' value='" + HttpUtility.HtmlEncode(element.REGULAREX) + "'/></td><td><button class='btn btn-primary' type='button'>保存</button></td></tr>");
 
                 }
                 str.Append("</table>");
@@ -61,15 +61,15 @@ namespace QuavoTra.Web.WFDesign.GooFlow0._7
             }
             else if (operation == "Add")
             {
-                string aa = context.Request.Form["FORM_ID"];
+                string formIdText = context.Request.Form["FORM_ID"];
                 int FORM_ID = 0;
-                if (aa.IndexOf("#") == -1)
+                if (formIdText.IndexOf("#") == -1)
                 {
-                    FORM_ID = int.Parse(aa);
+                    FORM_ID = int.Parse(formIdText);
                 }
                 else
                 {
-                    FORM_ID = int.Parse(aa.Split('#')[0]);
+                    FORM_ID = int.Parse(formIdText.Split('#')[0]);
                 }
 
                 FormHelper.WFFORMROLE form = new FormHelper.WFFORMROLE();
@@ -97,18 +97,18 @@ namespace QuavoTra.Web.WFDesign.GooFlow0._7
                 StringBuilder str = new StringBuilder();
                 str.Append("<table id='TableString' class='table table-condensed table-bordered table-hover'>");
                 str.Append("<tr><th>节点ID</th><th>节点名称</th><th>节点状态</th><th>条件</th><th>操作</th></tr>");
-                foreach (ActivityEntity ee in ActivityList)
+                foreach (ActivityEntity activity in ActivityList)
                 {
                     string status = "";
                     string conditions = "";
-                    WFACTIVITYSTATUS ss = WFACTIVITYSTATUSlist.Where(y => y.ACTIVITYGUID == ee.ActivityGUID.ToString()).FirstOrDefault();
-                    if (ss != null)
+                    WFACTIVITYSTATUS activityStatus = WFACTIVITYSTATUSlist.Where(y => y.ACTIVITYGUID == activity.ActivityGUID.ToString()).FirstOrDefault();
+                    if (activityStatus != null)
                     {
-                        status = ss.STATUS;
-                        conditions = ss.CONDITIONS;
+                        status = activityStatus.STATUS;
+                        conditions = activityStatus.CONDITIONS;
                     }
 
-                    str.Append("<tr id='" + ee.ActivityGUID.ToString() + "'><td><input class='form-control' disabled='disabled' type='text' value='" + ee.ActivityGUID.ToString() + "'/></td><td><input class='form-control' disabled='disabled' type='text' value='" + HttpUtility.HtmlEncode(ee.ActivityName) + "'/></td><td><input class='form-control' type='text' value='" + HttpUtility.HtmlEncode(status) + "'/></td><td><input class='form-control' type='text' value='" + HttpUtility.HtmlEncode(conditions) + "'/></td><td><button class='btn btn-primary' type='button'>保存</button></td></tr>");
+                    str.Append("<tr id='" + activity.ActivityGUID.ToString() + "'><td><input class='form-control' disabled='disabled' type='text' value='" + activity.ActivityGUID.ToString() + "'/></td><td><input class='form-control' disabled='disabled' type='text' value='" + HttpUtility.HtmlEncode(activity.ActivityName) + "'/></td><td><input class='form-control' type='text' value='" + HttpUtility.HtmlEncode(status) + "'/></td><td><input class='form-control' type='text' value='" + HttpUtility.HtmlEncode(conditions) + "'/></td><td><button class='btn btn-primary' type='button'>保存</button></td></tr>");
                 }
                 str.Append("</table>");
                 context.Response.Write(str.ToString());
