@@ -52,9 +52,9 @@ namespace QuavoTra.Web.WFDesign.GooFlow0._7
                     else
                     {
 
-                        IList<TaskViewEntity> tastlist = flow.GetTasksByActivityGUIDandProcessInstanceID(context.Request.Form["ActivityGUID"].ToString(), int.Parse(context.Request.Form["ProcessInstanceID"])).OrderBy(x => x.TaskID).ToList();
+                        IList<TaskViewEntity> taskList = flow.GetTasksByActivityGUIDandProcessInstanceID(context.Request.Form["ActivityGUID"].ToString(), int.Parse(context.Request.Form["ProcessInstanceID"])).OrderBy(x => x.TaskID).ToList();
                         str.Append("<tr><th>审批步骤ID</th><th>任务ID</th><th>审批步骤</th><th>提交人</th><th>提交时间</th><th>处理人</th><th>处理时间</th><th>完成时间</th><th>任务状态</th><th>审批步骤状态</th></tr>");
-                        foreach (TaskViewEntity te in tastlist)
+                        foreach (TaskViewEntity te in taskList)
                         {
                             str.Append("<tr><td>" + te.ActivityInstanceID.ToString() + "</td><td>" + te.TaskID.ToString() + "</td><td>" + HttpUtility.HtmlEncode(te.ActivityName) + "</td><td>" + HttpUtility.HtmlEncode(te.TACreatedByUserName) + "</td><td>" + te.TACreatedDateTime + "</td><td>" + HttpUtility.HtmlEncode(te.AssignedToUserName) + "</td><td>" + te.TALastUpdatedDateTime + "</td><td>" + te.TAEndedDateTime + "</td><td>" + flow.TaskStateRender(te.TaskState.ToString(), te.TaskType, te.ActivityState) + "</td><td>" + flow.ActivityStateRender(te.ActivityState.ToString(), te.BackwardType) + "</td></tr>");
 
