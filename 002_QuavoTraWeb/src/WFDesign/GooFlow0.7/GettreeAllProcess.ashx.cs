@@ -36,22 +36,22 @@ namespace QuavoTra.Web.WFDesign.GooFlow0._7
                 {
                     List<treeAllProcessNodes> nodes = new List<treeAllProcessNodes>();
                     treeAllProcessNodes treenode = null;
-                    IList<ProcessEntity> List = new ProcessManager().GetAllProcess(null);
-                    foreach (WFREFER i1 in wFREFERlist)
+                    IList<ProcessEntity> processList = new ProcessManager().GetAllProcess(null);
+                    foreach (WFREFER refer in wFREFERlist)
                     {
                         treenode = new treeAllProcessNodes();
-                        treenode.id = i1.PROCESSINSTANCEID.ToString();
-                        treenode.pId = i1.PARENT_PROCESSINSTANCEID.ToString();
-                        ProcessEntity p1 = List.Where(y => y.ProcessGUID == Guid.Parse(i1.PROCESSGUID)).FirstOrDefault();
-                        if (p1 != null)
-                            treenode.name = p1.ProcessName;
+                        treenode.id = refer.PROCESSINSTANCEID.ToString();
+                        treenode.pId = refer.PARENT_PROCESSINSTANCEID.ToString();
+                        ProcessEntity process = processList.Where(y => y.ProcessGUID == Guid.Parse(refer.PROCESSGUID)).FirstOrDefault();
+                        if (process != null)
+                            treenode.name = process.ProcessName;
                         else
                             treenode.name = "流程发生异常";
-                        if (i1.PROCESSSTATE < 4)
+                        if (refer.PROCESSSTATE < 4)
                             treenode.icon = "../GooFlow0.7/agree_no.png";
-                        if (i1.PROCESSSTATE == 4)
+                        if (refer.PROCESSSTATE == 4)
                             treenode.icon = "../GooFlow0.7/agree_ok.gif";
-                        if (i1.PROCESSSTATE > 4)
+                        if (refer.PROCESSSTATE > 4)
                             treenode.icon = "../GooFlow0.7/agree_error.gif";
 
                         nodes.Add(treenode);
