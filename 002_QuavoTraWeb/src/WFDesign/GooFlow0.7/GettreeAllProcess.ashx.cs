@@ -1,5 +1,6 @@
 using QuavoTra.Engine.Business.Entity;
 using QuavoTra.Engine.Business.Manager;
+using QuavoTra.Engine.Common;
 using QuavoTra.Helper;
 using System;
 using System.Collections.Generic;
@@ -47,11 +48,11 @@ namespace QuavoTra.Web.WFDesign.GooFlow0._7
                             treenode.name = process.ProcessName;
                         else
                             treenode.name = "流程发生异常";
-                        if (refer.PROCESSSTATE < 4)
+                        if (refer.PROCESSSTATE < (int)ProcessStateEnum.Completed)
                             treenode.icon = "../GooFlow0.7/agree_no.png";
-                        if (refer.PROCESSSTATE == 4)
+                        if (refer.PROCESSSTATE == (int)ProcessStateEnum.Completed)
                             treenode.icon = "../GooFlow0.7/agree_ok.gif";
-                        if (refer.PROCESSSTATE > 4)
+                        if (refer.PROCESSSTATE > (int)ProcessStateEnum.Completed)
                             treenode.icon = "../GooFlow0.7/agree_error.gif";
 
                         nodes.Add(treenode);
