@@ -68,9 +68,7 @@ namespace QuavoTra.Web.TaskList
             {
                 isEdit = false;
             }
-            Ext.Net.NodeCollection lstNode = InitTree(null);
-
-            return lstNode.ToJson();
+            return InitTree(null).ToJson();
         }
         public Ext.Net.NodeCollection InitTree(Ext.Net.NodeCollection nodes)
         {
