@@ -489,9 +489,7 @@ namespace QuavoTra.Web.TempFile
 
             sb.Append("已经是最后一条任务");
 
-            string sd = sb.ToString();
-
-            return sd;
+            return sb.ToString();
         }
         public class DataItemValue
         {
