@@ -52,7 +52,7 @@ namespace QuavoTra.Web.TempFile
         protected void Btn_StartProcess_Event(object sender, Ext.Net.DirectEventArgs e)
         {
 
-            WfExecutedResult result = flow.DeveloperStartProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text, null, null, null, GetTransCondition());
+            flow.DeveloperStartProcess(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text, null, null, null, GetTransCondition());
 
 
         }
