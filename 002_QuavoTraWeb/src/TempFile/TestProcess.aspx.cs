@@ -87,18 +87,18 @@ namespace QuavoTra.Web.TempFile
             StringBuilder sb = new StringBuilder();
 
 
-            IDictionary<Guid, PerformerList> directory = null;
+            IDictionary<Guid, PerformerList> nextPerformers = null;
 
             if (IDType.Value.ToString() == "1")
             {
-                directory = flow.DeveloperGetProcessNext(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text, null, null, GetTransCondition());
+                nextPerformers = flow.DeveloperGetProcessNext(Text_RECORDGUID.Text, PROCESSGUID_SELECT.Text, null, null, GetTransCondition());
             }
             else
             {
-                directory = flow.DeveloperGetProcessNext("", "", int.Parse(Text_RECORDGUID.Text), null, GetTransCondition());
+                nextPerformers = flow.DeveloperGetProcessNext("", "", int.Parse(Text_RECORDGUID.Text), null, GetTransCondition());
             }
 
-            foreach (KeyValuePair<Guid, PerformerList> kvp in directory)
+            foreach (KeyValuePair<Guid, PerformerList> kvp in nextPerformers)
             {
                 foreach (Performer per in kvp.Value)
                 {
@@ -106,7 +106,7 @@ namespace QuavoTra.Web.TempFile
                 }
                 sb.Append(",");
             }
-            if (directory.Count == 1)
+            if (nextPerformers.Count == 1)
                 sb.Replace("+,", "");
             else
                 sb.Replace("+,", ",");
