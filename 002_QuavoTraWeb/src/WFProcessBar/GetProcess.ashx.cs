@@ -38,7 +38,7 @@ namespace QuavoTra.Web.WFProcessBar
 
             MKM_ORDER_DETAIL OrderDetail = mmsBllManufacture.GetMkmOrderDetail(PID);
 
-            List<MKM_ORDER_ACCESSORY> OederAccessory = mmsBllManufacture.GetMkmOrderAccessoryByOrder(mkmOrder.ORDER_ID);
+            List<MKM_ORDER_ACCESSORY> orderAccessories = mmsBllManufacture.GetMkmOrderAccessoryByOrder(mkmOrder.ORDER_ID);
 
             bllOrderDesignProcess bllOrderDesign = new bllOrderDesignProcess();
             bllProduceNoticeProcess bllProduceNotice = new bllProduceNoticeProcess();
@@ -135,10 +135,10 @@ namespace QuavoTra.Web.WFProcessBar
                     content.Add(new Content() { title = "产品生产", content = "" });
                 }
 
-                List<MKM_DELIVERY_LIST> deliListmonths = sendInstr.GetDeliveryListByMkmOrderID(mkmOrder.ORDER_ID);
+                List<MKM_DELIVERY_LIST> orderDeliLists = sendInstr.GetDeliveryListByMkmOrderID(mkmOrder.ORDER_ID);
                 // The delivery list covers the whole order; its ORDER_ID holds the product P_ID,
                 // which narrows it to this product.
-                List<MKM_DELIVERY_LIST> deliLists = deliListmonths.Where(x => x.ORDER_ID == OrderDetail.P_ID).ToList();
+                List<MKM_DELIVERY_LIST> deliLists = orderDeliLists.Where(x => x.ORDER_ID == OrderDetail.P_ID).ToList();
                 if (deliLists.Count > 0)
                 {
                     // Flag 1 means delivery is finished: the earliest record marks shipping and
@@ -199,7 +199,7 @@ namespace QuavoTra.Web.WFProcessBar
                     // Stays 1 only if every accessory has STATUS 1; an empty accessory list counts
                     // as complete.
                     int flag = 1;
-                    foreach (var val in OederAccessory)
+                    foreach (var val in orderAccessories)
                     {
                         if (val.STATUS != 1)
                         {
