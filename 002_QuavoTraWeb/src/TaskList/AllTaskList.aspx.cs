@@ -14,9 +14,9 @@ namespace QuavoTra.Web.TaskList
 {
     public partial class AllTaskList : System.Web.UI.Page
     {
-        public void ShowMessage(string para1, string para2)
+        public void ShowMessage(string title, string message)
         {
-            Ext.Net.X.Msg.Notify(para1, para2).Show();
+            Ext.Net.X.Msg.Notify(title, message).Show();
         }
             
         public int GetTasksTypesInt()

@@ -25,19 +25,19 @@ namespace QuavoTra.Web.TempFile
             }
         }
 
-        public void InitProcessGuidSelect(Ext.Net.ComboBox DD)
+        public void InitProcessGuidSelect(Ext.Net.ComboBox comboBox)
         {
             IList<ProcessEntity> list = new ProcessManager().GetAllProcess(null);
             ProcessEntity pe = new ProcessEntity();
             pe.ProcessName = "所有流程";
             list.Add(pe);
 
-            DD.DisplayField = "ProcessName";
-            DD.ValueField = "ProcessGUID";
-            DD.EmptyText = "请选择...";
+            comboBox.DisplayField = "ProcessName";
+            comboBox.ValueField = "ProcessGUID";
+            comboBox.EmptyText = "请选择...";
 
-            DD.GetStore().DataSource = list;
-            DD.GetStore().DataBind();
+            comboBox.GetStore().DataSource = list;
+            comboBox.GetStore().DataBind();
         }
 
         public IDictionary<string, string> GetTransCondition()

@@ -15,9 +15,9 @@ namespace QuavoTra.Web.WFDesign.GooFlow0._7
     public class GetAddFormRole : IHttpHandler
     {
 
-        public string ConvertToIsCheck(int a)
+        public string ConvertToIsCheck(int value)
         {
-            return a == 1 ? "checked" : "";
+            return value == 1 ? "checked" : "";
         }
         public void ProcessRequest(HttpContext context)
         {
