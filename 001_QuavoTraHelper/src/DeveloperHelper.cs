@@ -70,7 +70,7 @@ namespace QuavoTra.Helper
             {
                 ProcessInstanceEntity CurrentProcess = null;
                 if (isNeedProcessRunning)
-                    CurrentProcess = Related.GetProcessInstanceByAppInstanceIDAndProcessGUID(AppInstanceID, Guid.Parse(ProcessGUID), session).Where(x => x.ProcessState == 2).FirstOrDefault();
+                    CurrentProcess = Related.GetProcessInstanceByAppInstanceIDAndProcessGUID(AppInstanceID, Guid.Parse(ProcessGUID), session).Where(x => x.ProcessState == (short)ProcessStateEnum.Running).FirstOrDefault();
                 else
                     CurrentProcess = Related.GetProcessInstanceByAppInstanceIDAndProcessGUID(AppInstanceID, Guid.Parse(ProcessGUID), session).FirstOrDefault();
                 // No such process (or none running when one is needed): no nodes.
@@ -81,7 +81,7 @@ namespace QuavoTra.Helper
                 List<ActivityInstanceEntity> All = Related.GetActivityInstances(CurrentProcess.ProcessInstanceID, session).ToList();
                 // A running node is one not completed whose ActivityState is 1 or 2; several can
                 // match when branches run in parallel.
-                List<ActivityInstanceEntity> lst = All.Where(x => x.IsActivityCompleted == 0 && (x.ActivityState == 1 || x.ActivityState == 2)).ToList();
+                List<ActivityInstanceEntity> lst = All.Where(x => x.IsActivityCompleted == 0 && (x.ActivityState == (short)ActivityStateEnum.Open || x.ActivityState == (short)ActivityStateEnum.Running)).ToList();
 
                 //未实例化无法获取节点,结束节点无法获取节点信息 故此做下处理
                 if (lst.Count > 0)
@@ -93,7 +93,7 @@ namespace QuavoTra.Helper
                     List<ActivityInstanceEntity> lstl = new List<ActivityInstanceEntity>();
                     // When nothing is running, the node with ActivityType 2 is returned instead,
                     // so callers still get one entry; that entry is null if no such node exists.
-                    lstl.Add(All.Where(x => x.ActivityType == 2).FirstOrDefault());
+                    lstl.Add(All.Where(x => x.ActivityType == (short)ActivityTypeEnum.EndNode).FirstOrDefault());
                     return lstl;
                 }
 
@@ -122,7 +122,7 @@ namespace QuavoTra.Helper
                 // A pending task must pass all of these: the process state is 2, the node is not
                 // completed with state 1 or 2, the task state is 1 or 2, and the task type is 1, 2
                 // or 128.
-                IEnumerable<TaskViewEntity> ie = lstTask.Where(x => x.ProcessState == 2 && x.IsActivityCompleted == 0 && (x.ActivityState == 1 || x.ActivityState == 2) && (x.TaskState == 1 || x.TaskState == 2) && (x.TaskType == 1 || x.TaskType == 2 || x.TaskType == 128));
+                IEnumerable<TaskViewEntity> ie = lstTask.Where(x => x.ProcessState == (short)ProcessStateEnum.Running && x.IsActivityCompleted == 0 && (x.ActivityState == (short)ActivityStateEnum.Open || x.ActivityState == (short)ActivityStateEnum.Running) && (x.TaskState == 1 || x.TaskState == 2) && (x.TaskType == 1 || x.TaskType == 2 || x.TaskType == 128));
                 //用于判断并行任务有多个相同节点名称情况
                 if (!string.IsNullOrEmpty(ActivityGUID))
                     ie = ie.Where(x => x.ActivityGUID == Guid.Parse(ActivityGUID));
