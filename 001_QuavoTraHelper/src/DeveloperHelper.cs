@@ -245,8 +245,8 @@ namespace QuavoTra.Helper
             if (string.IsNullOrEmpty(result.Message))
             {
                 WFREFERMethod RefMethod = new WFREFERMethod();
-                // The returned count in m is not checked.
-                int m = RefMethod.InsertProcess(GetWFREFER(AppInstanceID, ProcessGUID, RECORDGUID, PARENT_PROCESSINSTANCEID));
+                // The returned count is not checked.
+                RefMethod.InsertProcess(GetWFREFER(AppInstanceID, ProcessGUID, RECORDGUID, PARENT_PROCESSINSTANCEID));
             }
             return result;
         }

@@ -135,8 +135,7 @@ namespace QuavoTra.Helper
                 // same format.
                 if (activityStart.ActivityGUID.ToString() == wfPROCESS.ACTIVITYGUID)
                 {
-                    var resFollow = flow.DeveloperRunProcess(wfPROCESS.APPINSTANCEID, wfPROCESS.PROCESSGUID, UserID, TransCondition);
-                    return resFollow;
+                    return flow.DeveloperRunProcess(wfPROCESS.APPINSTANCEID, wfPROCESS.PROCESSGUID, UserID, TransCondition);
                 }
                 else
                 {
@@ -200,8 +199,7 @@ namespace QuavoTra.Helper
                 {
                     // Here the first activity's ID goes in as the activity argument, unlike the
                     // plain start path, which passes none.
-                    var resFollow = flow.DeveloperRunProcess(wfPROCESS.APPINSTANCEID, wfPROCESS.PROCESSGUID, UserID, TransConditionFirst, PerformersJSON, activityStart.ActivityGUID.ToString());
-                    return resFollow;
+                    return flow.DeveloperRunProcess(wfPROCESS.APPINSTANCEID, wfPROCESS.PROCESSGUID, UserID, TransConditionFirst, PerformersJSON, activityStart.ActivityGUID.ToString());
                 }
                 else
                 {
