@@ -148,7 +148,7 @@ namespace QuavoTra.Helper
         {
             var task = mesflow.GetTaskViewEntity(this.TaskID);
             if (task == null) return false;
-            if (CurrentActivityGuid == task.ActivityGUID.ToString() && task.ActivityState == 1 && task.ProcessState == 2)
+            if (CurrentActivityGuid == task.ActivityGUID.ToString() && task.ActivityState == (short)ActivityStateEnum.Open && task.ProcessState == (short)ProcessStateEnum.Running)
                 return true;
             else
                 return false;
@@ -173,7 +173,7 @@ namespace QuavoTra.Helper
         {
             var task = mesflow.GetTaskViewEntity(this.TaskID);
             if (task == null) return false;
-            if (task.BackwardType == needstate && task.ActivityState == 1 && task.ProcessState == 2)
+            if (task.BackwardType == needstate && task.ActivityState == (short)ActivityStateEnum.Open && task.ProcessState == (short)ProcessStateEnum.Running)
             {
                 return true;
             }
