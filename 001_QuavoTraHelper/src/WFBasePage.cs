@@ -333,13 +333,13 @@ namespace QuavoTra.Helper
         /// <param name="task">可通过mesflow.GetTaskViewEntity(this.TaskID)获得</param>
         public void Base_WithdrawProcess(TaskViewEntity task)
         {
-            var _WfSentBackResult = mesflow.FlowWithdraw(task, false);
-            if (string.IsNullOrEmpty(_WfSentBackResult.Message) && _WfSentBackResult.Status == WfExecutedStatus.Success)
+            var _WfWithdrawResult = mesflow.FlowWithdraw(task, false);
+            if (string.IsNullOrEmpty(_WfWithdrawResult.Message) && _WfWithdrawResult.Status == WfExecutedStatus.Success)
             {
-                NextActivityPerformers = _WfSentBackResult.NextActivityPerformers;
+                NextActivityPerformers = _WfWithdrawResult.NextActivityPerformers;
                 flow.UpdateRecordProcess(task.ProcessInstanceID, task.AppInstanceID, task.ProcessGUID.ToString());
             }
-            ResponseMsg(_WfSentBackResult);
+            ResponseMsg(_WfWithdrawResult);
         }
         /// <summary>
         /// 送回流程
