@@ -77,8 +77,7 @@ namespace QuavoTra.Helper
                 #region 提交、直接送出、撤回、送回、委托
 
                 var task = mesflow.GetTaskViewEntity(this.TaskID);
-                var DoCon = new QuavoTra.Engine.Common.ButtonControl();
-                DoCon = mesflow.GetButtonControl(task);
+                var DoCon = mesflow.GetButtonControl(task);
 
                 if (Request.Form["Btn_RunProcess"] != null && DoCon.Run == 1)
                 {
