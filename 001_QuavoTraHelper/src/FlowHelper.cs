@@ -82,10 +82,10 @@ namespace QuavoTra.Helper
         {
             if (!JudgeInRole(TB_ProcessGUID, NSE))
             {
-                WfStartedResult Rsult = new WfStartedResult();
-                Rsult.Status = WfExecutedStatus.Exception;
-                Rsult.Message = "对不起，您没有权限进行此操作！";
-                return Rsult;
+                WfStartedResult result = new WfStartedResult();
+                result.Status = WfExecutedStatus.Exception;
+                result.Message = "对不起，您没有权限进行此操作！";
+                return result;
             }
             InsertSql += ";select @@IDENTITY;";
 
@@ -104,10 +104,10 @@ namespace QuavoTra.Helper
         {
             if (!JudgeInRole(TB_ProcessGUID, NSE))
             {
-                WfStartedResult Rsult = new WfStartedResult();
-                Rsult.Status = WfExecutedStatus.Exception;
-                Rsult.Message = "对不起，您没有权限进行此操作！";
-                return Rsult;
+                WfStartedResult result = new WfStartedResult();
+                result.Status = WfExecutedStatus.Exception;
+                result.Message = "对不起，您没有权限进行此操作！";
+                return result;
             }
             return StartProcess(TB_ProcessGUID, AppName, AppInstanceID, WebURL, TransCondition, NSE);
         }
