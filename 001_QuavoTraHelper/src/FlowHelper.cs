@@ -464,7 +464,7 @@ namespace QuavoTra.Helper
             if (value == "8") sb.Append("撤销");
             if (value == "16") sb.Append("退回");
             if (value == "32") sb.Append("关闭");
-            if (ActivityStateValue >= 4) sb.Append("(完成)");
+            if (ActivityStateValue >= (int)ActivityStateEnum.Completed) sb.Append("(完成)");
             if (TaskType == 128)
             {
                 sb.Append("(由他人转交)");
