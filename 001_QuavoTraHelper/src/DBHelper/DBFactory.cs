@@ -12,8 +12,8 @@ namespace QuavoTra.Helper.DBHelper
         public static DbUtility CreateDBHelperInstance()
         {
             DbProviderType dbProviderType = DbProviderType.SqlServer;
-            string DBProviderType = AppSettingsConfig.GetAppSettingString("DBType");
-            if (!string.IsNullOrEmpty(DBProviderType)) dbProviderType = (DbProviderType)System.Enum.Parse(typeof(DbProviderType), DBProviderType);
+            string dbTypeSetting = AppSettingsConfig.GetAppSettingString("DBType");
+            if (!string.IsNullOrEmpty(dbTypeSetting)) dbProviderType = (DbProviderType)System.Enum.Parse(typeof(DbProviderType), dbTypeSetting);
             string connstr = AppSettingsConfig.GetConnectionString("SqlServerODPConnectionString");
             DbUtility conn = new DbUtility(connstr, dbProviderType);
             return conn;
