@@ -18,9 +18,7 @@ namespace QuavoTra.Helper.DBHelper
             {
                 // A missing key makes AppSettings return null rather than throw, so callers
                 // receive null.
-                string config = ConfigurationManager.AppSettings[key];
-
-                return config;
+                return ConfigurationManager.AppSettings[key];
             }
             catch (NullReferenceException)
             {
@@ -42,9 +40,7 @@ namespace QuavoTra.Helper.DBHelper
                 // A missing connection name makes the indexer return null. Reading
                 // ConnectionString then throws NullReferenceException, which becomes the message
                 // below.
-                string config = ConfigurationManager.ConnectionStrings[key].ConnectionString;
-
-                return config;
+                return ConfigurationManager.ConnectionStrings[key].ConnectionString;
             }
             catch (NullReferenceException)
             {

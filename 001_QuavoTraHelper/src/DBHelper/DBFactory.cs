@@ -15,8 +15,7 @@ namespace QuavoTra.Helper.DBHelper
             string dbTypeSetting = AppSettingsConfig.GetAppSettingString("DBType");
             if (!string.IsNullOrEmpty(dbTypeSetting)) dbProviderType = (DbProviderType)System.Enum.Parse(typeof(DbProviderType), dbTypeSetting);
             string connstr = AppSettingsConfig.GetConnectionString("SqlServerODPConnectionString");
-            DbUtility conn = new DbUtility(connstr, dbProviderType);
-            return conn;
+            return new DbUtility(connstr, dbProviderType);
         }
 
     }
