@@ -18,11 +18,11 @@ namespace QuavoTra.Helper.Factory
             // An empty value returns null. The value must be a full type name in QuavoTra.Helper.
             // An unknown name gives null, and a type not implementing IUser throws
             // InvalidCastException.
-            string TaskInstance = AppSettingsConfig.GetAppSettingString("ProductUser");
+            string UserInstance = AppSettingsConfig.GetAppSettingString("ProductUser");
             IUser U = null;
-            if (TaskInstance != "")
+            if (UserInstance != "")
             {
-                U = (IUser)Assembly.Load("QuavoTra.Helper").CreateInstance(TaskInstance);
+                U = (IUser)Assembly.Load("QuavoTra.Helper").CreateInstance(UserInstance);
             }
             return U;
         }
