@@ -100,9 +100,9 @@ namespace QuavoTra.Helper
             WFACTIVITYSTATUS wfs = ls.Where(x => x.STATUS == StatusCode).FirstOrDefault();
             if (wfs != null)
             {
-                WorkflowService wfs1 = new WorkflowService();
+                WorkflowService workflowService = new WorkflowService();
                 // Only the first entry of the returned next-activity tree is used.
-                var activity = wfs1.GetNextActivityTree(processGUID, Guid.Parse(wfs.ACTIVITYGUID)
+                var activity = workflowService.GetNextActivityTree(processGUID, Guid.Parse(wfs.ACTIVITYGUID)
                 , TransCondition
                 ).
                 FirstOrDefault();
