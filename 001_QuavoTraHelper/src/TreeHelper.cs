@@ -437,22 +437,22 @@ namespace QuavoTra.Helper
             Root.Text = "选择下步处理人";
             Root.Value = "0";
             treeView.Nodes.Add(Root);
-            foreach (var X in NodeViewList)
+            foreach (var activity in NodeViewList)
             {
                 System.Web.UI.WebControls.TreeNode Node1 = new System.Web.UI.WebControls.TreeNode();
-                Node1.Text = X.Text;
-                Node1.Value = X.ID.ToString();
+                Node1.Text = activity.Text;
+                Node1.Value = activity.ID.ToString();
                 Root.ChildNodes.Add(Node1);
                 // The step ID is matched against the role model's ProcessGUID field.
-                List<TreeActivityRoleModel> _FindCurrentActivityRoles = CurrentActivityRoles.FindAll(p => p.ProcessGUID == X.ID);
-                foreach (var Y in _FindCurrentActivityRoles)
+                List<TreeActivityRoleModel> _FindCurrentActivityRoles = CurrentActivityRoles.FindAll(p => p.ProcessGUID == activity.ID);
+                foreach (var role in _FindCurrentActivityRoles)
                 {
                     System.Web.UI.WebControls.TreeNode Node2 = new System.Web.UI.WebControls.TreeNode();
-                    List<Performer> _users = CurrentActivityUsers2.FindAll(p => p.RoleID == Y.RoleID);
+                    List<Performer> _users = CurrentActivityUsers2.FindAll(p => p.RoleID == role.RoleID);
                     // The role id is shown when no user has that role, because no role name is
                     // available then.
-                    Node2.Text = _users.Count > 0 ? _users[0].RoleName : Y.RoleID.ToString();
-                    Node2.Value = Y.RoleID.ToString();
+                    Node2.Text = _users.Count > 0 ? _users[0].RoleName : role.RoleID.ToString();
+                    Node2.Value = role.RoleID.ToString();
                     Node1.ChildNodes.Add(Node2);
                     foreach (Performer p in _users)
                     {
