@@ -144,14 +144,14 @@ namespace QuavoTra.Helper
                         IDictionary<string, string> newParamCondition = new Dictionary<string, string>();//条件键值对
                         if (_instatus.CONDITIONS.IndexOf("叒") != -1)
                         {
-                            string[] mindCondition = _instatus.CONDITIONS.Split('叒');
-                            for (int index = 0; index < mindCondition.Length; index++)
+                            string[] clauses = _instatus.CONDITIONS.Split('叒');
+                            for (int index = 0; index < clauses.Length; index++)
                             {
                                 // Clauses without "=" are skipped, but a repeated key makes Add
                                 // throw.
-                                if (mindCondition[index].IndexOf("=") == -1)
+                                if (clauses[index].IndexOf("=") == -1)
                                     continue;
-                                string[] keyValue = mindCondition[index].Split('=');
+                                string[] keyValue = clauses[index].Split('=');
                                 newParamCondition.Add(keyValue[0], keyValue[1]);
                             }
                         }
