@@ -214,9 +214,9 @@ namespace QuavoTra.Helper
 
             Performer _CurrentSystemUser = GetUserAndTaskMethod.GetUserMethod.GetCurrentLoginUser();
             TaskViewEntity _taskview = _workflowservice.GetTaskView(TaskID);           
-            IDictionary<string, string> _CondictionData = GetConditionByTask(_taskview);
+            IDictionary<string, string> _ConditionData = GetConditionByTask(_taskview);
             // The conditions worked out above decide which next steps are returned.
-            IList<NodeView> ListNew = _workflowservice.GetNextActivityTreeByTask(_taskview, _CondictionData);
+            IList<NodeView> ListNew = _workflowservice.GetNextActivityTreeByTask(_taskview, _ConditionData);
             List<ZtreeModel> _lmd = new List<ZtreeModel>();
             ZtreeModel _reval = null;
             foreach (NodeView activity in ListNew)
