@@ -21,7 +21,6 @@ namespace QuavoTra.Helper.Product
         /// </summary>
         public Performer GetCurrentLoginUser()
         {
-            string[] strData = ((FormsIdentity)System.Web.HttpContext.Current.User.Identity).Ticket.UserData.Split(new char[] { '|' });
             string UserID = ((FormsIdentity)System.Web.HttpContext.Current.User.Identity).Ticket.UserData.Split(new char[] { '|' })[1];
             string UserName = ((FormsIdentity)System.Web.HttpContext.Current.User.Identity).Ticket.UserData.Split(new char[] { '|' })[3];
 
