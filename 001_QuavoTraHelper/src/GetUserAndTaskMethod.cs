@@ -79,10 +79,10 @@ namespace QuavoTra.Helper
             /// and Count is passed by ref so the implementation can write a count back beside the
             /// page.
             /// </summary>
-            public static List<TaskViewEntity> GetvwWfActivityInstanceTasksByPage(TasksType TT, int start, int limit, ref int Count,string TableName)
+            public static List<TaskViewEntity> GetvwWfActivityInstanceTasksByPage(TasksType TT, int start, int limit, ref int Count,string ProcessGUID)
             {
 
-                return mestaskhelper.GetvwWfActivityInstanceTasksByPage(TT, start, limit, ref Count,TableName);
+                return mestaskhelper.GetvwWfActivityInstanceTasksByPage(TT, start, limit, ref Count,ProcessGUID);
             }
         }
         #endregion

@@ -30,33 +30,33 @@ namespace QuavoTra.Helper.Interface
         /// The base methods return an empty string. A list type that is not overridden passes that
         /// empty string to ExecuteDataSet.
         /// </summary>
-        public virtual string GetMyProcessStartSql(int start,int limit, ref int Count, string TableName) 
+        public virtual string GetMyProcessStartSql(int start,int limit, ref int Count, string ProcessGUID) 
         {
             return "";
         }
-        public virtual string GetMyProcessEndSql(int start, int limit, ref int Count, string TableName)
+        public virtual string GetMyProcessEndSql(int start, int limit, ref int Count, string ProcessGUID)
         {
             return "";
         }
-        public virtual string GetMyTaskReadyToDoSql(int start,int limit, ref int Count, string TableName)
+        public virtual string GetMyTaskReadyToDoSql(int start,int limit, ref int Count, string ProcessGUID)
         {
             return "";
         }
-        public virtual string GetMyTaskHaveDoneSql(int start,int limit, ref int Count, string TableName)
+        public virtual string GetMyTaskHaveDoneSql(int start,int limit, ref int Count, string ProcessGUID)
         {
             return "";
         }
-        public virtual string GetMyTaskEntrustSql(int start, int limit, ref int Count, string TableName)
-        {
-            return "";
-        }
-
-        public virtual string GetMyTaskOtherSql(int start, int limit, ref int Count, string TableName)
+        public virtual string GetMyTaskEntrustSql(int start, int limit, ref int Count, string ProcessGUID)
         {
             return "";
         }
 
-        public virtual string GetHaveReadSql(int start, int limit, ref int Count, string TableName)
+        public virtual string GetMyTaskOtherSql(int start, int limit, ref int Count, string ProcessGUID)
+        {
+            return "";
+        }
+
+        public virtual string GetHaveReadSql(int start, int limit, ref int Count, string ProcessGUID)
         {
             return "";
         }
@@ -65,32 +65,32 @@ namespace QuavoTra.Helper.Interface
         /// Picks the SQL for TT and runs it as one batch. For the TaskHelper overrides, the result
         /// holds the page table and then the count table.
         /// </summary>
-        public System.Data.DataSet JudgeTasksType(TasksType TT, int start, int limit, ref int Count, string TableName = null)
+        public System.Data.DataSet JudgeTasksType(TasksType TT, int start, int limit, ref int Count, string ProcessGUID = null)
         {
             string sql = "";
             DBHelper.DbUtility dbHelper = DBFactory.CreateDBHelperInstance();
             switch (TT)
             {
                 case TasksType.MyProcessStart:
-                    sql = GetMyProcessStartSql(start, limit, ref Count, TableName);
+                    sql = GetMyProcessStartSql(start, limit, ref Count, ProcessGUID);
                     break;
                 case TasksType.MyProcessEnd:
-                    sql = GetMyProcessEndSql(start, limit, ref Count, TableName);
+                    sql = GetMyProcessEndSql(start, limit, ref Count, ProcessGUID);
                     break;
                 case TasksType.MyTaskReadyToDo:
-                    sql = GetMyTaskReadyToDoSql(start, limit, ref Count, TableName);
+                    sql = GetMyTaskReadyToDoSql(start, limit, ref Count, ProcessGUID);
                     break;
                 case TasksType.MyTaskHaveDone:
-                    sql = GetMyTaskHaveDoneSql(start, limit, ref Count, TableName);
+                    sql = GetMyTaskHaveDoneSql(start, limit, ref Count, ProcessGUID);
                     break;
                 case TasksType.MyTaskEntrust:
-                    sql = GetMyTaskEntrustSql(start, limit, ref Count, TableName);
+                    sql = GetMyTaskEntrustSql(start, limit, ref Count, ProcessGUID);
                     break;
                 case TasksType.MyTaskOther:
-                    sql = GetMyTaskOtherSql(start, limit, ref Count, TableName);
+                    sql = GetMyTaskOtherSql(start, limit, ref Count, ProcessGUID);
                     break;
                 case TasksType.HaveRead:
-                    sql = GetHaveReadSql(start, limit, ref Count, TableName);
+                    sql = GetHaveReadSql(start, limit, ref Count, ProcessGUID);
                     break;
                 // Other, and any value not listed, gives an empty command.
                 default:
@@ -105,11 +105,11 @@ namespace QuavoTra.Helper.Interface
         /// <summary>
         /// 得到根据类型查询的任务对象，返回任务集合
         /// </summary>
-        public virtual List<TaskViewEntity> GetvwWfActivityInstanceTasksByPage(TasksType TT, int start, int limit, ref int Count, string TableName = null)
+        public virtual List<TaskViewEntity> GetvwWfActivityInstanceTasksByPage(TasksType TT, int start, int limit, ref int Count, string ProcessGUID = null)
         {
             // Tables[0], the page, is mapped; Count is taken from the count table where the SQL
             // returns one, else it is the number of tasks returned.
-            System.Data.DataSet ds = JudgeTasksType(TT, start, limit, ref Count, TableName);
+            System.Data.DataSet ds = JudgeTasksType(TT, start, limit, ref Count, ProcessGUID);
             List<TaskViewEntity> _vwWfActivityInstanceTasksList = new List<TaskViewEntity>();
             TaskViewEntity _vwWfActivityInstanceTasksModel = null;
             foreach (System.Data.DataRow dr in ds.Tables[0].Rows)

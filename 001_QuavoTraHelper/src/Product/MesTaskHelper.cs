@@ -15,89 +15,89 @@ namespace QuavoTra.Helper.Product
 
         #region Task管理
 
-        public override string GetMyProcessStartSql(int start, int limit,ref int Count, string TableName)
+        public override string GetMyProcessStartSql(int start, int limit,ref int Count, string ProcessGUID)
         {
-            string ProcessGuid = " ";
-            if (!string.IsNullOrEmpty(TableName))
+            string ProcessFilter = " ";
+            if (!string.IsNullOrEmpty(ProcessGUID))
             {
-                ProcessGuid = "and A.ProcessGUID='" + TableName.Replace("'", "''") + "'";
+                ProcessFilter = "and A.ProcessGUID='" + ProcessGUID.Replace("'", "''") + "'";
             }
             string sql = @"select * from WfProcessInstance A inner join WfProcess B on A.ProcessGuid=B.ProcessGuid
-            where CreatedByUserID=" + LoginUser.UserID + " " + ProcessGuid + " order by ProcessInstanceID desc";
+            where CreatedByUserID=" + LoginUser.UserID + " " + ProcessFilter + " order by ProcessInstanceID desc";
             return sql;
         }
 
-        public override string GetMyProcessEndSql(int start, int limit,ref int Count, string TableName)
+        public override string GetMyProcessEndSql(int start, int limit,ref int Count, string ProcessGUID)
         {
-            string ProcessGuid = " ";
-            if (!string.IsNullOrEmpty(TableName))
+            string ProcessFilter = " ";
+            if (!string.IsNullOrEmpty(ProcessGUID))
             {
-                ProcessGuid = "and A.ProcessGUID='" + TableName.Replace("'", "''") + "'";
+                ProcessFilter = "and A.ProcessGUID='" + ProcessGUID.Replace("'", "''") + "'";
             }
             string sql = @"select * from WfProcessInstance A inner join WfProcess B on A.ProcessGuid=B.ProcessGuid
-            where EndedByUserID=" + LoginUser.UserID + " " + ProcessGuid + " order by ProcessInstanceID desc";
+            where EndedByUserID=" + LoginUser.UserID + " " + ProcessFilter + " order by ProcessInstanceID desc";
 
             return sql;
         }
 
-        public override string GetMyTaskReadyToDoSql(int start, int limit, ref int Count, string TableName)
+        public override string GetMyTaskReadyToDoSql(int start, int limit, ref int Count, string ProcessGUID)
         {
-            string ProcessGuid = " ";
-            if (!string.IsNullOrEmpty(TableName))
+            string ProcessFilter = " ";
+            if (!string.IsNullOrEmpty(ProcessGUID))
             {
-                ProcessGuid = "and ProcessGUID='" + TableName.Replace("'", "''") + "'";
+                ProcessFilter = "and ProcessGUID='" + ProcessGUID.Replace("'", "''") + "'";
             }
             string sql = @"SELECT * FROM vwWfActivityInstanceTasks
-            WHERE AssignedToUserID=" + LoginUser.UserID + " " + ProcessGuid + " order by TaskID desc";
+            WHERE AssignedToUserID=" + LoginUser.UserID + " " + ProcessFilter + " order by TaskID desc";
             return sql;
         }
-        public override string GetMyTaskHaveDoneSql(int start, int limit, ref int Count, string TableName)
+        public override string GetMyTaskHaveDoneSql(int start, int limit, ref int Count, string ProcessGUID)
         {
-            string ProcessGuid = " ";
-            if (!string.IsNullOrEmpty(TableName))
+            string ProcessFilter = " ";
+            if (!string.IsNullOrEmpty(ProcessGUID))
             {
-                ProcessGuid = "and ProcessGUID='" + TableName.Replace("'", "''") + "'";
+                ProcessFilter = "and ProcessGUID='" + ProcessGUID.Replace("'", "''") + "'";
             }
             string sql = @"SELECT * FROM vwWfActivityInstanceTasks
-            WHERE AssignedToUserID=" + LoginUser.UserID + " " + ProcessGuid + " order by TaskID desc";
-            return sql;
-        }
-
-        public override string GetMyTaskEntrustSql(int start, int limit, ref int Count, string TableName)
-        {
-            string ProcessGuid = " ";
-            if (!string.IsNullOrEmpty(TableName))
-            {
-                ProcessGuid = "and ProcessGUID='" + TableName.Replace("'", "''") + "'";
-            }
-
-            string sql = @"SELECT * FROM vwWfActivityInstanceTasks
-            WHERE AssignedToUserID=" + LoginUser.UserID + " " + ProcessGuid + " order by TaskID desc";
+            WHERE AssignedToUserID=" + LoginUser.UserID + " " + ProcessFilter + " order by TaskID desc";
             return sql;
         }
 
-        public override string GetMyTaskOtherSql(int start, int limit, ref int Count, string TableName)
+        public override string GetMyTaskEntrustSql(int start, int limit, ref int Count, string ProcessGUID)
         {
-            string ProcessGuid = " ";
-            if (!string.IsNullOrEmpty(TableName))
+            string ProcessFilter = " ";
+            if (!string.IsNullOrEmpty(ProcessGUID))
             {
-                ProcessGuid = "and ProcessGUID='" + TableName.Replace("'", "''") + "'";
+                ProcessFilter = "and ProcessGUID='" + ProcessGUID.Replace("'", "''") + "'";
             }
+
             string sql = @"SELECT * FROM vwWfActivityInstanceTasks
-            WHERE AssignedToUserID=" + LoginUser.UserID + " " + ProcessGuid + " order by TaskID desc";
+            WHERE AssignedToUserID=" + LoginUser.UserID + " " + ProcessFilter + " order by TaskID desc";
             return sql;
         }
 
-        public override string GetHaveReadSql(int start, int limit, ref int Count, string TableName)
+        public override string GetMyTaskOtherSql(int start, int limit, ref int Count, string ProcessGUID)
         {
-            string ProcessGuid = " ";
-            if (!string.IsNullOrEmpty(TableName))
+            string ProcessFilter = " ";
+            if (!string.IsNullOrEmpty(ProcessGUID))
             {
-                ProcessGuid = "and ProcessGUID='" + TableName.Replace("'", "''") + "'";
+                ProcessFilter = "and ProcessGUID='" + ProcessGUID.Replace("'", "''") + "'";
+            }
+            string sql = @"SELECT * FROM vwWfActivityInstanceTasks
+            WHERE AssignedToUserID=" + LoginUser.UserID + " " + ProcessFilter + " order by TaskID desc";
+            return sql;
+        }
+
+        public override string GetHaveReadSql(int start, int limit, ref int Count, string ProcessGUID)
+        {
+            string ProcessFilter = " ";
+            if (!string.IsNullOrEmpty(ProcessGUID))
+            {
+                ProcessFilter = "and ProcessGUID='" + ProcessGUID.Replace("'", "''") + "'";
             }
 
             string sql = @"SELECT * FROM vwWfActivityInstanceTasks
-            WHERE AssignedToUserID=" + LoginUser.UserID + " " + ProcessGuid + " order by TaskID desc";
+            WHERE AssignedToUserID=" + LoginUser.UserID + " " + ProcessFilter + " order by TaskID desc";
             return sql;
         }
         #endregion

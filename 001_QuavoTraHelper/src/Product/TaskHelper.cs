@@ -16,7 +16,7 @@ namespace QuavoTra.Helper.Product
         /// start is zero-based, so start 0 with limit 20 selects row numbers 1 to 20, and start 20
         /// selects 21 to 40.
         /// </summary>
-        public override string GetMyProcessStartSql(int start, int limit, ref int Count, string TableName)
+        public override string GetMyProcessStartSql(int start, int limit, ref int Count, string ProcessGUID)
         {
             // Rows are numbered newest first by ProcessInstanceID. A page shifts when new
             // instances are added between requests.
@@ -39,7 +39,7 @@ namespace QuavoTra.Helper.Product
         /// <summary>
         /// Same layout as the started-process list, but filtered on EndedByUserID.
         /// </summary>
-        public override string GetMyProcessEndSql(int start, int limit, ref int Count, string TableName)
+        public override string GetMyProcessEndSql(int start, int limit, ref int Count, string ProcessGUID)
         {
             var sql = @"select * from(select A.*,B.PageUrl,
                          ROW_NUMBER() OVER (ORDER BY A.ProcessInstanceID desc) as rownumber 
@@ -58,7 +58,7 @@ namespace QuavoTra.Helper.Product
         /// Each LoginUser read builds a new Performer, and the page part and the count part read it
         /// separately.
         /// </summary>
-        public override string GetMyTaskReadyToDoSql(int start, int limit, ref int Count, string TableName)
+        public override string GetMyTaskReadyToDoSql(int start, int limit, ref int Count, string ProcessGUID)
         {
             var sql = @"select T.* from(select A.*,ROW_NUMBER() OVER (ORDER BY A.TaskID desc) as rownumber from vwWfActivityInstanceTasks A 
             WHERE AssignedToUserID=" + LoginUser.UserID + " and TaskState=1 and(TaskType=1 or TaskType=2 or TaskType=128) and ActivityState = 1 and ProcessState = 2 and (ActivityType = 4 or ActivityType = 5) )as T where rownumber between " + (start + 1) + " and " + (start + limit) + @";";
@@ -75,7 +75,7 @@ namespace QuavoTra.Helper.Product
         /// Uses the same paging and count layout as the ready-to-do list, with its own TaskState
         /// and ActivityState sets.
         /// </summary>
-        public override string GetMyTaskHaveDoneSql(int start, int limit, ref int Count, string TableName)
+        public override string GetMyTaskHaveDoneSql(int start, int limit, ref int Count, string ProcessGUID)
         {
             var sql = @"select T.* from(select A.*,ROW_NUMBER() OVER (ORDER BY A.TaskID desc) as rownumber from vwWfActivityInstanceTasks A 
             WHERE AssignedToUserID=" + LoginUser.UserID + " and (TaskState=4 or TaskState=8 or TaskState=16 or TaskState=32)and (ActivityState = 4 or ActivityState = 5 or ActivityState = 6 or ActivityState = 7) and (ActivityType = 4 or ActivityType = 5) )as T where rownumber between " + (start + 1) + " and " + (start + limit) + @";";
@@ -90,7 +90,7 @@ namespace QuavoTra.Helper.Product
         /// <summary>
         /// Filters only on the user and TaskType 256, with no state conditions.
         /// </summary>
-        public override string GetMyTaskEntrustSql(int start, int limit, ref int Count, string TableName)
+        public override string GetMyTaskEntrustSql(int start, int limit, ref int Count, string ProcessGUID)
         {
             var sql = @"select T.* from(select A.*,ROW_NUMBER() OVER (ORDER BY A.TaskID desc) as rownumber from vwWfActivityInstanceTasks A 
             WHERE AssignedToUserID=" + LoginUser.UserID + " and TaskType=256 )as T where rownumber between " + (start + 1) + " and " + (start + limit) + @";";
@@ -104,7 +104,7 @@ namespace QuavoTra.Helper.Product
         /// <summary>
         /// Uses the same ActivityState set as the done list, but with TaskState 1.
         /// </summary>
-        public override string GetMyTaskOtherSql(int start, int limit, ref int Count, string TableName)
+        public override string GetMyTaskOtherSql(int start, int limit, ref int Count, string ProcessGUID)
         {
             var sql = @"select T.* from(select A.*,ROW_NUMBER() OVER (ORDER BY A.TaskID desc) as rownumber from vwWfActivityInstanceTasks A 
             WHERE AssignedToUserID=" + LoginUser.UserID + " and (TaskState=1)and (ActivityState = 4 or ActivityState = 5 or ActivityState = 6 or ActivityState = 7) and (ActivityType = 4 or ActivityType = 5) )as T where rownumber between " + (start + 1) + " and " + (start + limit) + @";";
