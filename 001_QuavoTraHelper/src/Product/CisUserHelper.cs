@@ -69,50 +69,47 @@ namespace QuavoTra.Helper.Product
             string str = @"select R.USER_ID,S.USER_NAME,S.USER_TAG,R.POSITION_ID,T.P_ID,T.POSITION_NAME from EIP_USER_POSITION R,EIP_USERINFO S,EIP_POSITION T  
                               WHERE R.USER_ID=S.USER_ID AND R.POSITION_ID=T.P_ID";
             DataTable dt = DBFactory.CreateDBHelperInstance().ExecuteDataSet(str).Tables[0];
-            PerformerList PL1 = new PerformerList();
+            PerformerList UserList = new PerformerList();
             foreach (DataRow dr in dt.Rows)
             {
                 if (dr["P_ID"] == null || dr["POSITION_NAME"] == null)
-                    PL1.Add(new Performer(Convert.ToInt32(dr["USER_TAG"]), dr["USER_NAME"].ToString(), "", ""));
+                    UserList.Add(new Performer(Convert.ToInt32(dr["USER_TAG"]), dr["USER_NAME"].ToString(), "", ""));
                 else
-                    PL1.Add(new Performer(Convert.ToInt32(dr["USER_TAG"]), dr["USER_NAME"].ToString(), dr["P_ID"].ToString(), dr["POSITION_NAME"].ToString()));
+                    UserList.Add(new Performer(Convert.ToInt32(dr["USER_TAG"]), dr["USER_NAME"].ToString(), dr["P_ID"].ToString(), dr["POSITION_NAME"].ToString()));
             }
-            PerformerList PL2 = new PerformerList();
-            PL2.AddRange(PL1);
-
-            List<Performer> DistinctPerformer = PL2.Distinct(new PerformerComparer()).ToList();
+            List<Performer> DistinctPerformer = UserList.Distinct(new PerformerComparer()).ToList();
 
             foreach (var item in DistinctPerformer)
             {
-                List<Performer> Temp = PL1.Where(y => y.UserID == item.UserID).ToList();
+                List<Performer> UserRoles = UserList.Where(y => y.UserID == item.UserID).ToList();
                 StringBuilder TempRoleID = new StringBuilder();
                 StringBuilder TempRoleName = new StringBuilder();
-                for (int i = 0; i < Temp.Count; i++)
+                for (int i = 0; i < UserRoles.Count; i++)
                 {
-                    if (i == Temp.Count - 1)
+                    if (i == UserRoles.Count - 1)
                     {
-                        TempRoleID.Append(Temp[i].RoleID);
-                        TempRoleName.Append(Temp[i].RoleName);
+                        TempRoleID.Append(UserRoles[i].RoleID);
+                        TempRoleName.Append(UserRoles[i].RoleName);
                     }
                     else
                     {
-                        TempRoleID.Append(Temp[i].RoleID + ",");
-                        TempRoleName.Append(Temp[i].RoleName + ",");
+                        TempRoleID.Append(UserRoles[i].RoleID + ",");
+                        TempRoleName.Append(UserRoles[i].RoleName + ",");
                     }
                 }
 
-                Performer PP = DistinctPerformer.Where(z => z.UserID == item.UserID).FirstOrDefault();
-                if (PP != null)
+                Performer DistinctUser = DistinctPerformer.Where(z => z.UserID == item.UserID).FirstOrDefault();
+                if (DistinctUser != null)
                 {
-                    PP.RoleID = TempRoleID.ToString();
-                    PP.RoleName = TempRoleName.ToString();
+                    DistinctUser.RoleID = TempRoleID.ToString();
+                    DistinctUser.RoleName = TempRoleName.ToString();
                 }
             }
 
-            PL1.Clear();
+            UserList.Clear();
             foreach (Performer P in DistinctPerformer)
-                PL1.Add(P);
-            return PL1;
+                UserList.Add(P);
+            return UserList;
         }
         /// <summary>
         /// 根据角色ID列表，获得用户人员
