@@ -469,12 +469,12 @@ namespace QuavoTra.Helper
         /// <summary>
         /// 更新工作流程表状态，不是业务表状态，之前的业务和流程关联的那个表
         /// </summary>
-        /// <param name="newPorcessState">执行某个操作之后的新的流程状态</param>
+        /// <param name="newProcessState">执行某个操作之后的新的流程状态</param>
         /// <param name="RECORDGUID">记录ID</param>
         /// <param name="ProcessGUID">流程定义ID</param>
         /// <param name="PROCESSINSTANCEID">流程实例ID</param>
         /// <returns></returns>
-       public int UpdateProcessState(int newPorcessState, string RECORDGUID, string ProcessGUID, int? PROCESSINSTANCEID)
+       public int UpdateProcessState(int newProcessState, string RECORDGUID, string ProcessGUID, int? PROCESSINSTANCEID)
         {
             // The session is opened before the key check, so it is opened and disposed even when
             // both keys are missing.
@@ -487,12 +487,12 @@ namespace QuavoTra.Helper
                         return 0;
                     // This writes the engine's instance table, not WFREFER, so
                     // WFREFER.PROCESSSTATE is left unchanged by this call.
-                    return conn.Connection.Execute("update WFPROCESSINSTANCE t set t.processstate=" + newPorcessState + " where t.processinstanceid=" + wfPROCESS.PROCESSINSTANCEID);
+                    return conn.Connection.Execute("update WFPROCESSINSTANCE t set t.processstate=" + newProcessState + " where t.processinstanceid=" + wfPROCESS.PROCESSINSTANCEID);
                 }
                 else if (PROCESSINSTANCEID != null)
                 {
 
-                    return conn.Connection.Execute("update WFPROCESSINSTANCE t set t.processstate=" + newPorcessState + " where t.processinstanceid=" + PROCESSINSTANCEID);
+                    return conn.Connection.Execute("update WFPROCESSINSTANCE t set t.processstate=" + newProcessState + " where t.processinstanceid=" + PROCESSINSTANCEID);
                 }
             }
 

@@ -430,7 +430,7 @@ namespace QuavoTra.Helper
         /// Builds root, step, role and user levels; a user is shown under every step that lists
         /// their role.
         /// </summary>
-        public static void CreateTreeView( System.Web.UI.WebControls.TreeView treeView, IList<NodeView> NodeViewList, List<TreeActivityRoleModel> CurrentActivityRoles, List<Performer> CurrentActivityUsers2)
+        public static void CreateTreeView( System.Web.UI.WebControls.TreeView treeView, IList<NodeView> NodeViewList, List<TreeActivityRoleModel> CurrentActivityRoles, List<Performer> CurrentActivityUsers)
         {
             //创建根对象
             System.Web.UI.WebControls.TreeNode Root = new System.Web.UI.WebControls.TreeNode();
@@ -448,7 +448,7 @@ namespace QuavoTra.Helper
                 foreach (var role in _FindCurrentActivityRoles)
                 {
                     System.Web.UI.WebControls.TreeNode Node2 = new System.Web.UI.WebControls.TreeNode();
-                    List<Performer> _users = CurrentActivityUsers2.FindAll(p => p.RoleID == role.RoleID);
+                    List<Performer> _users = CurrentActivityUsers.FindAll(p => p.RoleID == role.RoleID);
                     // The role id is shown when no user has that role, because no role name is
                     // available then.
                     Node2.Text = _users.Count > 0 ? _users[0].RoleName : role.RoleID.ToString();

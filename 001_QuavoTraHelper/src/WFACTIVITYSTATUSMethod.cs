@@ -37,33 +37,33 @@ namespace QuavoTra.Helper
         /// <summary>
         /// 插入相关记录表
         /// </summary>
-        /// <param name="wfrefer"></param>
+        /// <param name="activityStatus"></param>
         /// <returns></returns>
-        public int InsertStatus(WFACTIVITYSTATUS wfrefer)
+        public int InsertStatus(WFACTIVITYSTATUS activityStatus)
         {
-            int rows = WFACTIVITYSTATUSRepository.LYInsert<WFACTIVITYSTATUS>(wfrefer, null);
+            int rows = WFACTIVITYSTATUSRepository.LYInsert<WFACTIVITYSTATUS>(activityStatus, null);
 
             return rows;
         }
         /// <summary>
         /// 删除相关记录
         /// </summary>
-        /// <param name="wfrefer"></param>
+        /// <param name="activityStatus"></param>
         /// <returns></returns>
-        public int DeleteStatus(WFACTIVITYSTATUS wfrefer)
+        public int DeleteStatus(WFACTIVITYSTATUS activityStatus)
         {
-            int rows = WFACTIVITYSTATUSRepository.LYDelete<WFACTIVITYSTATUS>(wfrefer, null);
+            int rows = WFACTIVITYSTATUSRepository.LYDelete<WFACTIVITYSTATUS>(activityStatus, null);
 
             return rows;
         }
         /// <summary>
         /// 修改相关记录
         /// </summary>
-        /// <param name="wfrefer"></param>
+        /// <param name="activityStatus"></param>
         /// <returns></returns>
-        public int UpdateStatus(WFACTIVITYSTATUS wfrefer)
+        public int UpdateStatus(WFACTIVITYSTATUS activityStatus)
         {
-            int rows = WFACTIVITYSTATUSRepository.LYUpdate<WFACTIVITYSTATUS>(wfrefer, null);
+            int rows = WFACTIVITYSTATUSRepository.LYUpdate<WFACTIVITYSTATUS>(activityStatus, null);
 
             return rows;
         }
