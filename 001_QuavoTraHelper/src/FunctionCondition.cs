@@ -25,13 +25,13 @@ namespace QuavoTra.Helper
         {
             int AppInstanceID = taskviewentity.AppInstanceID;
             // 返回一个json格式，键值为price,价格为10001w，价格大于10000执行B分支，否则执行C分支
-            System.Web.Script.Serialization.JavaScriptSerializer iJss = new System.Web.Script.Serialization.JavaScriptSerializer();
-            Dictionary<string, string> ic = new Dictionary<string, string>();
+            System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
+            Dictionary<string, string> conditions = new Dictionary<string, string>();
             // A fixed value, whatever the task. The JSON comes out as {"Price":"10001"}, with the
             // number sent as a string.
-            ic.Add("Price", "10001");
+            conditions.Add("Price", "10001");
 
-            return iJss.Serialize(ic);
+            return serializer.Serialize(conditions);
         }
 
 

@@ -217,40 +217,40 @@ namespace QuavoTra.Helper
             IDictionary<string, string> _ConditionData = GetConditionByTask(_taskview);
             // The conditions worked out above decide which next steps are returned.
             IList<NodeView> ListNew = _workflowservice.GetNextActivityTreeByTask(_taskview, _ConditionData);
-            List<ZtreeModel> _lmd = new List<ZtreeModel>();
-            ZtreeModel _reval = null;
+            List<ZtreeModel> _nodes = new List<ZtreeModel>();
+            ZtreeModel _node = null;
             foreach (NodeView activity in ListNew)
             {
                 // An end step offers only the current user, placed under the end node.
                 if (activity.ActivityType == ActivityTypeEnum.EndNode)
                 {
-                    _reval = new ZtreeModel(activity.ID.ToString(), "0", activity.Text);                   
-                    _lmd.Add(_reval); 
-                   _lmd.Add(new ZtreeModel(_CurrentSystemUser.UserID.ToString(), activity.ID.ToString(), _CurrentSystemUser.UserName)); 
+                    _node = new ZtreeModel(activity.ID.ToString(), "0", activity.Text);                   
+                    _nodes.Add(_node); 
+                   _nodes.Add(new ZtreeModel(_CurrentSystemUser.UserID.ToString(), activity.ID.ToString(), _CurrentSystemUser.UserName)); 
                 }
                 else
                 {
-                    _reval = new ZtreeModel(activity.ID.ToString(), "0", activity.Text);
-                    _lmd.Add(_reval); 
+                    _node = new ZtreeModel(activity.ID.ToString(), "0", activity.Text);
+                    _nodes.Add(_node); 
                    
                     foreach (Performer _per in GetUserAndTaskMethod.GetUserMethod.GetUserListByRoleIDList(activity.Roles)) //得到组下面的用户
                     {
-                        _reval = new ZtreeModel(_per.UserID.ToString(), activity.ID.ToString(), _per.UserName);
+                        _node = new ZtreeModel(_per.UserID.ToString(), activity.ID.ToString(), _per.UserName);
                      
-                        _lmd.Add(_reval); 
+                        _nodes.Add(_node); 
                     }
                     foreach (Performer _per1 in activity.Users)  //这个是得到业务类返回的角色的人
                     {
-                        _reval = new ZtreeModel(_per1.UserID.ToString(), activity.ID.ToString(), _per1.UserName);
+                        _node = new ZtreeModel(_per1.UserID.ToString(), activity.ID.ToString(), _per1.UserName);
                     
-                        _lmd.Add(_reval);
+                        _nodes.Add(_node);
                     }
                 
                 }
             }
             // Duplicates are removed here because one user can appear through both a role and the
             // step's own user list.
-            return CommonHelper.ObjectToJson(_lmd.Distinct(new ZtreeModel.ZtreeModelComparer()).ToList<ZtreeModel>());
+            return CommonHelper.ObjectToJson(_nodes.Distinct(new ZtreeModel.ZtreeModelComparer()).ToList<ZtreeModel>());
         }
 
         /// <summary>
@@ -271,37 +271,37 @@ namespace QuavoTra.Helper
             _taskview.ActivityGUID = Guid.Parse(ActivityGUID);
 
             IList<NodeView> ListNew = _workflowservice.GetNextActivityTreeByTask(_taskview, TransCondition);
-            List<ZtreeModel> _lmd = new List<ZtreeModel>();
-            ZtreeModel _reval = null;
+            List<ZtreeModel> _nodes = new List<ZtreeModel>();
+            ZtreeModel _node = null;
             foreach (NodeView activity in ListNew)
             {
                 if (activity.ActivityType == ActivityTypeEnum.EndNode)
                 {
-                    _reval = new ZtreeModel(activity.ID.ToString(), "0", activity.Text);
-                    _lmd.Add(_reval);
-                    _lmd.Add(new ZtreeModel(_CurrentSystemUser.UserID.ToString(), activity.ID.ToString(), _CurrentSystemUser.UserName));
+                    _node = new ZtreeModel(activity.ID.ToString(), "0", activity.Text);
+                    _nodes.Add(_node);
+                    _nodes.Add(new ZtreeModel(_CurrentSystemUser.UserID.ToString(), activity.ID.ToString(), _CurrentSystemUser.UserName));
                 }
                 else
                 {
-                    _reval = new ZtreeModel(activity.ID.ToString(), "0", activity.Text);
-                    _lmd.Add(_reval);
+                    _node = new ZtreeModel(activity.ID.ToString(), "0", activity.Text);
+                    _nodes.Add(_node);
 
                     foreach (Performer _per in GetUserAndTaskMethod.GetUserMethod.GetUserListByRoleIDList(activity.Roles)) //得到组下面的用户
                     {
-                        _reval = new ZtreeModel(_per.UserID.ToString(), activity.ID.ToString(), _per.UserName);
+                        _node = new ZtreeModel(_per.UserID.ToString(), activity.ID.ToString(), _per.UserName);
 
-                        _lmd.Add(_reval);
+                        _nodes.Add(_node);
                     }
                     foreach (Performer _per1 in activity.Users)  //这个是得到业务类返回的角色的人
                     {
-                        _reval = new ZtreeModel(_per1.UserID.ToString(), activity.ID.ToString(), _per1.UserName);
+                        _node = new ZtreeModel(_per1.UserID.ToString(), activity.ID.ToString(), _per1.UserName);
 
-                        _lmd.Add(_reval);
+                        _nodes.Add(_node);
                     }
 
                 }
             }
-            return _lmd;
+            return _nodes;
         }
 
         /// <summary>
